@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using UnityEngine;
+using DG.Tweening;
+using UnityEngine.UI;
+
+/**
+ * Class that holds the column header images.
+ * 
+ **/
+public class ColumnHeaders : MonoBehaviour
+{
+
+	/** Column header list **/
+	public List<Image> headers;
+
+
+}

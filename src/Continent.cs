@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using UnityEngine;
+using DG.Tweening;
+
+/**
+ * Class that represents a Continent in gameplay.
+ * 
+ * 
+ **/
+public class Continent : MonoBehaviour
+{
+    /** continent bonus value **/
+    public int bonus = -1;
+
+    /** list of territory references **/
+    public List<Territory> territories { get; set; }
+
+    /** 
+     * Method that collects the territories placed under this continent.
+     * 
+     **/
+    private void OnValidate()
+    {
+        territories = new List<Territory>(gameObject.GetComponentsInChildren<Territory>());
+    }
+}

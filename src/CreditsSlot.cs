@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CreditsSlot : MonoBehaviour
+{
+    public Text title;
+	public Text price;
+	public Button button;
+	public string itemId;
+}

@@ -1,0 +1,21 @@
+/*
+ * Marks its own game object to survive scene loads, resetting both persist lists at Awake.
+ */
+using UnityEngine;
+using System.Collections.Generic;
+
+public class ObjectPersistance : MonoBehaviour
+{
+	public List<object> objectsToPersist;
+	public List<GameObject> gameObjectsToPersist;
+
+	private void Awake(){
+		DontDestroyOnLoad (gameObject);
+		objectsToPersist = new List<object> ();
+		gameObjectsToPersist = new List<GameObject> ();
+		foreach (var gameobject in gameObjectsToPersist) {
+			DontDestroyOnLoad (gameobject);
+		}
+	}
+	
+}
