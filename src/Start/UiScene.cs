@@ -100,6 +100,8 @@ static class UiPrefabs
 	static Button Btn(string name, Transform parent, string label, string tag = null, bool ignoreText = false)
 	{
 		Button b = Build.Button(name, parent, tag, label ?? string.Empty);
+		// The button's own image is its target graphic (an asset gets no Awake that would find it).
+		b.image = b.GetComponent<Image>();
 		if (ignoreText) Build.Text(name + "Info", b.transform, string.Empty, IGNORE);
 		return b;
 	}
