@@ -648,7 +648,8 @@ static class UiPrefabs
 
 		// Behind the dialog, a full-screen area that closes it (unless forced).
 		n.cancelAreaButton = Btn("DialogCancelArea", t, null);
-		GameObject dialog = Build.Ui("ConfirmationDialog", t);
+		// Hidden until a dialog is shown (a transition in shows it, a fade out hides it).
+		GameObject dialog = Panel("ConfirmationDialog", t, false);
 		n.confirmationDialog = dialog.AddComponent<TransitionalObject>();
 		n.confirmationTitle = Build.Text("DialogTitle", dialog.transform);
 		n.confirmationText = Build.Text("DialogText", dialog.transform);
