@@ -1,0 +1,9 @@
+/// <summary>
+/// What the next-stage button does when pressed (UIManager.gameManagerNextStage).
+/// </summary>
+public enum NextStageButtonState {
+	nextStage,
+	newgame,
+	restart,
+	skip
+}
