@@ -59,4 +59,11 @@ public class Constants : MonoBehaviour
 	
 	/** Whether card trade-ins are progressive **/
 	public static bool IS_PROGRESSIVE_CARD_TRADE_IN;
+	/** power card item ids (also their PlayerAction types), the card trade action, the consume-item cloud function, the smallest scale of a growing object **/
+	public const string IN_GAME_CURRENCY_UNDO_POWERUP = "undo_card";
+	public const string IN_GAME_CURRENCY_REINFORCE_POWERUP = "reinforce_card";
+	public const string IN_GAME_CURRENCY_NUCLEAR_POWERUP = "nuke_card";
+	public static string ACTION_TRADE_CARDS = "tradeCards";
+	public static string RELAY_CLOUD_CODE_COMMAND_CONSUME_ITEM = "consumeItem";
+	public static float MINIMUM_SCALE = 0.01f;
 }

@@ -54,6 +54,8 @@ public class TutorialManager : MonoBehaviour {
 	};
 
 	public static TutorialManager instance{ get; private set;} // singleton
+	public const string TUTORIAL_POWER_CARDS = "powerCards";
+	public const string TUTORIAL_REINFORCE_CARDS = "reinforceCards";
 
 	public TransitionalObject confirmationDialog;
 	public Text titleText;
