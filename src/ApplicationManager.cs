@@ -30,7 +30,7 @@ public class ApplicationManager : MonoBehaviour
     public UIManager uiManager;
     public FUD fud;
     public UserManager userManager;
-    public SceneLoom sceneLoom;
+    public SceneLoom.Loom sceneLoom;
     public TransactionManager transactionManager;
     public PlayerActionManager playerActionManager;
     public ParseInitializeBehaviour parseManager;
@@ -250,7 +250,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (sceneLoom != null)
             {
-                sceneLoom = Instantiate(sceneLoom) as SceneLoom;
+                sceneLoom = Instantiate(sceneLoom) as SceneLoom.Loom;
                 sceneLoom.transform.parent = transform;
             }
             else
@@ -841,7 +841,7 @@ public class ApplicationManager : MonoBehaviour
                 {
                     Application.OpenURL(updateUrl);
                     Application.Quit();
-                }, noOptionButtonText: string.Empty, isBlocking: true);
+                }, secondButtonText: string.Empty, forced: true);
             }
         }
 
@@ -863,7 +863,7 @@ public class ApplicationManager : MonoBehaviour
                 UserNotificationManager.instance.showConfirmationDialog(updateVersionMessage, "Update", "New Version Available!", () =>
                 {                    
                     Application.OpenURL(updateUrl);
-                }, noOptionButtonText: string.Empty, isBlocking: false);
+                }, secondButtonText: string.Empty, forced: false);
             }
         }
 

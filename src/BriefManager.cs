@@ -791,7 +791,7 @@ public class BriefManager : MonoBehaviour
 	public void startButtonCallback(){
 
 		// The game is set up only from pregame when there is no saved map state.
-		if (GameManager.instance != null && GameManager.instance.currentMode == GameMode.pregame && GameManager.instance.currentMapState == null) {
+		if (GameManager.instance != null && GameManager.instance.currentMode == GameMode.preGame && GameManager.instance.currentMapState == null) {
 			GameManager.instance.initGame (ApplicationManager.instance.persistantData.players, ApplicationManager.instance.persistantData.isOnlineGame, CampaignLevelManager.instance != null,GameManager.instance.currentMapState);
 		}
 

@@ -427,8 +427,8 @@ public static class ButtonExtensions {
 /// <param name="button">This button.</param>
 /// <param name="eventType">What event the callback needs to be remembered and invoked upon for this button: PointerDown, PointerUp, PointerEnter, PointerExit, etc.</param>
 /// <param name="callback">Callback.</param>
-/// <param name="defaultSoundName">Default sound name.</param>
-	public static void setPointerEvent(this Button button, PointerEventType eventType, UnityAction callback, string defaultSoundName="")
+/// <param name="fetchSound">Default sound name.</param>
+	public static void setPointerEvent(this Button button, PointerEventType eventType, UnityAction callback, string fetchSound="")
 	{
 		// Clears every existing pointer callback first, so only this one event stays bound.
 		button.removeAllPointerEvents();
@@ -440,7 +440,7 @@ public static class ButtonExtensions {
 			eventHandler = button.gameObject.AddComponent<PointerEventHandler>();
 		}
 		
-		eventHandler.setCallbackFunction(eventType, callback, defaultSoundName);
+		eventHandler.setCallbackFunction(eventType, callback, fetchSound);
 		
 	}
 		

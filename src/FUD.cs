@@ -333,7 +333,7 @@ public class FUD : MonoBehaviour {
 							neighbor.fortress.setLabelText(neighbor.name);
 							if (TerritoryManager.instance.getContinentFromTerritory(neighbor) != currentContinent)
 							{
-								neighbor.fortress.fadeLabelText(1.0f);
+								neighbor.fortress.fadeLabelText(1.0f, 1.0f);
 							}
 							modifiedLabelVisiblity = true;
 						}
@@ -347,7 +347,7 @@ public class FUD : MonoBehaviour {
 							neighbor.fortress.setLabelText(neighbor.name);
 							if (TerritoryManager.instance.getContinentFromTerritory(neighbor) != currentContinent)
 							{
-								neighbor.fortress.fadeLabelText(1.0f);
+								neighbor.fortress.fadeLabelText(1.0f, 1.0f);
 							}
 							modifiedLabelVisiblity = true;
 						}

@@ -81,7 +81,7 @@ public class OrbitConnectionManager : MonoBehaviour
 	}
 
 	private void Update(){
-		if (GameManager.instance != null && GameManager.instance.currentMode != GameManager.GameMode.waiting) {
+		if (GameManager.instance != null && GameManager.instance.currentMode != GameMode.waiting) {
 			moveOrbiters(false);
 		}
 	}

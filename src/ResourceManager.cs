@@ -156,7 +156,7 @@ public class ResourceManager : MonoBehaviour
 					TutorialManager.instance.showTutorial("resources", false);
 
 					//give resource
-					StoreInventory.GiveItem(randomDrop.ToString());
+					StoreInventory.GiveItem(randomDrop.ToString(), 1);
 
 					//Drop visual representation
 					var lookRotation = Quaternion.LookRotation(source.fortressBase.transform.right, source.surfaceNormal);
