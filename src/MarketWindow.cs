@@ -8,7 +8,6 @@ using UnityEngine.Events;
 using UnityEngine.Purchasing.Security;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine.Analytics;
-using StarEngineServer;
 using Parse;
 using UnityEngine.EventSystems;
 using DG.Tweening;

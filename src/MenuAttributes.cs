@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using EnhancedUI;
 using EnhancedUI.EnhancedScroller;
-using EnhancedUI.NullableDictionary;
 using Parse;
 using UnityEngine.SceneManagement;
 using System.Net.Sockets;

@@ -3,8 +3,6 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
-using EnhancedUI.NullableDictionary;
-using Ext.Math;
 using Parse;
 
 

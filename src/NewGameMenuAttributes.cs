@@ -9,9 +9,7 @@ using System.Collections.Generic;
 
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using EnhancedUI.NullableDictionary;
 using EnhancedUI.EnhancedScroller;
-using UnodeUtility;
 using Parse;
 
 public class NewGameMenuAttributes : MonoBehaviour, IEnhancedScrollerDelegate

@@ -5,8 +5,6 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
-using EnhancedUI.NullableDictionary;
-using Ext.Math;
 using System;
 using System.IO;
 using Parse;

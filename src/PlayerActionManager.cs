@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using SceneLoom;
 using Parse;
 using System.Text;
-using SimpleJson;
 using Newtonsoft.Json;
 
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ArabicSupport;
 
 /// <summary>
 /// Holds either match state (color, ships, fighters, cards) or request record (wins, losses,

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using HyperspaceDomination;
 
 /// <summary>
 /// Select object component allows games objects to provide information about their self when they are selected.

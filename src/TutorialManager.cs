@@ -8,7 +8,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
 using System;
 
 public class TutorialManager : MonoBehaviour {

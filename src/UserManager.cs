@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using UnityEngine.Audio;
 using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 
