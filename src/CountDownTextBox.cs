@@ -6,7 +6,6 @@ using System.Collections;
 using UnityEngine.UI;
 using EnhancedUI;
 using EnhancedUI.EnhancedScroller;
-using DG.Tweening;
 using UnityEngine.Events;
 
 public class CountDownTextBox : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /*
  * Class that listens to game events.

@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
 using SWS;
-using DG.Tweening;
 
 public struct FighterMovingAction {
 	public FighterMovingAction( float percentage, IEnumerator movementAction, bool functionYields = true ) {

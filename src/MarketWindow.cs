@@ -10,7 +10,6 @@ using EnhancedUI.EnhancedScroller;
 using UnityEngine.Analytics;
 using Parse;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 
 public class MarketWindow : MonoBehaviour, IEnhancedScrollerDelegate
 {

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Parse;
 using System;
-using DG.Tweening;
 using System.Linq;
 using Vectrosity;
 
