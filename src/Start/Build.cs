@@ -55,9 +55,8 @@ public static class Build
 	public static Button Button(string name, Transform parent, string tag = null, string label = null)
 	{
 		GameObject go = Ui(name, parent, tag);
-		Image image = go.AddComponent<Image>();
+		go.AddComponent<Image>();
 		Button b = go.AddComponent<Button>();
-		b.targetGraphic = image;
 		if (label != null) Text(name + "Label", go.transform, label);
 		return b;
 	}
@@ -66,9 +65,7 @@ public static class Build
 	{
 		GameObject go = Ui(name, parent, tag);
 		go.AddComponent<Image>();
-		InputField f = go.AddComponent<InputField>();
-		f.textComponent = Text(name + "Text", go.transform);
-		return f;
+		return go.AddComponent<InputField>();
 	}
 
 	public static Slider Slider(string name, Transform parent, float min, float max, float value)

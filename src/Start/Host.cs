@@ -85,7 +85,7 @@ public class Host
 			.OrderByDescending(g => g.GetComponent<Selectable>() != null || g.GetComponent<IPointerClickHandler>() != null || g.GetComponent<IPointerDownHandler>() != null)
 			.FirstOrDefault();
 		if (target == null) { output.WriteLine("no active element: " + nameOrTag); return; }
-		var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(target) };
+		var data = new PointerEventData(EventSystem.current);
 		ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
 		Engine.Frame();
 		ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
@@ -95,7 +95,7 @@ public class Host
 	static Vector2 ScreenPoint(GameObject go)
 	{
 		Camera cam = Camera.main;
-		if (go.GetComponent<RectTransform>() == null && cam != null) return cam.WorldToScreenPoint(go.transform.position);
+		if (cam != null) return cam.WorldToScreenPoint(go.transform.position);
 		return new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2);
 	}
 
