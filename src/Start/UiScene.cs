@@ -1030,8 +1030,6 @@ static class UiPrefabs
 		GameObject mount = new GameObject("WeaponMount");
 		mount.transform.SetParent(go.transform, false);
 		mount.transform.localPosition = new Vector3(0f, 0f, 1f);
-		SphereCollider collider = go.AddComponent<SphereCollider>();
-		collider.isTrigger = true;
 		Fighter fighter = go.AddComponent<Fighter>();
 		fighter.weaponMounts = new List<Transform> { mount.transform };
 		fighter.trails = new List<ParticleSystemModifier>();
