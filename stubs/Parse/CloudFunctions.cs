@@ -91,6 +91,11 @@ namespace Parse
 			{ "updateFriendData", UpdateFriendData },
 			{ "addFriend", AddFriend },
 			{ "userExistsWithFbId", UserExistsWithFbId },
+			// balances and inventory (CloudMarket.cs)
+			{ "addCredits", AddCredits },
+			{ "buyItem", BuyItem },
+			{ "consumeItem", ConsumeItem },
+			{ "exchangeResources", ExchangeResources },
 		};
 
 		public static JToken Run(string name, CloudRequest request)
