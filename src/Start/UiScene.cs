@@ -320,7 +320,9 @@ static class UiPrefabs
 		hud.helpButton = Btn("HelpButton", t, "Help");
 		hud.messageButton = Btn("MessageButton", t, "Message");
 		hud.hideFudButtton = Btn("HideFudButton", t, "Hide");
+		// Shown by showCenterMessage only.
 		hud.centerDisplay = Btn("CenterDisplay", t, string.Empty);
+		hud.centerDisplay.gameObject.SetActive(false);
 		hud.continentName = Build.Text("ContinentName", t);
 		hud.bonusText = Build.Text("ContinentBonus", t);
 		hud.cameraTargetIdentifier = Build.Text("CameraTargetName", t);
