@@ -96,6 +96,12 @@ namespace Parse
 			{ "buyItem", BuyItem },
 			{ "consumeItem", ConsumeItem },
 			{ "exchangeResources", ExchangeResources },
+			// online games (CloudGames.cs)
+			{ "requestNewMap", RequestNewMap },
+			{ "submitTurn", SubmitTurn },
+			{ "joinGame", JoinGame },
+			{ "leaveMapRequest", LeaveMapRequest },
+			{ "playerForfeit", PlayerForfeit },
 		};
 
 		public static JToken Run(string name, CloudRequest request)

@@ -252,6 +252,12 @@ namespace Parse
 				string viewerId = viewer == null ? null : (string)viewer["objectId"];
 				if (className == "_User" && viewerId != objectId)
 					throw new ParseException(ParseException.ErrorCode.OperationForbidden, "Cannot delete user " + objectId + ".");
+				if (className == "MapState")
+				{
+					if (!CloudFunctions.IsPlayerOf(record, viewerId))
+						throw new ParseException(ParseException.ErrorCode.OperationForbidden, "Only a player of the game can delete it.");
+					CloudFunctions.RemoveGameFromUsers(record);
+				}
 				ServerStore.Remove(className, objectId);
 			});
 		}
