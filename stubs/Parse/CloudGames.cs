@@ -674,8 +674,12 @@ namespace Parse
 						break;
 					case "ignorePlayer":
 					case "unIgnorePlayer":
-						var ignored = mapState["ignoredPlayers"] as JObject ?? new JObject();
-						mapState["ignoredPlayers"] = ignored;
+						var ignored = mapState["ignoredPlayers"] as JObject;
+						if (ignored == null)
+						{
+							ignored = new JObject();
+							mapState["ignoredPlayers"] = ignored;
+						}
 						if (type == "ignorePlayer") AddUnique(ignored, userId, origin);
 						else RemoveAll(ignored, userId, origin);
 						break;

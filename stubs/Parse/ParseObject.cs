@@ -222,12 +222,36 @@ namespace Parse
 		internal static ParseObject CreateFor(string className)
 		{
 			Type type;
-			lock (subclasses) subclasses.TryGetValue(className, out type);
+			lock (subclasses)
+			{
+				if (!subclasses.TryGetValue(className, out type))
+				{
+					// A subclass the game has not registered yet is looked for among the loaded
+					// classes carrying [ParseClassName].
+					type = FindSubclass(className);
+					if (type != null) subclasses[className] = type;
+				}
+			}
 			if (type == null && className == "_User") type = typeof(ParseUser);
 			if (type == null && className == "_Installation") type = typeof(ParseInstallation);
 			if (type != null)
 				return (ParseObject)Activator.CreateInstance(type, true);
 			return new ParseObject(className);
+		}
+
+		static Type FindSubclass(string className)
+		{
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try { types = assembly.GetTypes(); }
+				catch (ReflectionTypeLoadException e) { types = e.Types; }
+				foreach (Type candidate in types)
+					if (candidate != null && typeof(ParseObject).IsAssignableFrom(candidate) && !candidate.IsAbstract
+						&& ClassNameOf(candidate) == className && candidate.GetConstructor(Type.EmptyTypes) != null)
+						return candidate;
+			}
+			return null;
 		}
 
 		/// <summary>Builds an object from the server's JSON form (className, objectId, dates, fields).</summary>
