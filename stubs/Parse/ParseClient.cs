@@ -76,7 +76,7 @@ namespace Parse
 
 		public static Task<ParseConfig> GetAsync()
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				JObject json = ParseServer.GetConfig();
 				var config = new ParseConfig(json);
@@ -120,7 +120,7 @@ namespace Parse
 		/// decoded like any Parse value and converted to T.</summary>
 		public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				var encoded = new JObject();
 				if (parameters != null)
@@ -136,7 +136,7 @@ namespace Parse
 	{
 		public static Task TrackAppOpenedAsync()
 		{
-			return Task.Run(() => ParseServer.TrackEvent("AppOpened", ParseUser.CurrentSessionToken));
+			return UnityEngine.Engine.Background(() => ParseServer.TrackEvent("AppOpened", ParseUser.CurrentSessionToken));
 		}
 	}
 

@@ -149,12 +149,12 @@ namespace Parse
 
 		public Task SaveAsync()
 		{
-			return Task.Run(() => Save());
+			return UnityEngine.Engine.Background(() => Save());
 		}
 
 		public Task DeleteAsync()
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				if (ObjectId == null)
 					return;

@@ -52,7 +52,7 @@ namespace Parse
 
 		public Task<T> GetAsync(string objectId)
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				JObject json = ParseServer.Fetch(className, objectId, ParseUser.CurrentSessionToken);
 				return (T)ParseObject.FromServer(json);
@@ -61,7 +61,7 @@ namespace Parse
 
 		public Task<IEnumerable<T>> FindAsync()
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				var found = new List<T>();
 				foreach (JObject json in ParseServer.Find(className, Matches, ParseUser.CurrentSessionToken))
@@ -84,7 +84,7 @@ namespace Parse
 		/// <summary>Reloads the object from the server; unsaved changes stay on top.</summary>
 		public static Task<T> FetchAsync<T>(this T obj) where T : ParseObject
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				obj.Fetch();
 				ParseUser.CurrentUserChanged(obj);

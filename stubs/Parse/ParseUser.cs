@@ -59,7 +59,7 @@ namespace Parse
 
 		public Task SignUpAsync()
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				string name;
 				string pass;
@@ -86,7 +86,7 @@ namespace Parse
 
 		public static Task<ParseUser> LogInAsync(string username, string password)
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				JObject result = ParseServer.LogIn(username, password);
 				var user = (ParseUser)ParseObject.FromServer(result);
@@ -97,7 +97,7 @@ namespace Parse
 
 		public static Task LogOutAsync()
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				ParseUser user = CurrentUser;
 				SetCurrent(null);
@@ -212,7 +212,7 @@ namespace Parse
 
 		public static Task<ParseUser> LogInAsync(string facebookId, string accessToken, DateTime expiration)
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				JObject result = ParseServer.FacebookLogIn(facebookId, accessToken, expiration);
 				var user = (ParseUser)ParseObject.FromServer(result);
@@ -224,7 +224,7 @@ namespace Parse
 
 		public static Task LinkAsync(ParseUser user, string facebookId, string accessToken, DateTime expiration)
 		{
-			return Task.Run(() =>
+			return UnityEngine.Engine.Background(() =>
 			{
 				if (user == null || user.ObjectId == null)
 					throw new ParseException(ParseException.ErrorCode.MissingObjectId, "The user must be signed up before linking.");

@@ -21,6 +21,25 @@ namespace UnityEngine
 		public static float frameStep = 1f / 30f;
 		public static int mainThreadId = Environment.CurrentManagedThreadId;
 		public static event Action BeforeFrame;
+		static int backgroundWork;
+
+		// Work of a stand-in that completes off the main thread (a server call). A frame waits for it, so
+		// that a run does not depend on how fast the machine is.
+		public static System.Threading.Tasks.Task<T> Background<T>(Func<T> work)
+		{
+			System.Threading.Interlocked.Increment(ref backgroundWork);
+			return System.Threading.Tasks.Task.Run(() => { try { return work(); } finally { System.Threading.Interlocked.Decrement(ref backgroundWork); } });
+		}
+		public static System.Threading.Tasks.Task Background(Action work) => Background<bool>(() => { work(); return true; });
+
+		static void AwaitBackground()
+		{
+			if (System.Threading.Volatile.Read(ref backgroundWork) == 0) return;
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (System.Threading.Volatile.Read(ref backgroundWork) > 0 && watch.ElapsedMilliseconds < 10000) System.Threading.Thread.Sleep(1);
+			// let the callers' continuations queue their results
+			System.Threading.Thread.Sleep(10);
+		}
 
 		class Invocation { public MonoBehaviour target; public string method; public float at, repeat; }
 
@@ -152,6 +171,7 @@ namespace UnityEngine
 		// One frame: Start, Update, coroutines, LateUpdate, end of frame, Destroy, a requested level load.
 		public static void Frame()
 		{
+			AwaitBackground();
 			BeforeFrame?.Invoke();
 			Time.Advance(frameStep);
 			List<MonoBehaviour> behaviours = LiveBehaviours();
