@@ -17,8 +17,8 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The boot scene: LoadFirstLevel (waits for the bad-word filter, then loads the last level or build index 1),
-	/// the PersistantData it reads (it keeps itself across loads), and the filter's manager.
+	/// The boot scene: LoadFirstLevel (waits for the bad-word filter, whose stand-in loads its list by itself, then
+	/// loads the last level or build index 1) and the PersistantData it reads (it keeps itself across loads).
 	/// </summary>
 	static void FirstScene()
 	{
@@ -26,9 +26,7 @@ public static class Scenes
 		persistant.AddComponent<PersistantData>();
 		GameObject loader = Inactive("LoadFirstLevel");
 		loader.AddComponent<LoadFirstLevel>().fontsToPreCache = new List<Font>();
-		GameObject badWords = Inactive("BadWordFilter");
-		badWords.AddComponent<Crosstales.BadWord.BadWordManager>();
-		Activate(persistant, badWords, loader);
+		Activate(persistant, loader);
 	}
 
 	/// <summary>
@@ -65,7 +63,7 @@ public static class Scenes
 		am.fud = UiScene.Fud();
 		am.creditsWindow = UiScene.CreditsWindow();
 		am.userManager = ShellPrefabs.UserManager();
-		am.sceneLoom = ShellPrefabs.SceneLoom();
+		am.sceneLoom = ShellPrefabs.Loom();
 		am.transactionManager = ShellPrefabs.TransactionManager();
 		am.playerActionManager = ShellPrefabs.PlayerActionManager();
 		am.parseManager = ShellPrefabs.ParseManager();
@@ -292,7 +290,7 @@ static class ShellPrefabs
 		return um;
 	});
 
-	internal static SceneLoom SceneLoom() => Cached("SceneLoom", () => Component<SceneLoom>("SceneLoom"));
+	internal static SceneLoom.Loom Loom() => Cached("SceneLoom", () => Component<SceneLoom.Loom>("SceneLoom"));
 
 	internal static TransactionManager TransactionManager() => Cached("TransactionManager", () => Component<TransactionManager>("TransactionManager"));
 
@@ -482,6 +480,8 @@ static class ShellPrefabs
 
 		tm.tutorials = new List<TutorialManager.Tutorial>
 		{
+			Tutorial(global::TutorialManager.TUTORIAL_POWER_CARDS, "Power cards", "Play one power card a turn: Nuke, Worm hole or Undo. Get more in the store."),
+			Tutorial(global::TutorialManager.TUTORIAL_REINFORCE_CARDS, "Reinforcement cards", "Conquer a territory to earn a card at the end of the turn. Trade a set of three for armies."),
 			Tutorial("continentControl", "Continents", "Hold every territory of a continent to earn its bonus armies each turn."),
 			Tutorial("connections", "Connections", "A line joins territories that can attack each other, also from planet to planet."),
 			Tutorial("resources", "Resources", "Battles may drop resources. Exchange them at the frigate for credits."),
