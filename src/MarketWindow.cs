@@ -8,10 +8,8 @@ using UnityEngine.Events;
 using UnityEngine.Purchasing.Security;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine.Analytics;
-using StarEngineServer;
 using Parse;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 
 public class MarketWindow : MonoBehaviour, IEnhancedScrollerDelegate
 {

@@ -5,11 +5,8 @@ using UnityEngine;
 using Opencoding.Console;
 using System.Collections;
 using System.Collections.Generic;
-using Stores;
 using Parse;
 using System;
-using SampleClassLibrary;
-using DG.Tweening;
 using System.Linq;
 using Vectrosity;
 
