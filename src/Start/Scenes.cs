@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Parse;
 using UnityEngine;
 using UnityEngine.UI;
 
