@@ -462,6 +462,7 @@ static class ShellPrefabs
 		tm.cancelAreaButton = Build.Button("TutorialCancelArea", root.transform);
 		GameObject dialog = Build.Ui("TutorialDialog", root.transform);
 		tm.confirmationDialog = dialog.AddComponent<TransitionalObject>();
+		dialog.SetActive(false); // shown by its transition in
 		Build.Image("TutorialBackground", dialog.transform);
 		tm.titleText = Build.Text("TutorialTitle", dialog.transform);
 		tm.bodyText = Build.Text("TutorialBody", dialog.transform);
