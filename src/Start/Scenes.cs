@@ -19,7 +19,10 @@ public static class Scenes
 
 	/// <summary>
 	/// The boot scene: LoadFirstLevel (waits for the bad-word filter, whose stand-in loads its list by itself, then
-	/// loads the last level or build index 1) and the PersistantData it reads (it keeps itself across loads).
+	/// loads the last level or build index 1) and the PersistantData it reads (it keeps itself across loads). No
+	/// ApplicationManager here: its Start (loadGames once the device has an account) and UserManager's Start need
+	/// the UIManager, and CardManager's and FighterManager's a TerritoryManager, so it would be a whole level; the
+	/// main menu's scene creates the subsystems instead, and firstLoadStart runs there as it would anyway.
 	/// </summary>
 	static void FirstScene()
 	{
@@ -32,7 +35,8 @@ public static class Scenes
 
 	/// <summary>
 	/// The main menu's scene: an empty map (a TerritoryManager with no continents: CardManager and FighterManager
-	/// read it in Start), the ApplicationManager, the Admin console commands and AppControl.
+	/// read it in Start), the ApplicationManager, the Admin console commands and AppControl (debug input; note that
+	/// its Update puts Time.timeScale back to 1 every frame while no mouse button is held).
 	/// </summary>
 	static void Parallax()
 	{
