@@ -19,7 +19,7 @@ namespace Crosstales.BadWord
 
 		static BadWordManager()
 		{
-			loading = Task.Run(Load);
+			loading = Engine.Background(Load);
 		}
 
 		static void Load()
