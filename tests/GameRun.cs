@@ -1,52 +1,71 @@
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
-/// <summary>One run of the game through the start's host, on fresh device and server folders.</summary>
+/// <summary>
+/// Runs of the game as the README starts it (the built program, commands on standard input), on fresh device and
+/// server folders. Each launch is a new process, so a restart is a real one.
+/// </summary>
 public sealed class GameRun : IDisposable
 {
 	public readonly string root;
-	public readonly List<string> log = new List<string>();
-	public Host host;
+	public string device;
+	public readonly string server;
 
-	public GameRun(string server = null)
+	public GameRun()
 	{
 		root = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		Device(Path.Combine(root, "device"));
-		Environment.SetEnvironmentVariable("SERVER_DATA", server ?? Path.Combine(root, "server"));
-		Debug.logged += OnLog;
-		Restart();
+		device = Path.Combine(root, "device");
+		server = Path.Combine(root, "server");
 	}
 
-	/// <summary>Points the run at another device folder (another player on the same server).</summary>
-	public void Device(string folder) => Environment.SetEnvironmentVariable("DEVICE_DATA", folder);
-
-	/// <summary>Starts the program again on the same folders.</summary>
-	public void Restart()
+	static string Program
 	{
-		host = new Host(TextWriter.Null);
-		host.Start();
+		get
+		{
+			// tests/bin/<configuration>/<framework>/ → src/bin/<configuration>/<framework>/Game.dll
+			DirectoryInfo framework = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+			DirectoryInfo configuration = framework.Parent;
+			string repo = configuration.Parent.Parent.Parent.FullName;
+			return Path.Combine(repo, "src", "bin", configuration.Name, framework.Name, "Game.dll");
+		}
 	}
 
-	void OnLog(string text, LogType type) { lock (log) log.Add(type + ": " + text); }
-
-	public IEnumerable<string> Errors => log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error"));
-
-	public void Do(params string[] commands)
+	/// <summary>Starts the program, feeds it the commands, and returns what it printed.</summary>
+	public string Launch(params string[] commands)
 	{
-		foreach (string c in commands) host.Execute(c);
+		var info = new ProcessStartInfo("dotnet", "\"" + Program + "\"")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			UseShellExecute = false,
+			WorkingDirectory = root,
+		};
+		Directory.CreateDirectory(root);
+		info.Environment["DEVICE_DATA"] = device;
+		info.Environment["SERVER_DATA"] = server;
+		using (Process p = Process.Start(info))
+		{
+			var error = p.StandardError.ReadToEndAsync();
+			var output = p.StandardOutput.ReadToEndAsync();
+			foreach (string c in commands) p.StandardInput.WriteLine(c);
+			p.StandardInput.Close();
+			if (!p.WaitForExit(120000)) { p.Kill(true); throw new TimeoutException("the game did not end"); }
+			return output.Result + error.Result;
+		}
 	}
 
-	public string Screen() => host.Screen();
+	/// <summary>The screens a launch printed, in order.</summary>
+	public static string[] Screens(string output) => output.Split("== screen").Skip(1).Select(s => "== screen" + s).ToArray();
+
+	/// <summary>The exceptions and errors a launch logged.</summary>
+	public static string[] Errors(string output) =>
+		output.Split('\n').Where(l => l.StartsWith("Exception:") || l.StartsWith("Error:")).ToArray();
 
 	public void Dispose()
 	{
-		Debug.logged -= OnLog;
-		Engine.Reset();
 		try { Directory.Delete(root, true); } catch (IOException) { }
 	}
 }

@@ -56,7 +56,11 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			lock (objects) { foreach (GameObject go in objects) go.destroyed = true; objects.Clear(); }
+			lock (objects)
+			{
+				foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
+				objects.Clear();
+			}
 			pendingDestroy.Clear(); invokes.Clear(); scenes.Clear(); Coroutine.all.Clear();
 			pendingScene = null; pendingOperation = null; loadedScene = ""; loadedSceneIndex = -1;
 			Time.Reset();
