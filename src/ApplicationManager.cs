@@ -905,7 +905,7 @@ public class ApplicationManager : MonoBehaviour
 
                 int normalCooldown;
                 result.TryGetValue<int>("adVideoCoolDown", out normalCooldown);
-                persistantData.rewardedAdCooldownTime = normalCooldown;
+                persistantData.adCooldownTime = normalCooldown;
 
                 int numberOfGamesUntilFirstAd;
                 result.TryGetValue<int>("numberOfGamesUntilFirstAd", out numberOfGamesUntilFirstAd);

@@ -227,7 +227,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 
 				bool serverSideValidationEnabled = true;
 
-				Parse.ParseConfig.CurrentConfig.TryGetValue<bool>("frigateServerSideValidation", out serverSideValidationEnabled);
+				if(!Parse.ParseConfig.CurrentConfig.TryGetValue<bool>("frigateServerSideValidation", out serverSideValidationEnabled)) serverSideValidationEnabled = true;
 
 				if(serverSideValidationEnabled)
 				{
@@ -240,7 +240,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 					parameters.Add("amount", m_order.currencyReward);
 					TransactionManager.instance.addTransaction("addCredits", parameters, addCreditsCallback);	
 
-					StartCoroutine(animateResourceTradeIn(order));
+					ApplicationManager.instance.StartCoroutine(animateResourceTradeIn(order));
 				}
 			}
         }
@@ -262,7 +262,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 		else
 		{
 			// Drop off items
-            StartCoroutine(animateResourceTradeIn(m_order));
+            ApplicationManager.instance.StartCoroutine(animateResourceTradeIn(m_order));
 
 			var parameters = new Dictionary<string, object>();
 			parameters.Add("amount", m_order.currencyReward);
@@ -293,7 +293,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 		{
 			if(previewObjects[i] != null)
 			{
-				StartCoroutine(moveResourceToDestination(previewObjects[i], ApplicationManager.instance.marketWindow.frigate.transform.position));	
+				ApplicationManager.instance.StartCoroutine(moveResourceToDestination(previewObjects[i], ApplicationManager.instance.marketWindow.frigate.transform.position));	
 				while(movingResource){yield return null;}
 
 				// Play Drop off sound
@@ -309,7 +309,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 		SoundManager.PlaySFX(ApplicationManager.instance.cameraRig.targetCamera.gameObject, "FLYBY Sci-Fi 05 (mono)");	
 		ApplicationManager.instance.marketWindow.frigateCurrencyButton.gameObject.SetActive(true);
 		ApplicationManager.instance.marketWindow.frigateCurrencyButton.setText("+ " + order.currencyReward.ToString());
-		StartCoroutine(moveResourceToDestination(ApplicationManager.instance.marketWindow.frigateCurrencyButton.gameObject, ApplicationManager.instance.marketWindow.creditsButton.transform.position, false, 2f, false));
+		ApplicationManager.instance.StartCoroutine(moveResourceToDestination(ApplicationManager.instance.marketWindow.frigateCurrencyButton.gameObject, ApplicationManager.instance.marketWindow.creditsButton.transform.position, false, 2f, false));
 		
 		while(movingResource){yield return null;}
 

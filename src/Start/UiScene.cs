@@ -623,6 +623,9 @@ static class UiPrefabs
 			(IAPService.SIXTY_FIVE_HUNDRED_CREDITS_ID, "6500"),
 			(IAPService.FOURTEEN_THOUSAND_CREDITS_ID, "14000"),
 		};
+		// The billing stand-in's store sells the packs at these prices (US dollars).
+		decimal[] prices = { 0.99m, 4.99m, 9.99m, 19.99m, 49.99m, 99.99m };
+		for (int i = 0; i < packs.Length; i++) UnityEngine.Purchasing.UnityPurchasing.prices[packs[i].id] = prices[i];
 		foreach (var (id, amount) in packs)
 		{
 			GameObject slotObject = Build.Ui("CreditsSlot" + amount, t);
