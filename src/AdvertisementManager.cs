@@ -194,8 +194,8 @@ public class AdvertisementManager : MonoBehaviour {
         }
         else
         {
-            StoreInventory.SetCredits(result);
             this.numberOfRewardedAdsPlayedToday++;
+            StoreInventory.SetCredits(result);
         }
     }
     #endregion
