@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The host: does the engine's part around the game. It starts the game at build index 0 and reads commands,
-/// one a line (screen, click, tap, drag, key, type, wait, quit; other lines go to the in-game console).
+/// one a line (screen, click, tap, drag, key, type, wait, seed, quit; other lines go to the in-game console).
 /// Tests call the same class.
 /// </summary>
 public class Host
@@ -50,6 +50,10 @@ public class Host
 			case "wait":
 				Engine.Run(Number(words, 1, 1f));
 				return true;
+			case "seed":
+				// Repeatable runs: the game's randomness (deals, bots' choices, dice seeds) follows from here.
+				UnityEngine.Random.InitState((int)Number(words, 1, 0f));
+				return true;
 			case "click":
 				Click(rest);
 				break;
@@ -86,10 +90,17 @@ public class Host
 			.FirstOrDefault();
 		if (target == null) { output.WriteLine("no active element: " + nameOrTag); return; }
 		var data = new PointerEventData(EventSystem.current);
+		// The finger is on the element (over UI) while it is pressed, as on a device: code run by the click reads it.
+		Vector2 p = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2);
+		EventSystem.pointerOverUI = true;
+		Touch(p, Vector2.zero, TouchPhase.Began);
 		ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
 		Engine.Frame();
+		Touch(p, Vector2.zero, TouchPhase.Ended);
 		ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
 		ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+		Input.touches = new Touch[0];
+		EventSystem.pointerOverUI = false;
 	}
 
 	static Vector2 ScreenPoint(GameObject go)
@@ -190,7 +201,8 @@ public class Host
 		foreach (Territory t in UnityEngine.Object.FindObjectsOfType<Territory>())
 		{
 			Player owner = t.currentOwner;
-			sb.AppendLine("territory " + t.name + ": " + (owner != null ? owner.friendlyName : "none") + ", " + t.getNumberOfArmies() + " armies");
+			string who = owner == null ? "none" : owner.friendlyName + (owner.isHuman && !owner.isRemote ? " (human)" : string.Empty);
+			sb.AppendLine("territory " + t.name + ": " + who + ", " + t.getNumberOfArmies() + " armies");
 		}
 		return sb.ToString();
 	}

@@ -15,6 +15,7 @@ public static class Scenes
 	{
 		Engine.RegisterScene("FirstScene", 0, FirstScene);
 		Engine.RegisterScene("Parallax", 1, Parallax);
+		MapScenes.Register();
 	}
 
 	/// <summary>
@@ -399,6 +400,7 @@ static class ShellPrefabs
 			set.smallFighter = UiScene.FighterPrefab(ships[i]);
 			set.mediumFighter = UiScene.FighterPrefab(ships[3 + i]);
 			set.largeFighter = UiScene.FighterPrefab(ships[6 + i]);
+			set.fortress = MapScenes.FortressPrefab();
 			fm.fighterSelector.Add(new FighterSetSlector { name = factions[i], fighterSet = set });
 		}
 
@@ -431,6 +433,7 @@ static class ShellPrefabs
 		paths.enterFromAbovePaths = new List<SWS.PathManager> { Path("EnterFromAbovePath", paths.gameObject) };
 		fm.paths = paths;
 		fm.uTurn = Path("UTurn", Build.Prefab("UTurn"));
+		fm.fortressBase = MapScenes.FortressBasePrefab();
 		fm.fighterLayerMask = LayerMask.GetMask("Default");
 		fm.fortressLayerMask = LayerMask.GetMask("Fortress");
 		return fm;
