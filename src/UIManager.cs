@@ -1153,6 +1153,7 @@ public class UIManager : MonoBehaviour
 
             //	after determining the amount of buttons actually being used, hide the remaining gameobjects
             players.RemoveAt(buttonIndex);
+            currentPlayerIndex -= 1;
             for (; i < newGameMenuAttributes.playerButtons.Count; i++)
             {
                 newGameMenuAttributes.playerButtons[i].gameObject.SetActive(false);
@@ -1160,7 +1161,6 @@ public class UIManager : MonoBehaviour
         }
 
         // currentPlayerIndex is the count of filled slots and never goes below 0.
-        currentPlayerIndex -= 1;
         if (currentPlayerIndex < 0)
         {
             currentPlayerIndex = 0;
