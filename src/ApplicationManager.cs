@@ -433,7 +433,7 @@ public class ApplicationManager : MonoBehaviour
         }
 
         // Games load here only for a device that already has an account. A new device loads them
-        // after account creation, in deviceIdCallback.
+        // after account creation, in deviceIdCallback or addDeviceInfoCallback.
         if (!string.IsNullOrEmpty(KeyValueStorage.GetValue("userCreatedOnDevice")))
         {
             currentGamesIds = loadCurrentGamesList();
@@ -539,6 +539,7 @@ public class ApplicationManager : MonoBehaviour
         // generated and stored before any server call.
         if (string.IsNullOrEmpty(KeyValueStorage.GetValue("userCreatedOnDevice")))
         {
+            deviceId = SystemInfo.deviceUniqueIdentifier;
             // An empty id and this specific id value are both replaced with a random 30-character
             // id.
             if (string.IsNullOrEmpty(deviceId) || deviceId == "9774d56d682e549c")
@@ -739,6 +740,10 @@ public class ApplicationManager : MonoBehaviour
         if (error == null)
         {
             KeyValueStorage.SetValue("userCreatedOnDevice", "true");
+
+            currentGamesIds = loadCurrentGamesList();
+            loadGames();
+            loadUserSettingsFromDisk();
         }
     }
 
@@ -786,8 +791,8 @@ public class ApplicationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies remote config. A missing key leaves the value given by TryGetValue, so local
-    /// defaults are assigned before each call where they are needed.
+    /// Applies remote config. TryGetValue gives the type's default for a missing key, so a local
+    /// default other than that is assigned when the key is missing.
     /// </summary>
     void onConfigLoad(ParseConfig result)
     {
@@ -812,11 +817,17 @@ public class ApplicationManager : MonoBehaviour
         marketWindow.SetPriceOverrides();
         
         int minimumRating = 4;
-        result.TryGetValue<int>("minimumRatingForStore", out minimumRating);
+        if (!result.TryGetValue<int>("minimumRatingForStore", out minimumRating))
+        {
+            minimumRating = 4;
+        }
         persistantData.minimumRatingForStore = minimumRating;  
              
         int numberOfSessionsBetweenRating = 5;
-        result.TryGetValue<int>("numberOfSesssionBetweenRating", out numberOfSessionsBetweenRating);
+        if (!result.TryGetValue<int>("numberOfSesssionBetweenRating", out numberOfSessionsBetweenRating))
+        {
+            numberOfSessionsBetweenRating = 5;
+        }
         persistantData.numberOfSesssionBetweenRating = numberOfSessionsBetweenRating;
 
         int gameRefreshTime = 0;
@@ -905,7 +916,7 @@ public class ApplicationManager : MonoBehaviour
 
                 int normalCooldown;
                 result.TryGetValue<int>("adVideoCoolDown", out normalCooldown);
-                persistantData.rewardedAdCooldownTime = normalCooldown;
+                persistantData.adCooldownTime = normalCooldown;
 
                 int numberOfGamesUntilFirstAd;
                 result.TryGetValue<int>("numberOfGamesUntilFirstAd", out numberOfGamesUntilFirstAd);
@@ -939,7 +950,10 @@ public class ApplicationManager : MonoBehaviour
         ProfileWindow.paidUserNameResetEnabled = paidUserNameResetEnabled;
 
         int framerate = 30;
-        result.TryGetValue<int>("targetFrameRate", out framerate);
+        if (!result.TryGetValue<int>("targetFrameRate", out framerate))
+        {
+            framerate = 30;
+        }
         Application.targetFrameRate = framerate;
 
         bool showHidden = false;
@@ -947,15 +961,24 @@ public class ApplicationManager : MonoBehaviour
         persistantData.hiddenMessagesEnabled = showHidden;
 
         int gameListSize = 5;
-        result.TryGetValue<int>("maxOfflineGames", out gameListSize);
+        if (!result.TryGetValue<int>("maxOfflineGames", out gameListSize))
+        {
+            gameListSize = 5;
+        }
         persistantData.maxOfflineGames = gameListSize;
 
         int onlineGameListSize = 5;
-        result.TryGetValue<int>("maxOnlineGames", out onlineGameListSize);
+        if (!result.TryGetValue<int>("maxOnlineGames", out onlineGameListSize))
+        {
+            onlineGameListSize = 5;
+        }
         persistantData.maxOnlineGames = onlineGameListSize;
 
         int maxMapRequests = 5;
-        result.TryGetValue<int>("maxMapRequests", out maxMapRequests);
+        if (!result.TryGetValue<int>("maxMapRequests", out maxMapRequests))
+        {
+            maxMapRequests = 5;
+        }
         persistantData.maxMapRequests = maxMapRequests;
 
         bool overrideTouchToClick = false;

@@ -17,8 +17,9 @@ public static class PlayerPrefsElite
 		catch (FormatException) { return null; }
 	}
 
-	// A value written with a key number is encoded once more and tagged with that number.
-	static string Encrypt(string text, int key) => key + ":" + Encode(text);
+	// A value written with a key number comes encoded by the caller (toEncryptedString) and is tagged with that
+	// number; DecryptString with the same number takes the tag off and decodes it, giving the caller's text back.
+	static string Encrypt(string text, int key) => key + ":" + text;
 
 	public static string DecryptString(string value, int key)
 	{
