@@ -262,18 +262,11 @@ public class UserManager : MonoBehaviour {
 		if (ParseUser.CurrentUser.ContainsKey("pushIds") && !string.IsNullOrEmpty(ApplicationManager.instance.pushId)) {
 			if (ParseUser.CurrentUser.Get<System.Collections.IList>("pushIds").Contains(ApplicationManager.instance.pushId)) {
 				ParseUser.CurrentUser.Get<System.Collections.IList>("pushIds").Remove(ApplicationManager.instance.pushId);
-				// Here the returned task completes once the save finishes and the log-out has been
-				// queued, not once the log-out itself finishes.
+				// The returned task completes once the save and the log-out have finished.
 				logoutTask = ParseUser.CurrentUser.SaveAsync().ContinueWith (task =>
 					{
-						SceneLoom.Loom.QueueOnMainThread( () => {
-							ParseUser.LogOutAsync().ContinueWith(innerTask => 
-								{
-									SceneLoom.Loom.QueueOnMainThread( () => {
-									});
-								});
-						});
-					});
+						return ParseUser.LogOutAsync();
+					}).Unwrap();
 			} else {
 				logoutTask = ParseUser.LogOutAsync();
 			}
@@ -423,6 +416,7 @@ public class UserManager : MonoBehaviour {
 	void nameCallBack(IGraphResult result) {
 		FriendData fd = Newtonsoft.Json.JsonConvert.DeserializeObject<FriendData>(result.RawResult);
 		fbEmail = fd.email;
+		loggedInFacebookName = fd.name;
 		if (UIManager.instance.firstPlayerButton != null) {
 			UIManager.instance.firstPlayerButton.setIgnoreText(loggedInUserName, true);
 		}

@@ -198,6 +198,10 @@ public class Host
 		}
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
 			if (!seen.Contains(t) && !string.IsNullOrEmpty(t.text)) sb.AppendLine("text " + t.name + ": " + t.text);
+		// Profile pictures (friend slots on a canvas): the sprite shown.
+		foreach (FriendSlot f in UnityEngine.Object.FindObjectsOfType<FriendSlot>())
+			if (f.image != null && f.image.gameObject.activeInHierarchy && f.image.sprite != null && f.image.color.a > 0f && f.GetComponentInParent<Canvas>() != null)
+				sb.AppendLine("picture " + f.name + ": " + f.image.sprite.name);
 		foreach (Territory t in UnityEngine.Object.FindObjectsOfType<Territory>())
 		{
 			Player owner = t.currentOwner;

@@ -541,7 +541,7 @@ static class UiPrefabs
 	{
 		GameObject go = Root("FriendSlotCache", false);
 		FriendSlot slot = go.AddComponent<FriendSlot>();
-		slot.button = Btn("FriendSlotButton", go.transform, string.Empty);
+		// A spare picture for the next or previous page: only its image is used.
 		slot.image = Build.Image("FriendSlotPicture", go.transform);
 		return slot;
 	}

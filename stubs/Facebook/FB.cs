@@ -201,7 +201,7 @@ namespace Facebook.Unity
 			if (path.Length == 2 && path[1] == "picture")
 			{
 				int size = parameters.TryGetValue("type", out string type) && type == "large" ? 200 : type == "small" ? 50 : 100;
-				return new Result { RawResult = "", Texture = new Texture2D(size, size) };
+				return new Result { RawResult = "", Texture = new Texture2D(size, size) { name = path[0] + " picture" } };
 			}
 			return new Result { Error = "Unsupported graph request: " + query, RawResult = "{\"error\":{\"type\":\"GraphMethodException\"}}" };
 		}

@@ -368,12 +368,19 @@ namespace Parse
 			var changed = new List<string>();
 			foreach (var pair in estimated)
 			{
-				if (operations.ContainsKey(pair.Key))
-					continue;
 				if (!(pair.Value is IEnumerable) || pair.Value is string)
 					continue;
 				JToken known;
 				serverData.TryGetValue(pair.Key, out known);
+				FieldOperation pending;
+				if (operations.TryGetValue(pair.Key, out pending))
+				{
+					// A list changed in place after an add-unique: compared with what the add-unique made of it.
+					object made;
+					if (pending.Kind != FieldOperation.OperationKind.AddUnique || !pending.Apply(known == null ? null : ParseCoder.Decode(known), known != null, out made))
+						continue;
+					known = ParseCoder.Encode(made);
+				}
 				JToken now;
 				try { now = ParseCoder.Encode(pair.Value); }
 				catch (Exception) { continue; }

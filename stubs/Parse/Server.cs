@@ -127,6 +127,9 @@ namespace Parse
 			user["wins"] = 0;
 			user["losses"] = 0;
 			user["forfeits"] = 0;
+			// A new account has no games yet: empty lists, which the game reads as "a new user with no saves".
+			user["currentGames"] = new JArray();
+			user["mapRequests"] = new JArray();
 		}
 
 		static JObject WithSession(JObject user)
