@@ -859,10 +859,8 @@ public class UserManager : MonoBehaviour {
 						bool finder = true;
 						// hack until a better way to fix acient friends with names longer than playerBotton name limit
 						foreach (FriendData faker in tempFriendData) {
-							foreach (FriendData fb in facebookFriends) {
-								if (faker.objectId == fb.objectId && faker.name.Length > 15) {
-									finder = false;
-								}
+							if (faker.objectId == facebookFriends[x].objectId && faker.name.Length > 15) {
+								finder = false;
 							}
 						}
 						if (!string.IsNullOrEmpty(facebookFriends[x].objectId) && finder) {
