@@ -19,6 +19,7 @@ public static class OneSignal
 	{
 		if (received == null) Engine.BeforeFrame += Poll;
 		received = inNotificationDelegate;
+		nextPoll = 0f;
 	}
 
 	// Once a second: the server stand-in's pushes (_Push records) addressed to this device are delivered, and this
