@@ -739,6 +739,7 @@ public class ApplicationManager : MonoBehaviour
         if (error == null)
         {
             KeyValueStorage.SetValue("userCreatedOnDevice", "true");
+            loadUserSettingsFromDisk();
         }
     }
 

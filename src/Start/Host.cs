@@ -154,11 +154,17 @@ public class Host
 		Input.ReleaseKey(key);
 	}
 
-	/// <summary>Sets the text of that InputField and ends the edit.</summary>
+	/// <summary>Sets the text of that InputField and ends the edit (or sets that Slider's value).</summary>
 	public void Type(string name, string text)
 	{
 		InputField field = Active().Select(g => g.GetComponent<InputField>()).FirstOrDefault(f => f != null && f.name == name)
 			?? Active().Select(g => g.GetComponent<InputField>()).FirstOrDefault(f => f != null && f.tag == name);
+		if (field == null && Active().Select(g => g.GetComponent<Slider>()).FirstOrDefault(s => s != null && s.name == name) is Slider slider)
+		{
+			// A slider is dragged to that value (its On Value Changed runs).
+			slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+			return;
+		}
 		if (field == null) { output.WriteLine("no input field: " + name); return; }
 		field.text = text;
 		field.onEndEdit.Invoke(text);
@@ -169,6 +175,7 @@ public class Host
 	{
 		var sb = new StringBuilder();
 		sb.AppendLine("== screen (" + Application.loadedLevelName + ", t=" + Time.time.ToString("F1", CultureInfo.InvariantCulture) + ")");
+		sb.AppendLine("orientation " + UnityEngine.Screen.orientation);
 		var seen = new HashSet<Text>();
 		foreach (GameObject go in Active())
 		{
@@ -184,6 +191,8 @@ public class Host
 				foreach (Text l in go.GetComponentsInChildren<Text>()) seen.Add(l);
 				sb.AppendLine("input " + go.name + ": " + f.text);
 			}
+			else if (go.GetComponent<Slider>() is Slider s)
+				sb.AppendLine("slider " + go.name + ": " + s.value.ToString("0.00", CultureInfo.InvariantCulture));
 		}
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
 			if (!seen.Contains(t) && !string.IsNullOrEmpty(t.text)) sb.AppendLine("text " + t.name + ": " + t.text);

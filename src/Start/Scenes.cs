@@ -35,8 +35,10 @@ public static class Scenes
 
 	/// <summary>
 	/// The main menu's scene: an empty map (a TerritoryManager with no continents: CardManager and FighterManager
-	/// read it in Start), the ApplicationManager, the Admin console commands and AppControl (debug input; note that
-	/// its Update puts Time.timeScale back to 1 every frame while no mouse button is held).
+	/// read it in Start), the ApplicationManager and the Admin console commands. No AppControl: it is a demo's
+	/// input script, not the game's (its Update puts Time.timeScale back to 1 every frame unless a mouse button is
+	/// held, which undoes the game's pauses and SetTimeScale, and its Escape quits where the game's back button
+	/// closes the open window: CameraFovController, on the camera rig).
 	/// </summary>
 	static void Parallax()
 	{
@@ -44,9 +46,7 @@ public static class Scenes
 		ApplicationManager manager = AppManager();
 		GameObject admin = Inactive("Admin");
 		admin.AddComponent<Admin>();
-		GameObject appControl = Inactive("AppControl");
-		appControl.AddComponent<AppControl>();
-		Activate(territories.gameObject, manager.gameObject, admin, appControl);
+		Activate(territories.gameObject, manager.gameObject, admin);
 	}
 
 	/// <summary>
@@ -184,6 +184,8 @@ static class ShellPrefabs
 		target.tag = "MainCamera";
 		Camera targetCamera = target.AddComponent<Camera>();
 		target.AddComponent<Skybox>();
+		// Field of view by orientation; the back button (Escape) posts "BackButtonPressed".
+		target.AddComponent<CameraFovController>().targetCamera = targetCamera;
 		GameObject space = Child("SpaceCamera", root);
 		space.AddComponent<Camera>().clearFlags = CameraClearFlags.Skybox;
 		space.AddComponent<SU_SpaceSceneCamera>();

@@ -190,6 +190,7 @@ namespace UnityEngine
 		public void SendMessage(string method, SendMessageOptions options) => SendMessage(method, null, options);
 		public void SendMessage(string method, object value, SendMessageOptions options)
 		{
+			if (!activeInHierarchy) return; // messages are not sent to inactive objects
 			bool any = false;
 			foreach (Component c in components.ToArray())
 				if (c is MonoBehaviour m && !m.destroyed) any |= Messages.Invoke(m, method, value, true);
