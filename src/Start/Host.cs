@@ -195,7 +195,8 @@ public class Host
 				sb.AppendLine("slider " + go.name + ": " + s.value.ToString("0.00", CultureInfo.InvariantCulture));
 		}
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
-			if (!seen.Contains(t) && !string.IsNullOrEmpty(t.text)) sb.AppendLine("text " + t.name + ": " + t.text);
+			if (!seen.Contains(t) && !string.IsNullOrEmpty(t.text))
+				sb.AppendLine("text " + t.name + ": " + t.text + (t.GetComponent<Outline>() is Outline o && o.enabled ? " (outlined)" : ""));
 		foreach (Territory t in UnityEngine.Object.FindObjectsOfType<Territory>())
 		{
 			Player owner = t.currentOwner;

@@ -312,6 +312,7 @@ static class UiPrefabs
 		HudAttributes hud = go.AddComponent<HudAttributes>();
 		hud.defaultColor = new Color(0.2f, 0.6f, 1f, 1f);
 		hud.statusBox = Build.Text("StatusBox", t);
+		hud.statusBox.gameObject.AddComponent<Outline>(); // readable over the globe (the admin's DisableOutlines turns it off)
 		hud.menuButton = Btn("MenuButton", t, "Menu", "ToggleMenuButton");
 		hud.nextStageButton = Btn("NextStageButton", t, "Next Stage", "NextStageButton");
 		hud.cardsButton = Btn("CardsButton", t, "Cards", "CardButton");
