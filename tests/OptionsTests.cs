@@ -6,6 +6,33 @@ using Xunit;
 /// <summary>Options, orientation and back button, admin console, dialogs and rating (S5-S8), through the start's host.</summary>
 public class OptionsTests
 {
+	/// <summary>The shipped server config with one value changed, for the run's server.</summary>
+	static void ServerConfig(GameRun run, string key, JToken value)
+	{
+		JObject config = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Parse", "config.json")));
+		config[key] = value;
+		Directory.CreateDirectory(run.server);
+		File.WriteAllText(Path.Combine(run.server, "config.json"), config.ToString());
+	}
+
+	static int ServerCredits(GameRun run) =>
+		(int)JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()))["credits"];
+
+	/// <summary>An offline game on Classic won at once with the admin's commands (the deal follows seed 3).</summary>
+	static readonly string[] WinAGame =
+	{
+		"seed 3", "click MainNewGame", "click OfflineGame", "click NewGameLaunch", "wait 3",
+		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "click TutorialNext", "tap A", "screen", "click FudAmount 23", "wait 2",
+		"tap A", "click FudTarget B", "click FudAmount 23", "wait 5", "tap B", "click FudTarget C", "click FudAmount 21", "wait 8",
+	};
+
+	/// <summary>A second game in the same session, won the same way (the deal follows seed 3 from the game's end).</summary>
+	static readonly string[] WinAgain =
+	{
+		"seed 3", "click NextStageButton", "click OfflineGame", "click NewGameLaunch", "wait 3",
+		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "tap C", "click FudAmount 23", "wait 2",
+		"tap C", "click FudTarget A", "click FudAmount 23", "wait 5", "tap A", "click FudTarget B", "click FudAmount 22", "wait 8",
+	};
 	[Fact]
 	public void CameraSpeedIsSavedAndReadBackAfterARestart()
 	{
@@ -21,16 +48,20 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void OrientationToggleAndBackButtonClosesTheMarket()
+	public void OrientationToggleBackButtonAndLoadingScreen()
 	{
 		using (var run = new GameRun())
 		{
-			string output = run.Launch("click MainOrientation", "screen", "click MainMarket", "screen", "key Escape", "screen");
+			string output = run.Launch("click MainOrientation", "screen", "click MainMarket", "screen", "key Escape", "screen",
+				"click MainNewGame", "click OfflineGame", "click NewGameLaunch", "screen", "wait 3", "screen");
 			string[] screens = GameRun.Screens(output);
 			Assert.Contains("orientation Portrait", screens[0]);
 			Assert.Contains("button MarketClose", screens[1]);
 			Assert.DoesNotContain("button MarketClose", screens[2]);
 			Assert.Contains("button MainNewGame", screens[2]);
+			Assert.Contains("text LoadingText: Loading", screens[3]);
+			Assert.Contains("(Classic,", screens[4]);
+			Assert.DoesNotContain("LoadingText", screens[4]);
 			Assert.DoesNotContain("Application.Quit", output);
 			Assert.Empty(GameRun.Errors(output));
 		}
@@ -58,20 +89,84 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void ConfirmationDialogsOneTwoButtonsAndForced()
+	public void ConfirmationDialogsWithOneAndTwoButtonsAndForced()
 	{
 		using (var run = new GameRun())
 		{
-			Directory.CreateDirectory(run.server);
-			JObject config = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Parse", "config.json")));
-			config["minimumVersion"] = "2.0";
-			File.WriteAllText(Path.Combine(run.server, "config.json"), config.ToString());
-			string output = run.Launch("screen", "click DialogCancelArea", "screen", "click DialogButton3");
-			string[] screens = GameRun.Screens(output);
-			Assert.Contains("text DialogTitle: Update Required", screens[0]);
-			Assert.Contains("button DialogButton3 [Untagged]: Update", screens[1]);
-			Assert.DoesNotContain("button DialogButton1", screens[1]);
-			Assert.Contains("Application.OpenURL: https://store.example/app\nApplication.Quit", output);
+			string first = run.Launch("SetCreditBalance 500", "click MainMarket", "click Nav Store", "click Nav Fighters", "click Buy Arrow", "screen",
+				"click DialogButton1", "AddCredits -1000", "screen", "click DialogCancelArea", "screen");
+			string[] s = GameRun.Screens(first);
+			Assert.Contains("text DialogTitle: Equip Fighter", s[0]);
+			Assert.Contains("button DialogButton1 [Untagged]: Yes\nbutton DialogButton2 [Untagged]: No", s[0]);
+			Assert.Contains("\"userSmallShip\": \"arrow_a\"", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
+			Assert.Contains("text DialogText: Error adding credits: Insufficient credits", s[1]);
+			Assert.Contains("button DialogButton3 [Untagged]: Close", s[1]);
+			Assert.DoesNotContain("button DialogButton1", s[1]);
+			Assert.DoesNotContain("DialogText", s[2]);
+
+			ServerConfig(run, "minimumVersion", "2.0");
+			string second = run.Launch("screen", "click DialogCancelArea", "screen", "click DialogButton3");
+			s = GameRun.Screens(second);
+			Assert.Contains("text DialogTitle: Update Required", s[0]);
+			Assert.Contains("button DialogButton3 [Untagged]: Update", s[1]);
+			Assert.Contains("Application.OpenURL: https://store.example/app\nApplication.Quit", second);
+		}
+	}
+
+	[Fact]
+	public void ToastShowsAndATapRunsItsActionAndHidesIt()
+	{
+		using (var run = new GameRun())
+		{
+			ServerConfig(run, "resourceDropRates", new JObject { ["Cerium"] = 1, ["Promethium"] = 1 });
+			string output = run.Launch(new[] { "AddResources Cerium 2", "AddResources Promethium 2" }.Concat(WinAGame.Take(15))
+				.Concat(new[] { "wait 7", "click TutorialNext", "wait 8", "screen", "click ToastClickArea", "screen" }).ToArray());
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("text ToastText: Resources available to exchange", s[1]);
+			Assert.DoesNotContain("ToastText", s[2]);
+			Assert.Contains("button Nav Exchange", s[2]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	[Theory]
+	[InlineData(5, "")]
+	[InlineData(1, "click RateStar5")]
+	[InlineData(1, "click RateStar2")]
+	[InlineData(1, "click RatingDontShowAgain")]
+	public void RatingDialogAfterAGame(int sessionsBetweenRatings, string choice)
+	{
+		using (var run = new GameRun())
+		{
+			ServerConfig(run, "numberOfSesssionBetweenRating", sessionsBetweenRatings);
+			string[] answer = choice == "click RateStar2" ? new[] { choice, "type RatingComment Too hard", "click RatingContinue" } : new[] { choice };
+			string output = run.Launch(WinAGame.Concat(new[] { "screen", "wait 2", "screen" }).Concat(answer)
+				.Concat(new[] { "screen" }).Concat(WinAgain).Concat(new[] { "screen" }).ToArray());
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("button FudAmount 23 [Untagged]: 23 | 100%", s[0]);
+			Assert.Contains("button NextStageButton [NextStageButton]: New Game", s[1]);
+			Assert.Contains("button NextStageButton [NextStageButton]: New Game", s[4]);
+			Assert.DoesNotContain("RatingText", s[4]);
+			Assert.Empty(GameRun.Errors(output));
+			if (sessionsBetweenRatings > 1)
+			{
+				Assert.DoesNotContain("RatingText", s[1]);
+				return;
+			}
+			// Shown by the session rule, the game paused under it.
+			Assert.Contains("text RatingText: Rate us and recieve 25 credits!", s[1]);
+			Assert.Equal(s[1].Split('\n')[0], s[2].Split('\n')[0]);
+			Assert.DoesNotContain("RatingText", s[3]);
+			bool rated = choice != "click RatingDontShowAgain";
+			Assert.Equal(rated ? 75 : 50, ServerCredits(run));
+			Assert.Equal(choice == "click RateStar5", output.Contains("Application.OpenURL: https://store.example/app/rate"));
+			if (choice == "click RateStar2")
+			{
+				Assert.Contains("text DialogText: Thank you for your feedback!", s[3]);
+				JObject rating = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "Rating")).Single()));
+				Assert.Equal(2, (int)rating["rating"]);
+				Assert.Equal("Too hard", (string)rating["review"]);
+			}
 		}
 	}
 }
