@@ -33,6 +33,7 @@ public class OptionsTests
 		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "tap C", "click FudAmount 23", "wait 2",
 		"tap C", "click FudTarget A", "click FudAmount 23", "wait 5", "tap A", "click FudTarget B", "click FudAmount 22", "wait 8",
 	};
+
 	[Fact]
 	public void CameraSpeedIsSavedAndReadBackAfterARestart()
 	{
@@ -83,8 +84,7 @@ public class OptionsTests
 			Assert.Contains("button MarketCredits [Untagged]: 150", screens[2]);
 			Assert.Contains("Cerium | 3/2", screens[2]);
 			Assert.Equal(new[] { "Error: AddCredits: 'many' is not a valid Int32 for amount" }, GameRun.Errors(output));
-			JObject user = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()));
-			Assert.Equal(150, (int)user["credits"]);
+			Assert.Equal(150, ServerCredits(run));
 		}
 	}
 
