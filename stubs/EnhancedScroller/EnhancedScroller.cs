@@ -1,5 +1,6 @@
 // Stand-in for EnhancedScroller (EnhancedUI.EnhancedScroller): ReloadData builds one cell view for every row the
-// delegate gives, at once, under the scroller's content; positions are kept from the delegate's cell sizes.
+// delegate gives, at once, under the scroller's content; positions are kept from the delegate's cell sizes. Setting
+// the Delegate reloads the data at the scroller's next Update, unless ReloadData runs first.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,7 +33,15 @@ namespace EnhancedUI.EnhancedScroller
 		float scrollPosition;
 		Transform content;
 
-		public IEnhancedScrollerDelegate Delegate { get; set; }
+		IEnhancedScrollerDelegate scrollerDelegate;
+		bool reloadPending;
+
+		public IEnhancedScrollerDelegate Delegate
+		{
+			get { return scrollerDelegate; }
+			set { scrollerDelegate = value; reloadPending = true; }
+		}
+
 		public Vector2 Velocity { get; set; }
 
 		public float ScrollPosition
@@ -57,8 +66,14 @@ namespace EnhancedUI.EnhancedScroller
 			}
 		}
 
+		void Update()
+		{
+			if (reloadPending) ReloadData();
+		}
+
 		public void ReloadData()
 		{
+			reloadPending = false;
 			foreach (EnhancedScrollerCellView old in cells)
 			{
 				if (!old) continue;
