@@ -494,6 +494,9 @@ static class ShellPrefabs
 			Tutorial("videoAds", "Free credits", "Watch a video in the credits window to earn free credits."),
 			Tutorial("multiplayerRandom", "Random opponent", "Join a game with a random opponent. It starts once enough players have joined."),
 			Tutorial("multiplayerFriends", "Play with friends", "Choose friends to invite. Each player plays a turn, then the next one is told."),
+			Tutorial("basics", "Basics", 0, "Place your armies: tap one of your territories and choose an amount.", "Attack: tap one of your territories, then an enemy neighbour.", "Reinforce: move armies between two of your territories once a turn, then finish the turn."),
+			Tutorial("attack", "Attack", 1, "Tap one of your territories, then an enemy neighbour, and choose how many armies attack."),
+			Tutorial("reinforce", "Reinforce", 1, "Move armies from one of your territories to a connected one, then finish your turn."),
 		};
 		return tm;
 	});
@@ -507,7 +510,18 @@ static class ShellPrefabs
 		tutorialSteps = new List<TutorialManager.TutorialStep> { new TutorialManager.TutorialStep { sprite = Build.Sprite(id), message = message } },
 	};
 
-	/// <summary>A row of the tutorial menu: a button with a title and a preview image.</summary>
+	/// <summary>A tutorial of several steps (blank images), shown automatically up to repeats + 1 times.</summary>
+	static TutorialManager.Tutorial Tutorial(string id, string title, int repeats, params string[] messages)
+	{
+		TutorialManager.Tutorial tutorial = Tutorial(id, title, messages[0]);
+		tutorial.numberOfRepeats = repeats;
+		for (int i = 1; i < messages.Length; i++)
+			tutorial.tutorialSteps.Add(new TutorialManager.TutorialStep { sprite = Build.Sprite(id + i), message = messages[i] });
+		return tutorial;
+	}
+
+	/// <summary>A row of the tutorial menu: a button with a title and a preview image (the button is named
+	/// "Tutorial TITLE").</summary>
 	static TutorialItem TutorialItem()
 	{
 		GameObject root = Build.Prefab("TutorialItem");
@@ -516,6 +530,10 @@ static class ShellPrefabs
 		item.button = Build.Button("TutorialItemButton", root.transform);
 		item.title = Build.Text("TutorialItemTitle", item.button.transform);
 		item.preivewImage = Build.Image("TutorialItemPreview", item.button.transform);
+		UiName name = item.button.gameObject.AddComponent<UiName>();
+		name.prefix = "Tutorial ";
+		name.parts = new List<Text> { item.title };
+		name.fallback = item.button.name;
 		return item;
 	}
 }
