@@ -11,6 +11,12 @@ public class ProfileTests
 	static string UserFile(GameRun run, string name) =>
 		Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).First(f => (string)JObject.Parse(File.ReadAllText(f))["username"] == name);
 
+	/// <summary>Asserts that the text holds each of these parts.</summary>
+	static void Shows(string screen, params string[] lines)
+	{
+		foreach (string line in lines) Assert.Contains(line, screen);
+	}
+
 	[Fact]
 	public void ProfileRenamesResetsTheRecordAndChoosesColourAndShips()
 	{
@@ -32,8 +38,7 @@ public class ProfileTests
 			string second = run.Launch("click MainMarket", "click Nav Profile", "click ProfileNameChange", "type UserNameInput commander", "screen",
 				"type UserNameInput bastard", "screen", "type UserNameInput Pilot", "click UserNameAccept", "screen");
 			string[] screens = GameRun.Screens(second);
-			Assert.Contains("text UserNameMessage: User Name not available", screens[0]);
-			Assert.Contains("text UserNameMessage: User Name not available", screens[1]);
+			Assert.All(screens.Take(2), s => Assert.Contains("text UserNameMessage: User Name not available", s));
 			Assert.Contains("text ProfileUserName: PILOT", screens[2]);
 
 			// Back on the first device, with a record on the server: both paid changes cost their price.
@@ -48,25 +53,17 @@ public class ProfileTests
 				"click ProfileRecordReset", "click DialogButton1", "click ProfileNameReset", "click DialogButton1", "type UserNameInput Ace", "click UserNameAccept", "screen",
 				"click ProfileColour", "click PreferredColour Blue", "click LightFighterSlot", "screen", "click Ship Marlin", "click ShipSelectionAccept", "screen");
 			screens = GameRun.Screens(third);
-			Assert.Contains("text ProfileRecord: 3-1-1", screens[0]);
-			Assert.Contains("button ProfileNameReset [Untagged]: 100", screens[0]);
-			Assert.Contains("button ProfileRecordReset [Untagged]: 100", screens[0]);
-			Assert.Contains("text ProfileRecord: 0-0-0", screens[1]);
-			Assert.Contains("text ProfileUserName: ACE", screens[1]);
-			Assert.Contains("button MarketCredits [Untagged]: 0", screens[1]);
+			Shows(screens[0], "text ProfileRecord: 3-1-1", "button ProfileNameReset [Untagged]: 100", "button ProfileRecordReset [Untagged]: 100");
+			Shows(screens[1], "text ProfileRecord: 0-0-0", "text ProfileUserName: ACE", "button MarketCredits [Untagged]: 0");
 			user = JObject.Parse(File.ReadAllText(UserFile(run, "ACE")));
 			Assert.Equal(0, (int)user["wins"] + (int)user["losses"] + (int)user["forfeits"]);
 			Assert.Equal(0, (int)user["credits"]);
 
 			// The ship selection lists the owned light ships; the choice is kept for the next battle.
-			Assert.Contains("button Ship DeepRoller [Untagged] (disabled)", screens[2]);
-			Assert.Contains("button Ship Marlin [Untagged]", screens[2]);
+			Shows(screens[2], "button Ship DeepRoller [Untagged] (disabled)", "button Ship Marlin [Untagged]");
 			Assert.DoesNotContain("Ship Arrow", screens[2]);
-			Assert.Contains("button ProfileColour [Untagged]: Blue", screens[3]);
-			Assert.Contains("button LightFighterSlot [Untagged]: Marlin", screens[3]);
-			string prefs = File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json"));
-			Assert.Contains("\"userSmallShip\": \"marlin_a\"", prefs);
-			Assert.Contains("\"preferredColor\": 1", prefs);
+			Shows(screens[3], "button ProfileColour [Untagged]: Blue", "button LightFighterSlot [Untagged]: Marlin");
+			Shows(File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")), "\"userSmallShip\": \"marlin_a\"", "\"preferredColor\": 1");
 			Assert.Empty(GameRun.Errors(first + second + third));
 		}
 	}
@@ -85,12 +82,9 @@ public class ProfileTests
 				"click TutorialNext", "click TutorialNext", "screen", "click TutorialNext", "click TutorialClose", "screen");
 			string[] screens = GameRun.Screens(third);
 			Assert.DoesNotContain("Tutorial", screens[0]);
-			Assert.Contains("text TutorialTitle: Information", screens[1]);
-			Assert.Contains("button Tutorial Free credits", screens[1]);
-			Assert.Contains("text TutorialBody: Place your armies", screens[2]);
-			Assert.Contains("button TutorialPrevious", screens[2]);
-			Assert.Contains("text TutorialBody: Reinforce: move armies", screens[3]);
-			Assert.Contains("button TutorialNext [Untagged]: Menu", screens[3]);
+			Shows(screens[1], "text TutorialTitle: Information", "button Tutorial Free credits");
+			Shows(screens[2], "text TutorialBody: Place your armies", "button TutorialPrevious");
+			Shows(screens[3], "text TutorialBody: Reinforce: move armies", "button TutorialNext [Untagged]: Menu");
 			Assert.DoesNotContain("Tutorial", screens[4]);
 			Assert.Contains("\"tutorial_videoAds\": 1", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
 			Assert.Empty(GameRun.Errors(first + second + third));
