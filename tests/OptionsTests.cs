@@ -18,20 +18,23 @@ public class OptionsTests
 	static int ServerCredits(GameRun run) =>
 		(int)JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()))["credits"];
 
-	/// <summary>An offline game on Classic won at once with the admin's commands (the deal follows seed 3).</summary>
+	/// <summary>An offline game on Classic won at once with the admin's commands (the deal follows seed 3); a tap
+	/// outside closes each automatic tutorial (basics, continent, attack), which pauses the game.</summary>
 	static readonly string[] WinAGame =
 	{
-		"seed 3", "click MainNewGame", "click OfflineGame", "click NewGameLaunch", "wait 3",
-		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "click TutorialNext", "tap A", "screen", "click FudAmount 23", "wait 2",
-		"tap A", "click FudTarget B", "click FudAmount 23", "wait 5", "tap B", "click FudTarget C", "click FudAmount 21", "wait 8",
+		"seed 3", "click MainNewGame", "click OfflineGame", "click NewGameLaunch", "wait 3", "click TutorialCancelArea",
+		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "click TutorialCancelArea", "tap A", "screen", "click FudAmount 23",
+		"wait 2", "click TutorialCancelArea", "tap A", "click FudTarget B", "click FudAmount 23",
+		"wait 5", "tap B", "click FudTarget C", "click FudAmount 21", "wait 8",
 	};
 
 	/// <summary>A second game in the same session, won the same way (the deal follows seed 3 from the game's end).</summary>
 	static readonly string[] WinAgain =
 	{
 		"seed 3", "click NextStageButton", "click OfflineGame", "click NewGameLaunch", "wait 3",
-		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "tap C", "click FudAmount 23", "wait 2",
-		"tap C", "click FudTarget A", "click FudAmount 23", "wait 5", "tap A", "click FudTarget B", "click FudAmount 22", "wait 8",
+		"AddArmies 0 20", "SetVictoryConditionsForPlayer 0", "tap C", "click FudAmount 23", "wait 2", "click TutorialCancelArea",
+		"tap C", "click FudTarget A", "click FudAmount 23", "wait 5", "tap A", "click FudTarget B", "click FudAmount 22",
+		"wait 8", "click TutorialCancelArea", "wait 5",
 	};
 
 	[Fact]
@@ -119,8 +122,8 @@ public class OptionsTests
 		using (var run = new GameRun())
 		{
 			ServerConfig(run, "resourceDropRates", new JObject { ["Cerium"] = 1, ["Promethium"] = 1 });
-			string output = run.Launch(new[] { "AddResources Cerium 2", "AddResources Promethium 2" }.Concat(WinAGame.Take(15))
-				.Concat(new[] { "wait 7", "click TutorialNext", "wait 8", "screen", "click ToastClickArea", "screen" }).ToArray());
+			string output = run.Launch(new[] { "AddResources Cerium 2", "AddResources Promethium 2" }.Concat(WinAGame.Take(17))
+				.Concat(new[] { "wait 7", "click TutorialCancelArea", "wait 8", "screen", "click ToastClickArea", "screen" }).ToArray());
 			string[] s = GameRun.Screens(output);
 			Assert.Contains("text ToastText: Resources available to exchange", s[1]);
 			Assert.DoesNotContain("ToastText", s[2]);
