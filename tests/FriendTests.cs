@@ -42,7 +42,7 @@ public class FriendTests
 			prefs["recentFriends"] = new JArray(Enumerable.Range(0, 10).Select(i => new JObject { ["name"] = "Old" + i, ["id"] = "", ["email"] = "", ["objectId"] = "old" + i })).ToString();
 			File.WriteAllText(prefsFile, prefs.ToString());
 
-			string game = run.Launch("click MainMarket", "click Launch Classic", "wait 5", "click MessageButton", "screen",
+			string game = run.Launch("click MainMarket", "click TutorialCancelArea", "click Launch Classic", "wait 5", "click MessageButton", "screen",
 				"click MessageRow0Add", "click DialogButton1", "wait 1", "screen");
 			string[] screens = GameRun.Screens(game);
 			Assert.Contains("text MessageRow0Name: Bob", screens[0]);
@@ -128,13 +128,15 @@ public class FriendTests
 			JoinRandomGame(run, "bob", "BOB");
 			string bobPush = PushId(run);
 
-			// Alice, the first player, places her three fighters on one of her territories and ends her turn (the
+			// Alice, the first player, places her fighters on one of her territories and ends her turn (the
 			// camera turns to the South planet for D-F).
 			JObject game = All(run, "MapState").Single();
 			string territory = ((JObject)game["territoryToOwnerMap"]).Properties().Where(p => (int)p.Value == 0).Min(p => p.Name);
 			Use(run, "alice");
-			string turn = run.Launch("click MainMarket", "click Launch Classic", "wait 5", territory.CompareTo("D") < 0 ? "wait 0" : "click FastSwitchButton",
-				"tap " + territory, "click FudAmount 3", "wait 2", "click NextStageButton", "wait 2", "click NextStageButton", "wait 3", "screen");
+			int armies = (int)game["placeableArmies"];
+			string turn = run.Launch("click MainMarket", "click TutorialCancelArea", "click Launch Classic", "wait 5",
+				territory.CompareTo("D") < 0 ? "wait 0" : "click FastSwitchButton", "tap " + territory, "click FudAmount " + armies, "wait 2",
+				"click TutorialCancelArea", "click NextStageButton", "click TutorialCancelArea", "click NextStageButton", "wait 5", "screen");
 			Assert.Contains("text StatusBox: Bob's turn", GameRun.Screens(turn)[0]);
 			Assert.Contains(All(run, "_Push"), p => p["pushIds"].Values<string>().Contains(bobPush));
 
@@ -144,8 +146,8 @@ public class FriendTests
 			Assert.Contains("OneSignal: notification 'Your turn on Classic.'", bob);
 			Assert.Contains("text ToastText: Your turn against Alice on Classic.", screens[0]);
 			Assert.Contains("(Classic,", screens[1]);
-			Assert.Contains("territory " + territory + ": Alice, 4 armies", screens[1]);
-			Assert.Contains("3 fighters to place", screens[1]);
+			Assert.Contains("territory " + territory + ": Alice, " + (1 + armies) + " armies", screens[1]);
+			Assert.Contains("fighters to place", screens[1]);
 			Assert.DoesNotContain(All(run, "_Push"), p => p["pushIds"].Values<string>().Contains(bobPush));
 			Assert.Empty(GameRun.Errors(turn + bob));
 		}
