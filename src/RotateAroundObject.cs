@@ -989,8 +989,8 @@ public class RotateAroundObject : MonoBehaviour
     {
         //Calculate the finishing up direction now, this is static, as long as we are not modifying the 
         //target we do not need to regenerate this gargabe every frame
-        Vector3 startPointNormalized = (transform.position) + (startPoint - transform.position).normalized;
-        Vector3 targetPointNormalized = (transform.position) + (targetPoint - transform.position).normalized;
+        Vector3 startPointNormalized = (startPoint - transform.position).normalized;
+        Vector3 targetPointNormalized = (targetPoint - transform.position).normalized;
 
         //Will always create a perpendicular vector using the vectors of the selected start and end
         Vector3 axisToRoatateAround = Vector3.Cross(startPointNormalized, targetPointNormalized);
