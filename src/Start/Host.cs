@@ -198,6 +198,11 @@ public class Host
 		}
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
 			if (!seen.Contains(t) && !string.IsNullOrEmpty(t.text)) sb.AppendLine("text " + t.name + ": " + t.text);
+		// The view: the territory nearest the middle of the main camera's picture (nothing is rendered here).
+		Camera view = Camera.main;
+		Territory facing = view == null ? null : UnityEngine.Object.FindObjectsOfType<Territory>().Where(t => t.centerPoint != null)
+			.OrderBy(t => Vector3.Angle(view.transform.forward, t.centerPoint.position - view.transform.position)).FirstOrDefault();
+		if (facing != null) sb.AppendLine("view: facing " + facing.name);
 		foreach (Territory t in UnityEngine.Object.FindObjectsOfType<Territory>())
 		{
 			Player owner = t.currentOwner;

@@ -317,6 +317,8 @@ static class UiPrefabs
 		hud.cardsButton = Btn("CardsButton", t, "Cards", "CardButton");
 		hud.tradeCardsButton = Btn("TradeCardsButton", t, "Trade", "TradeCardsButton");
 		hud.fastSwitchButton = Btn("FastSwitchButton", t, "Go", "FastSwitchSelect");
+		// FastSwitch retypes the next planet's name through this label's Typewriter.
+		AddTypewriter(LabelOf(hud.fastSwitchButton));
 		hud.helpButton = Btn("HelpButton", t, "Help");
 		hud.messageButton = Btn("MessageButton", t, "Message");
 		hud.hideFudButtton = Btn("HideFudButton", t, "Hide");
