@@ -2000,11 +2000,12 @@ public partial class GameManager : MonoBehaviour
 				player.removeAllCards ();
 
 				//remove them from the players list
+				int listIndex = players.IndexOf (player);
 				players.Remove (player);
 
 				//decrement the current player index accordingly
 
-				if (playerIndex < currentPlayerIndex) { //lower than
+				if (listIndex >= 0 && listIndex < currentPlayerIndex) { //lower than
 					currentPlayerIndex--;
 				}
 
