@@ -624,10 +624,14 @@ public class Territory : MonoBehaviour
             // things that take place here will happen at the start of the true phase
             if (TerritoryManager.instance.doesPlayerControlContinent(owner, continentName))
             {
-                GameManager.instance.setStatusMessage(GameManager.instance.currentPlayersTurn.friendlyName + " captured: " + continentName);
+                // The last conquest ends the game before its colour has changed: the winner's messages stay.
+                if (GameManager.instance.currentMode != GameMode.postGame)
+                {
+                    GameManager.instance.setStatusMessage(GameManager.instance.currentPlayersTurn.friendlyName + " captured: " + continentName);
 
-                // show the floating text informing the user how many bonus armies he/she is receiving
-                UIManager.instance.hudAttributes.showCenterMessage(string.Format("Continent Bonus: {0}", TerritoryManager.instance.getContinentFromTerritory(this).bonusAmount), 2f);
+                    // show the floating text informing the user how many bonus armies he/she is receiving
+                    UIManager.instance.hudAttributes.showCenterMessage(string.Format("Continent Bonus: {0}", TerritoryManager.instance.getContinentFromTerritory(this).bonusAmount), 2f);
+                }
 
                 fortressBase.GetComponent<Renderer>().sharedMaterial = owner.playerColor.territoryOutlineMaterial;
                 foreach (var item in TerritoryManager.instance.getContinentFromTerritory(this).territories)
