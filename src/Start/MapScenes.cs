@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// The map scenes, built in code: one scene for each map of the market (UiScene.MapScenes), each the smallest map that
@@ -158,7 +157,7 @@ public static class MapScenes
 	}
 
 	static TerritoryManager.TerritoryData Link(Territory territory, params Territory[] neighbors) =>
-		new TerritoryManager.TerritoryData { name = territory.name, territory = territory, neighbors = neighbors, defaultOwner = -1, defaultAmountOfArmies = Constants.MINIMUM_ARMIES };
+		new TerritoryManager.TerritoryData { name = territory.name, territory = territory, neighbors = neighbors };
 
 	static TerritoryManager.NeighborConnector Connector(Territory one, Territory two) =>
 		new TerritoryManager.NeighborConnector { territory1 = one, territory2 = two };
