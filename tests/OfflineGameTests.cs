@@ -93,7 +93,7 @@ public class OfflineGameTests
 	{
 		// The console gives the human all but one territory of each bot (A and C) and 20 more armies.
 		string[] screens = Play("SetVictoryConditionsForPlayer 0", "AddArmies 0 20", "click TutorialCancelArea",
-			"tap B", "click FudAmount 23", "wait 3", "tap B", "click FudTarget A", "click FudAmount 11", "wait 5", "screen",
+			"tap B", "click FudAmount 23", "wait 3", "click TutorialCancelArea", "tap B", "click FudTarget A", "click FudAmount 11", "wait 5", "screen",
 			"tap B", "click FudTarget C", "click FudAmount 12", "wait 5", "screen");
 		Assert.Contains(" eliminated!", Line(screens[0], "text StatusBox"));
 		Assert.Equal(6, Regex.Matches(screens[1], "territory .: \\w+ \\(human\\)").Count);
