@@ -1024,7 +1024,8 @@ public partial class GameManager : MonoBehaviour
 
 
 
-			currentPlayerIndex = mapState.playersTurn;
+			// Offline games save the turn as an immutablePlayers index (getPlayerIndex), online games as a players index.
+			currentPlayerIndex = mapState.isOnlineGame || mapState.playersTurn < 0 ? mapState.playersTurn : players.IndexOf (immutablePlayers [mapState.playersTurn]);
 			currentMode = (GameMode)Enum.Parse (typeof(GameMode), mapState.currentGameMode);
 			CardManager.instance.playedPowerCards = mapState.usedPowerCards;
 
@@ -1065,8 +1066,7 @@ public partial class GameManager : MonoBehaviour
 			isCampaignGame = mapState.isCampaignGame;
 
 
-			// An index outside players, which can happen after eliminations, falls back to the
-			// neutral player.
+			// A negative index (the neutral player's turn) falls back to the neutral player.
 			if (currentPlayerIndex >= 0 && currentPlayerIndex < players.Count) {
 				currentPlayersTurn = players [currentPlayerIndex];
 			} else {
@@ -1150,8 +1150,8 @@ public partial class GameManager : MonoBehaviour
 				nextStageButton.setText ("Next Stage");
 				nextStageButton.typeOutText ("Next Stage");
 				//focus camera back on last touched territory
-				if (currentPlayerIndex >= 0) {
-					cameraRig.centerOnTerritory (TerritoryManager.instance.getTerritoryByName (mapState.lastActionedTerritory [currentPlayerIndex]));
+				if (mapState.playersTurn >= 0) {
+					cameraRig.centerOnTerritory (TerritoryManager.instance.getTerritoryByName (mapState.lastActionedTerritory [mapState.playersTurn]));
 				}
 
 				// This overwrites the bonus added just above with the saved count.

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The host: does the engine's part around the game. It starts the game at build index 0 and reads commands,
-/// one a line (screen, click, tap, drag, key, type, wait, seed, quit; other lines go to the in-game console).
+/// one a line (screen, click, tap, drag, key, type, wait, seed, pause, resume, quit; other lines go to the in-game console).
 /// Tests call the same class.
 /// </summary>
 public class Host
@@ -50,6 +50,13 @@ public class Host
 			case "wait":
 				Engine.Run(Number(words, 1, 1f));
 				return true;
+			case "pause":
+				// The app goes to the background: no frames run until it comes back.
+				Engine.Pause(true);
+				return true;
+			case "resume":
+				Engine.Pause(false);
+				break;
 			case "seed":
 				// Repeatable runs: the game's randomness (deals, bots' choices, dice seeds) follows from here.
 				UnityEngine.Random.InitState((int)Number(words, 1, 0f));
@@ -75,6 +82,13 @@ public class Host
 		}
 		Engine.Run(settleSeconds);
 		return true;
+	}
+
+	/// <summary>The program ends (quit or end of input) as an app does on a device: it goes to the background, then quits.</summary>
+	public void Quit()
+	{
+		Engine.Pause(true);
+		Engine.Quit();
 	}
 
 	static float Number(string[] words, int index, float fallback) =>

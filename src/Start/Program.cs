@@ -10,5 +10,6 @@ public static class Program
 		string line;
 		while ((line = Console.ReadLine()) != null)
 			if (!host.Execute(line)) break;
+		host.Quit();
 	}
 }

@@ -208,6 +208,10 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
+		// The app goes to the background (true) or comes back (false), and the app ends: sent to every live behaviour.
+		public static void Pause(bool paused) { foreach (MonoBehaviour m in LiveBehaviours()) if (m.awoken && !m.destroyed) Messages.Invoke(m, "OnApplicationPause", paused, true); }
+		public static void Quit() { foreach (MonoBehaviour m in LiveBehaviours()) if (m.awoken && !m.destroyed) Messages.Invoke(m, "OnApplicationQuit"); }
+
 		static List<MonoBehaviour> LiveBehaviours()
 		{
 			var list = new List<MonoBehaviour>();
