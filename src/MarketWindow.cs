@@ -410,7 +410,7 @@ public class MarketWindow : MonoBehaviour, IEnhancedScrollerDelegate
 		{
 			profileWindow.gameObject.SetActive(false);
 		}
-		if (tab != MarketTab.games)
+		if (tab != MarketTab.games && tab != MarketTab.empty)
 		{
 			gamesTabSelected = false;
 		}

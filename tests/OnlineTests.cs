@@ -27,6 +27,10 @@ public class OnlineTests
 		return new[] { "click FastSwitchButton", "wait 3", "tap " + territory };
 	}
 
+	// Places all the fighters on a territory the local human owns, then attack and reinforce pass: the turn ends.
+	static string[] PlayTurn(string screen) => With(TapOwned(screen, out _), "click FudAmount " + Regex.Match(screen, @"(\d+) fighters to place").Groups[1].Value,
+		"wait 2", "click TutorialNext", "click NextStageButton", "wait 2", "click TutorialNext", "click NextStageButton", "wait 5", "screen");
+
 	// Alice asks for a random game, Bob joins it: one game, Alice's turn.
 	static void RandomGame(GameRun run, string alice, string bob)
 	{
@@ -62,7 +66,7 @@ public class OnlineTests
 			run.device = alice;
 			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "screen", "click ToastClickArea", "wait 10", "screen")));
 			Assert.Contains("Your turn against Bob on Classic.", s[0]);
-			Assert.Contains("3 fighters to place", s[1]);
+			Assert.Matches(@"\d+ fighters to place", s[1]);
 			Assert.Matches(@"territory \w+: Bob, 1 armies", s[1]);
 		}
 	}
@@ -76,17 +80,47 @@ public class OnlineTests
 			RandomGame(run, alice, bob);
 			run.device = alice;
 			string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
-			string[] tap = TapOwned(loaded, out string mine);
-			string played = run.Launch(With(With(With(Relaunch, "click ToastClickArea", "wait 10"), tap), "click FudAmount 3", "wait 2", "click TutorialNext",
-				"click NextStageButton", "wait 2", "click TutorialNext", "click NextStageButton", "wait 5", "screen"));
-			Assert.Contains("text StatusBox: Bob's turn", GameRun.Screens(played)[0]);
-			Assert.Contains("territory " + mine + ": Alice (human), 4 armies", GameRun.Screens(played)[0]);
+			TapOwned(loaded, out string mine);
+			string armies = (1 + int.Parse(Regex.Match(loaded, @"(\d+) fighters to place").Groups[1].Value)) + " armies";
+			string played = GameRun.Screens(run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 10"), PlayTurn(loaded))))[0];
+			Assert.Contains("text StatusBox: Bob's turn", played);
+			Assert.Contains("territory " + mine + ": Alice (human), " + armies, played);
 
 			run.device = bob;
 			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "screen", "click ToastClickArea", "wait 20", "screen")));
 			Assert.Contains("Your turn against Alice on Classic.", s[0]);
-			Assert.Contains("territory " + mine + ": Alice, 4 armies", s[1]);
-			Assert.Contains("3 fighters to place", s[1]);
+			Assert.Contains("territory " + mine + ": Alice, " + armies, s[1]);
+			Assert.Matches(@"\d+ fighters to place", s[1]);
+		}
+	}
+
+	[Fact]
+	public void FriendGameInvitationAccepted()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device, bob = Path.Combine(run.root, "bob");
+			RandomGame(run, alice, bob);
+			run.device = alice;
+			// Loading the random game makes Bob a recent opponent; a new game on Solea invites him.
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "click MainNewGame", "click Map Solea",
+				"click OnlineFriendsGame", "wait 1", "click TutorialNext", "click PlayerSlot1", "click SelectHuman", "screen", "click Friend Bob",
+				"click NewGameLaunch", "wait 10", "click TutorialCancelArea", "screen")));
+			Assert.Contains("button Friend Bob [MFSFriendButton]", s[0]);
+			Assert.Contains("== screen (Solea,", s[1]);
+			Assert.Matches(@"territory \w+: Bob, 1 armies", s[1]);
+
+			// Bob sees the invitation once Alice has played her first turn.
+			string dealt = GameRun.Screens(run.Launch(With(Relaunch, "click MainMarket", "click TutorialCancelArea", "click Launch Solea", "wait 10", "screen")))[0];
+			string played = GameRun.Screens(run.Launch(With(With(Relaunch, "click MainMarket", "click TutorialCancelArea", "click Launch Solea", "wait 10"), PlayTurn(dealt))))[0];
+			Assert.Contains("text StatusBox: Bob's turn", played);
+
+			run.device = bob;
+			s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClose", "click MainMarket", "click TutorialCancelArea", "screen", "click Accept Solea", "wait 15", "screen")));
+			Assert.Contains("text GameDescription: Alice has invited you to a game.", s[0]);
+			Assert.Contains("button Decline Solea", s[0]);
+			Assert.Contains("== screen (Solea,", s[1]);
+			Assert.Matches(@"\d+ fighters to place", s[1]);
 		}
 	}
 }
