@@ -53,7 +53,7 @@ public sealed class GameRun : IDisposable
 			foreach (string c in commands) p.StandardInput.WriteLine(c);
 			p.StandardInput.Close();
 			if (!p.WaitForExit(120000)) { p.Kill(true); throw new TimeoutException("the game did not end"); }
-			{ string all = output.Result + error.Result; if (Environment.GetEnvironmentVariable("GAMERUN_DUMP") is string d) File.AppendAllText(d, "\n#### LAUNCH " + device + "\n" + all); return all; }
+			return output.Result + error.Result;
 		}
 	}
 
