@@ -15,16 +15,17 @@ public class OnlineTests
 
 	static string[] With(string[] first, params string[] then) => first.Concat(then).ToArray();
 
-	// Commands that tap a territory the local human owns on that screen, on the planet in view (North A-C, South D-F)
-	// or, when none is there, on the other planet after the fast switch; and that territory's name.
+	// Commands that tap a territory the local human owns on that screen, after the fast switch to the planet it names
+	// (North A-C, South D-F), or back, when none is there; and that territory's name. (After a replay, a tap selects
+	// nothing until the planet is switched.)
 	static string[] TapOwned(string screen, out string territory)
 	{
 		string[] owned = Regex.Matches(screen, @"territory (\w+): \w+ \(human\)").Select(m => m.Groups[1].Value).OrderBy(t => t).ToArray();
-		bool north = "ABC".Contains(Regex.Match(screen, @"view: facing (\w+)").Groups[1].Value);
+		bool north = screen.Contains("[FastSwitchSelect]: North");
 		territory = owned.FirstOrDefault(t => "ABC".Contains(t) == north);
-		if (territory != null) return new[] { "tap " + territory };
+		if (territory != null) return new[] { "click FastSwitchButton", "wait 3", "tap " + territory };
 		territory = owned[0];
-		return new[] { "click FastSwitchButton", "wait 3", "tap " + territory };
+		return new[] { "click FastSwitchButton", "wait 3", "click FastSwitchButton", "wait 3", "tap " + territory };
 	}
 
 	// Places all the fighters on a territory the local human owns, then attack and reinforce pass: the turn ends.
@@ -71,26 +72,52 @@ public class OnlineTests
 		}
 	}
 
+	// A random game's first round: Alice loads it and plays her turn, Bob loads it (her moves replayed) and plays his.
+	// The screens: Alice's dealt map, her turn ended, Bob's toast and his map after the replay, his turn ended.
+	static string[] FirstRound(GameRun run, string alice, string bob)
+	{
+		RandomGame(run, alice, bob);
+		run.device = alice;
+		string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
+		string played = GameRun.Screens(run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 10"), PlayTurn(loaded))))[0];
+		run.device = bob;
+		string[] seen = GameRun.Screens(run.Launch(With(Relaunch, "screen", "click ToastClickArea", "wait 20", "screen")));
+		string back = GameRun.Screens(run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 20"), PlayTurn(seen[1]))))[0];
+		return new[] { loaded, played, seen[0], seen[1], back };
+	}
+
 	[Fact]
 	public void OnlineTurnIsSentAndReplayedOnTheOtherDevice()
 	{
 		using (var run = new GameRun())
 		{
-			string alice = run.device, bob = Path.Combine(run.root, "bob");
-			RandomGame(run, alice, bob);
-			run.device = alice;
-			string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
-			TapOwned(loaded, out string mine);
-			string armies = (1 + int.Parse(Regex.Match(loaded, @"(\d+) fighters to place").Groups[1].Value)) + " armies";
-			string played = GameRun.Screens(run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 10"), PlayTurn(loaded))))[0];
-			Assert.Contains("text StatusBox: Bob's turn", played);
-			Assert.Contains("territory " + mine + ": Alice (human), " + armies, played);
+			string[] s = FirstRound(run, run.device, Path.Combine(run.root, "bob"));
+			TapOwned(s[0], out string mine);
+			string armies = (1 + int.Parse(Regex.Match(s[0], @"(\d+) fighters to place").Groups[1].Value)) + " armies";
+			Assert.Contains("text StatusBox: Bob's turn", s[1]);
+			Assert.Contains("territory " + mine + ": Alice (human), " + armies, s[1]);
+			Assert.Contains("Your turn against Alice on Classic.", s[2]);
+			Assert.Contains("territory " + mine + ": Alice, " + armies, s[3]);
+			Assert.Matches(@"\d+ fighters to place", s[3]);
+			Assert.Contains("text StatusBox: Alice's turn", s[4]);
+		}
+	}
 
-			run.device = bob;
-			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "screen", "click ToastClickArea", "wait 20", "screen")));
-			Assert.Contains("Your turn against Alice on Classic.", s[0]);
-			Assert.Contains("territory " + mine + ": Alice, " + armies, s[1]);
-			Assert.Matches(@"\d+ fighters to place", s[1]);
+	[Fact]
+	public void ForfeitFromTheGameRowCountsOnTheServer()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device;
+			FirstRound(run, alice, Path.Combine(run.root, "bob"));
+			run.device = alice;
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClose", "click MainMarket", "click TutorialCancelArea",
+				"click Forfeit Classic", "screen", "click DialogButton3", "wait 3", "screen")));
+			Assert.Contains("text DialogTitle: Forfeit Game", s[0]);
+			Assert.DoesNotContain("Forfeit Classic", s[1]);
+			string[] users = Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Select(File.ReadAllText).ToArray();
+			Assert.Contains(users, u => u.Contains("\"BOB\"") && Regex.IsMatch(u, "\"wins\": 1\\b"));
+			Assert.Contains(users, u => u.Contains("\"ALICE\"") && Regex.IsMatch(u, "\"forfeits\": 1\\b"));
 		}
 	}
 

@@ -756,7 +756,7 @@ namespace Parse
 
 		/// <summary>mapStateId → the caller leaves the game: out of the turn order, territories to neutral,
 		/// cards dropped, the game off the caller's list. If it was the caller's turn the next player
-		/// plays. When one player is left after the first round, that player wins (counted here,
+		/// plays. After the first round the forfeit is counted. When one player is left after the first round, that player wins (counted here,
 		/// as no victory is played out) and the game is over; a declined invitation just ends it.</summary>
 		static JToken PlayerForfeit(CloudRequest request)
 		{
@@ -771,6 +771,13 @@ namespace Parse
 			bool over = mapState["gameOver"] != null && (bool)mapState["gameOver"];
 			if (position < 0 || over)
 				return null;
+			JObject quitter = LoadUser(request.UserId);
+			if (quitter != null && IntField(mapState, "round") > 0)
+			{
+				// the client counts a forfeit after the first round only, as here
+				quitter["forfeits"] = IntField(quitter, "forfeits") + 1;
+				SaveUser(quitter);
+			}
 			int me = IndexOfPlayer((JArray)mapState["immutablePlayers"], request.UserId);
 			var owners = (JObject)mapState["territoryToOwnerMap"];
 			foreach (var pair in owners.Properties())
