@@ -150,4 +150,28 @@ public class OnlineTests
 			Assert.Matches(@"\d+ fighters to place", s[1]);
 		}
 	}
+
+	[Fact]
+	public void MessageAndIgnoreGoWithTheTurn()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device, bob = Path.Combine(run.root, "bob");
+			RandomGame(run, alice, bob);
+			run.device = alice;
+			string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
+			run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 10", "click MessageButton", "type MessageInput hello there", "click MessageSend"),
+				PlayTurn(loaded)));
+
+			run.device = bob;
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 3", "screen", "wait 20", "screen")));
+			Assert.Contains("text ToastText: Alice: hello there", s[0]);
+			string[] ignore = { "click MessageButton", "click MessageRow0Ignore", "screen", "click DialogButton1", "click MessageClose" };
+			s = GameRun.Screens(run.Launch(With(With(With(Relaunch, "click ToastClickArea", "wait 25"), ignore), PlayTurn(s[1]))));
+			Assert.Contains("text DialogTitle: Ignore Player", s[0]);
+			Assert.Contains("text StatusBox: Alice's turn", s[1]);
+			string game = File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0]);
+			Assert.Matches("\"ignoredPlayers\": \\{\\s*\"\\w+\": \\[\\s*\"\\w+\"", game);
+		}
+	}
 }
