@@ -1,0 +1,177 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>Online games between two devices sharing one server (O1-O5), through the start's host.</summary>
+public class OnlineTests
+{
+	// Opens the new-game menu online against a random opponent, chooses the user name, adds the random seat, launches.
+	static string[] JoinRandom(string name) => new[] { "wait 2", "click MainNewGame", "click OnlineRandomGame",
+		"type UserNameInput " + name, "click UserNameAccept", "wait 1", "click TutorialNext", "click PlayerSlot1", "click NewGameLaunch", "wait 2" };
+
+	// A relaunch: the launch settles, and the free-credits tutorial the market may show (pausing the game) is closed.
+	static readonly string[] Relaunch = { "wait 3", "click TutorialCancelArea" };
+
+	static string[] With(string[] first, params string[] then) => first.Concat(then).ToArray();
+
+	// Commands that tap a territory the local human owns on that screen, after the fast switch to the planet it names
+	// (North A-C, South D-F), or back, when none is there; and that territory's name. (After a replay, a tap selects
+	// nothing until the planet is switched.)
+	static string[] TapOwned(string screen, out string territory)
+	{
+		string[] owned = Regex.Matches(screen, @"territory (\w+): \w+ \(human\)").Select(m => m.Groups[1].Value).OrderBy(t => t).ToArray();
+		bool north = screen.Contains("[FastSwitchSelect]: North");
+		territory = owned.FirstOrDefault(t => "ABC".Contains(t) == north);
+		if (territory != null) return new[] { "click FastSwitchButton", "wait 3", "tap " + territory };
+		territory = owned[0];
+		return new[] { "click FastSwitchButton", "wait 3", "click FastSwitchButton", "wait 3", "tap " + territory };
+	}
+
+	// Places all the fighters on a territory the local human owns, then attack and reinforce pass: the turn ends.
+	static string[] PlayTurn(string screen) => With(TapOwned(screen, out _), "click FudAmount " + Regex.Match(screen, @"(\d+) fighters to place").Groups[1].Value,
+		"wait 2", "click TutorialNext", "click NextStageButton", "wait 2", "click TutorialNext", "click NextStageButton", "wait 5", "screen");
+
+	// Alice asks for a random game, Bob joins it: one game, Alice's turn.
+	static void RandomGame(GameRun run, string alice, string bob)
+	{
+		run.device = alice;
+		run.Launch(JoinRandom("alice"));
+		run.device = bob;
+		run.Launch(JoinRandom("bob"));
+	}
+
+	[Fact]
+	public void RandomOpponentLobbyLeaveAndMatch()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device, bob = Path.Combine(run.root, "bob");
+			string first = run.Launch(With(JoinRandom("alice"), "click DialogButton3", "click MainMarket", "screen",
+				"click Leave Classic", "click DialogButton3", "wait 1"));
+			string lobby = GameRun.Screens(first)[0];
+			Assert.Contains("button Leave Classic", lobby);
+			Assert.Contains("text GameInfoRow4Player: Waiting", lobby);
+
+			string again = run.Launch(With(Relaunch, "click MainMarket", "screen", "click MarketClose", "click MainNewGame", "click OnlineRandomGame",
+				"click PlayerSlot1", "click NewGameLaunch", "wait 2", "screen"));
+			Assert.DoesNotContain("Leave Classic", GameRun.Screens(again)[0]);
+			Assert.Contains("You will be notified when all players are ready!", GameRun.Screens(again)[1]);
+
+			run.device = bob;
+			string joined = GameRun.Screens(run.Launch(With(JoinRandom("bob"), "screen")))[0];
+			Assert.Contains("Game found", joined);
+			Assert.Contains("button Launch Classic", joined);
+			Assert.Contains("text GameInfoRow3Player: Alice", joined);
+
+			run.device = alice;
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "screen", "click ToastClickArea", "wait 10", "screen")));
+			Assert.Contains("Your turn against Bob on Classic.", s[0]);
+			Assert.Matches(@"\d+ fighters to place", s[1]);
+			Assert.Matches(@"territory \w+: Bob, 1 armies", s[1]);
+		}
+	}
+
+	// A random game's first round: Alice loads it and plays her turn, Bob loads it (her moves replayed) and plays his.
+	// The screens: Alice's dealt map, her turn ended, Bob's toast and his map after the replay, his turn ended.
+	static string[] FirstRound(GameRun run, string alice, string bob)
+	{
+		RandomGame(run, alice, bob);
+		run.device = alice;
+		string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
+		string played = GameRun.Screens(run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 10"), PlayTurn(loaded))))[0];
+		run.device = bob;
+		string[] seen = GameRun.Screens(run.Launch(With(Relaunch, "screen", "click ToastClickArea", "wait 20", "screen")));
+		string back = GameRun.Screens(run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 20"), PlayTurn(seen[1]))))[0];
+		return new[] { loaded, played, seen[0], seen[1], back };
+	}
+
+	[Fact]
+	public void OnlineTurnIsSentAndReplayedOnTheOtherDevice()
+	{
+		using (var run = new GameRun())
+		{
+			string[] s = FirstRound(run, run.device, Path.Combine(run.root, "bob"));
+			TapOwned(s[0], out string mine);
+			string armies = (1 + int.Parse(Regex.Match(s[0], @"(\d+) fighters to place").Groups[1].Value)) + " armies";
+			Assert.Contains("text StatusBox: Bob's turn", s[1]);
+			Assert.Contains("territory " + mine + ": Alice (human), " + armies, s[1]);
+			Assert.Contains("Your turn against Alice on Classic.", s[2]);
+			Assert.Contains("territory " + mine + ": Alice, " + armies, s[3]);
+			Assert.Matches(@"\d+ fighters to place", s[3]);
+			Assert.Contains("text StatusBox: Alice's turn", s[4]);
+		}
+	}
+
+	[Fact]
+	public void ForfeitFromTheGameRowCountsOnTheServer()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device;
+			FirstRound(run, alice, Path.Combine(run.root, "bob"));
+			run.device = alice;
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClose", "click MainMarket", "click TutorialCancelArea",
+				"click Forfeit Classic", "screen", "click DialogButton3", "wait 3", "screen")));
+			Assert.Contains("text DialogTitle: Forfeit Game", s[0]);
+			Assert.DoesNotContain("Forfeit Classic", s[1]);
+			string[] users = Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Select(File.ReadAllText).ToArray();
+			Assert.Contains(users, u => u.Contains("\"BOB\"") && Regex.IsMatch(u, "\"wins\": 1\\b"));
+			Assert.Contains(users, u => u.Contains("\"ALICE\"") && Regex.IsMatch(u, "\"forfeits\": 1\\b"));
+		}
+	}
+
+	[Fact]
+	public void FriendGameInvitationAccepted()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device, bob = Path.Combine(run.root, "bob");
+			RandomGame(run, alice, bob);
+			run.device = alice;
+			// Loading the random game makes Bob a recent opponent; a new game on Solea invites him.
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "click MainNewGame", "click Map Solea",
+				"click OnlineFriendsGame", "wait 1", "click TutorialNext", "click PlayerSlot1", "click SelectHuman", "screen", "click Friend Bob",
+				"click NewGameLaunch", "wait 10", "click TutorialCancelArea", "screen")));
+			Assert.Contains("button Friend Bob [MFSFriendButton]", s[0]);
+			Assert.Contains("== screen (Solea,", s[1]);
+			Assert.Matches(@"territory \w+: Bob, 1 armies", s[1]);
+
+			// Bob sees the invitation once Alice has played her first turn.
+			string dealt = GameRun.Screens(run.Launch(With(Relaunch, "click MainMarket", "click TutorialCancelArea", "click Launch Solea", "wait 10", "screen")))[0];
+			string played = GameRun.Screens(run.Launch(With(With(Relaunch, "click MainMarket", "click TutorialCancelArea", "click Launch Solea", "wait 10"), PlayTurn(dealt))))[0];
+			Assert.Contains("text StatusBox: Bob's turn", played);
+
+			run.device = bob;
+			s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClose", "click MainMarket", "click TutorialCancelArea", "screen", "click Accept Solea", "wait 15", "screen")));
+			Assert.Contains("text GameDescription: Alice has invited you to a game.", s[0]);
+			Assert.Contains("button Decline Solea", s[0]);
+			Assert.Contains("== screen (Solea,", s[1]);
+			Assert.Matches(@"\d+ fighters to place", s[1]);
+		}
+	}
+
+	[Fact]
+	public void MessageAndIgnoreGoWithTheTurn()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device, bob = Path.Combine(run.root, "bob");
+			RandomGame(run, alice, bob);
+			run.device = alice;
+			string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
+			run.Launch(With(With(Relaunch, "click ToastClickArea", "wait 10", "click MessageButton", "type MessageInput hello there", "click MessageSend"),
+				PlayTurn(loaded)));
+
+			run.device = bob;
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 3", "screen", "wait 20", "screen")));
+			Assert.Contains("text ToastText: Alice: hello there", s[0]);
+			string[] ignore = { "click MessageButton", "click MessageRow0Ignore", "screen", "click DialogButton1", "click MessageClose" };
+			s = GameRun.Screens(run.Launch(With(With(With(Relaunch, "click ToastClickArea", "wait 25"), ignore), PlayTurn(s[1]))));
+			Assert.Contains("text DialogTitle: Ignore Player", s[0]);
+			Assert.Contains("text StatusBox: Alice's turn", s[1]);
+			string game = File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0]);
+			Assert.Matches("\"ignoredPlayers\": \\{\\s*\"\\w+\": \\[\\s*\"\\w+\"", game);
+		}
+	}
+}
