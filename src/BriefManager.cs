@@ -1022,13 +1022,13 @@ public class BriefManager : MonoBehaviour
 
 				switch (briefEvent) {
 
-				case BriefEvent.attackOrDefendTerritory:
+				case BriefEvent.conquerTerritory:
 					object territoryToAttackName = null;
 					data.TryGetValue ("territoryName",out territoryToAttackName);
 					if (territoryToAttackName != null) {
 						string fromTerritoryName = (string)territoryToAttackName;
 						foreach (EventDrivenBrief eventBrief in eventDrivenActions) {
-							if (eventBrief.trigger == BriefEvent.attackOrDefendTerritory && eventBrief.territory.name == fromTerritoryName) {
+							if (eventBrief.trigger == BriefEvent.conquerTerritory && eventBrief.territory.name == fromTerritoryName) {
 								if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
 									// Returns from the whole handler: one matching brief that
 									// ignores AI players stops every other brief for this event as

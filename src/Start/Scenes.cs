@@ -16,6 +16,7 @@ public static class Scenes
 		Engine.RegisterScene("FirstScene", 0, FirstScene);
 		Engine.RegisterScene("Parallax", 1, Parallax);
 		MapScenes.Register();
+		CampaignScenes.Register();
 	}
 
 	/// <summary>
@@ -43,6 +44,7 @@ public static class Scenes
 	/// </summary>
 	static void Parallax()
 	{
+		if (CampaignScenes.Parallax()) return;
 		TerritoryManager territories = EmptyMap("TerritoryManager");
 		ApplicationManager manager = AppManager();
 		GameObject admin = Inactive("Admin");

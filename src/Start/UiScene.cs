@@ -62,7 +62,9 @@ static class UiPrefabs
 
 	internal static readonly string[] FactionNames = { "Alliance", "Syndicate", "Collective" };
 	internal static readonly string[] MapScenes = { "Classic", "EarthAndMoon", "Solea", "TwinSuns" };
-	internal static readonly string[] CampaignLevels = { "Training1", "Training2", "Parallax", "E1L1", "E1L2", "E1L3" };
+	// E1L1 has no entry: the Parallax entry leads to it (MarketEntryCellView, MapStateCellView, BriefManager's unlock);
+	// twelve entries, as the campaign tab offers Episode 2 once the index passes the last of Episode 1 (11).
+	internal static readonly string[] CampaignLevels = { "Training1", "Training2", "Parallax", "E1L2", "E1L3", "E1L4", "E1L5", "E1L6", "E1L7", "E1L8", "E1L9", "E1L10" };
 	internal static readonly string[] ShipIds = { "deepRoller_a", "marlin_a", "arrow_a", "striker_b", "wasp_b", "falcon_b", "mirageBomber_c", "kingCobra_c", "warden_c" };
 
 	static UIManager uiManager;
@@ -998,7 +1000,7 @@ static class UiPrefabs
 
 	static List<MarketEntry> Campaign()
 	{
-		string[] names = { "Training 1", "Training 2", "Introduction", "Episode 1 Level 1", "Episode 1 Level 2", "Episode 1 Level 3" };
+		string[] names = { "Training 1", "Training 2", "Introduction", "Episode 1 Level 2", "Episode 1 Level 3", "Episode 1 Level 4", "Episode 1 Level 5", "Episode 1 Level 6", "Episode 1 Level 7", "Episode 1 Level 8", "Episode 1 Level 9", "Episode 1 Level 10" };
 		var list = new List<MarketEntry>();
 		for (int i = 0; i < CampaignLevels.Length; i++)
 		{

@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The campaign levels, built in code on the map scene (MapScenes): "Parallax" (the introduction briefing, which the
+/// Campaign button and the campaign list load by name; at boot the same scene is only the main menu's backdrop) and
+/// "E1L1". Each level holds its CampaignLevelManager (player, enemy and neutral configurations), preset owners and
+/// armies, an NPC and its BriefManager with briefs on level load, on a conquest, on victory and on defeat. Art is
+/// blank.
+/// </summary>
+public static class CampaignScenes
+{
+	/// <summary>Registers the campaign levels that are scenes of their own (build indexes after the maps).</summary>
+	public static void Register()
+	{
+		Engine.RegisterScene("E1L1", 20, () => Level("E1L1"));
+	}
+
+	/// <summary>The Parallax scene as a campaign level: every load after the boot's (the boot's shows the main
+	/// menu only). False at boot.</summary>
+	public static bool Parallax()
+	{
+		if (PersistantData.instance == null || PersistantData.instance.numberOfLevelLoads < 1) return false;
+		Level("Parallax");
+		return true;
+	}
+
+	static void Level(string scene)
+	{
+		bool intro = scene == "Parallax";
+		MapScenes.Map map = MapScenes.Make();
+		// Preset owners and armies: the player (0) holds A, the enemy (1) holds F, the rest is neutral.
+		Preset(map, "A", 0, 6);
+		Preset(map, "F", 1, 4);
+		Preset(map, "B", -1, 1);
+
+		List<PlayerColor> colors = UiScene.PlayerColors();
+		List<Faction> factions = UiScene.Factions();
+		GameObject level = Scenes.Inactive("CampaignLevelManager");
+		CampaignLevelManager clm = level.AddComponent<CampaignLevelManager>();
+		clm.playerConfiguration = new PlayerConfiguration(colors[1], factions[0], true, false, "Commander", AIType.medium, null, null);
+		clm.enemyConfigurations = new List<PlayerConfiguration> { new PlayerConfiguration(colors[0], factions[1], false, false, "Raider", AIType.aggressive, null, null) };
+		clm.neutralPlayerConfiguration = new PlayerConfiguration(colors[3], factions[2], false, false, "Settlers", AIType.turtle, null, null);
+
+		GameObject npcObject = Scenes.Inactive("NpcAdmiral");
+		NpcConfiguration npc = npcObject.AddComponent<NpcConfiguration>();
+		npc.firstName = "Admiral";
+		npc.lastName = "Vance";
+		npc.color = new Color(0.9f, 0.8f, 0.3f, 1f);
+		npc.defaultExpression = Build.Sprite("AdmiralDefault");
+		npc.happy = Build.Sprite("AdmiralHappy");
+		npc.worried = Build.Sprite("AdmiralWorried");
+		npc.angry = Build.Sprite("AdmiralAngry");
+		npc.openMouth = Build.Sprite("AdmiralMouth");
+
+		BriefManager briefs = BriefUi();
+		Territory A = map.byName["A"], B = map.byName["B"], C = map.byName["C"];
+		briefs.eventDrivenActions = new List<EventDrivenBrief>
+		{
+			Brief("Opening", BriefEvent.onLevelLoad, null, BriefPriority.none, true,
+				Show(npc),
+				Say(npc, intro ? "Commander, the North is yours to take. Your fleet waits at A." : "The Raiders are back at F. Drive them off South."),
+				Objective(intro ? "Conquer B" : "Hold A"),
+				Objective("Destroy the Raiders")),
+			Brief("Reinforcements", BriefEvent.conquerTerritory, B, BriefPriority.none, false,
+				Show(npc),
+				Say(npc, "B is ours. Reinforcements land at C."),
+				new BriefAction { action = ActionType.setTerritoryOwner, territory = C, playerNumber = 0 },
+				new BriefAction { action = ActionType.setArmiesForTerritory, territory = C, amount = 5 }),
+			Brief("Won", BriefEvent.onVictory, null, BriefPriority.victory, true,
+				Show(npc),
+				Say(npc, "The Raiders are gone. On to the next system."),
+				new BriefAction { action = ActionType.loadLevel, levelToLoad = intro ? "E1L1" : "E1L2" }),
+			Brief("Lost", BriefEvent.onDefeat, null, BriefPriority.defeat, false,
+				Show(npc),
+				Say(npc, "We lost the North. Regroup and try again.")),
+		};
+		MapScenes.Activate(map, level, npcObject, briefs.gameObject);
+	}
+
+	static void Preset(MapScenes.Map map, string territory, int owner, int armies)
+	{
+		foreach (TerritoryManager.ContinentData continent in map.territories.continents)
+			foreach (TerritoryManager.TerritoryData data in continent.territories)
+				if (data.name == territory)
+				{
+					data.defaultOwner = owner;
+					data.defaultAmountOfArmies = armies;
+				}
+	}
+
+	static EventDrivenBrief Brief(string name, BriefEvent trigger, Territory territory, BriefPriority priority, bool continueButton, params BriefAction[] actions) =>
+		new EventDrivenBrief
+		{
+			briefName = name, trigger = trigger, territory = territory, briefPriority = priority, showContinueButton = continueButton,
+			prereqs = new List<Prereq>(), briefActions = new List<BriefAction>(actions), initialDelay = 0.5f,
+		};
+
+	static BriefAction Show(NpcConfiguration npc) => new BriefAction { action = ActionType.setCharacterVisible, character = npc, slot = 0, completionDelay = 0.5f };
+
+	static BriefAction Say(NpcConfiguration npc, string message) => new BriefAction { action = ActionType.showMessage, character = npc, slot = 0, message = message, completionDelay = 0.5f };
+
+	static BriefAction Objective(string text) => new BriefAction { action = ActionType.addObjective, objectiveMessage = text, completionDelay = 0.3f };
+
+	/// <summary>The brief's dialogue: one NPC slot, the message, small message and objective areas (texts typed by
+	/// their Typewriters), Continue and Menu buttons (tagged as UIManager wires them), inactive.</summary>
+	static BriefManager BriefUi()
+	{
+		GameObject root = Scenes.Inactive("BriefManager");
+		BriefManager bm = root.AddComponent<BriefManager>();
+		bm.canvas = Build.Canvas("BriefCanvas", root.transform);
+		Transform c = bm.canvas.transform;
+		bm.defaultColor = Color.white;
+		bm.nameFadeDelay = 2f;
+		bm.nameFadeDuration = 0.5f;
+
+		bm.messageArea = Build.Ui("MessageArea", c);
+		bm.messageBorder = bm.messageArea.AddComponent<Image>();
+		bm.messageArea.AddComponent<Animator>();
+		bm.messageText = Typed(Build.Text("BriefMessage", Build.Ui("MessageBox", bm.messageArea.transform).transform));
+		bm.smallMessageArea = Build.Ui("SmallMessageArea", c);
+		bm.smallMessageBorder = bm.smallMessageArea.AddComponent<Image>();
+		bm.smallMessageText = Typed(Build.Text("BriefSmallMessage", Build.Ui("SmallMessageBox", bm.smallMessageArea.transform).transform));
+		bm.objectiveArea = Build.Ui("ObjectiveArea", c);
+		Transform box = Build.Ui("ObjectiveBox", bm.objectiveArea.transform).transform;
+		bm.objectiveText = Build.Text("BriefObjectives", box);
+		bm.objectiveBullets = new List<Text>();
+		for (int i = 0; i < 3; i++) bm.objectiveBullets.Add(Typed(Build.Text("Objective" + (i + 1), box)));
+
+		GameObject slotObject = Build.Ui("BriefSlot", c);
+		BriefSlot slot = slotObject.AddComponent<BriefSlot>();
+		slot.border = Build.Image("SlotBorder", slotObject.transform);
+		slot.border.gameObject.AddComponent<Animator>();
+		slot.characterSlot = Build.Image("Portrait", slotObject.transform);
+		slot.characterSlot.gameObject.AddComponent<Animator>();
+		slot.mouthSlot = Build.Image("Mouth", slotObject.transform);
+		slot.background = Build.Image("SlotBackground", slotObject.transform);
+		slot.nameBG = Build.Image("NameBackground", slotObject.transform);
+		slot.characterName = Build.Text("NpcName", slotObject.transform);
+		bm.briefSlots = new List<BriefSlot> { slot };
+
+		bm.continueButton = Build.Button("BriefContinue", c, "BriefStartButton", "Continue");
+		bm.continueButton.image = bm.continueButton.GetComponent<Image>();
+		bm.menuButton = Build.Button("BriefMenu", c, "BriefMenuButton", "Menu");
+		bm.menuButton.image = bm.menuButton.GetComponent<Image>();
+		return bm;
+	}
+
+	static Text Typed(Text text)
+	{
+		Typewriter tw = text.gameObject.AddComponent<Typewriter>();
+		tw.fadeManager = new Typewriter.AlphaEntryManager();
+		return text;
+	}
+}
