@@ -2136,9 +2136,10 @@ public partial class GameManager : MonoBehaviour
 					}
 
 					//change name of gameButtonToNewGame
-
+					if (!isCampaignGame) {
 					nextStageButton.typeOutText ("New Game");
 					instance.nextStageButtonState = NextStageButtonState.newgame;
+					}
 				} else {
 					UIManager.instance.hudAttributes.showCenterMessage ("Victory!", 30);
 					SoundManager.PlaySFX (this.gameObject, "win", false, 0, 0.5f, 1);

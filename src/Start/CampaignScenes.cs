@@ -15,6 +15,7 @@ public static class CampaignScenes
 	public static void Register()
 	{
 		Engine.RegisterScene("E1L1", 20, () => Level("E1L1"));
+		Engine.RegisterScene("E1L2", 21, () => Level("E1L2"));
 	}
 
 	/// <summary>The Parallax scene as a campaign level: every load after the boot's (the boot's shows the main
@@ -30,10 +31,15 @@ public static class CampaignScenes
 	{
 		bool intro = scene == "Parallax";
 		MapScenes.Map map = MapScenes.Make();
-		// Preset owners and armies: the player (0) holds A, the enemy (1) holds F, the rest is neutral.
-		Preset(map, "A", 0, 6);
-		Preset(map, "F", 1, 4);
-		Preset(map, "B", -1, 1);
+		// Preset owners and armies. Parallax: the player (0) holds A, the enemy (1) holds B, the rest is neutral.
+		// E1L1: the player holds all but B. E1L2: the enemy holds all but A, in force.
+		foreach (string t in new[] { "A", "B", "C", "D", "E", "F" })
+		{
+			if (scene == "E1L1") Preset(map, t, 0, 2);
+			if (scene == "E1L2") Preset(map, t, 1, 10);
+		}
+		Preset(map, "A", 0, scene == "E1L2" ? 1 : 6);
+		Preset(map, "B", 1, 1);
 
 		List<PlayerColor> colors = UiScene.PlayerColors();
 		List<Faction> factions = UiScene.Factions();
@@ -55,23 +61,24 @@ public static class CampaignScenes
 		npc.openMouth = Build.Sprite("AdmiralMouth");
 
 		BriefManager briefs = BriefUi();
-		Territory A = map.byName["A"], B = map.byName["B"], C = map.byName["C"];
+		Territory C = map.byName["C"], E = map.byName["E"];
 		briefs.eventDrivenActions = new List<EventDrivenBrief>
 		{
 			Brief("Opening", BriefEvent.onLevelLoad, null, BriefPriority.none, true,
 				Show(npc),
-				Say(npc, intro ? "Commander, the North is yours to take. Your fleet waits at A." : "The Raiders are back at F. Drive them off South."),
-				Objective(intro ? "Conquer B" : "Hold A"),
+				Say(npc, intro ? "Commander, the North is yours to take. Your fleet waits at A." : "The Raiders are back at B. Drive them off."),
+				Objective(intro ? "Conquer C" : "Hold A"),
 				Objective("Destroy the Raiders")),
-			Brief("Reinforcements", BriefEvent.conquerTerritory, B, BriefPriority.none, false,
+			Brief("Reinforcements", BriefEvent.conquerTerritory, C, BriefPriority.none, false,
 				Show(npc),
-				Say(npc, "B is ours. Reinforcements land at C."),
-				new BriefAction { action = ActionType.setTerritoryOwner, territory = C, playerNumber = 0 },
-				new BriefAction { action = ActionType.setArmiesForTerritory, territory = C, amount = 5 }),
+				Say(npc, "C is ours. Settlers at E join us."),
+				new BriefAction { action = ActionType.setTerritoryOwner, territory = E, playerNumber = 0 },
+				new BriefAction { action = ActionType.setArmiesForTerritory, territory = E, amount = 5 }),
 			Brief("Won", BriefEvent.onVictory, null, BriefPriority.victory, true,
 				Show(npc),
 				Say(npc, "The Raiders are gone. On to the next system."),
-				new BriefAction { action = ActionType.loadLevel, levelToLoad = intro ? "E1L1" : "E1L2" }),
+				scene == "E1L2" ? new BriefAction { action = ActionType.attemptBuyEpisode, episodeItemName = "episode_2", levelToLoad = "E2L1" }
+					: new BriefAction { action = ActionType.loadLevel, levelToLoad = intro ? "E1L1" : "E1L2" }),
 			Brief("Lost", BriefEvent.onDefeat, null, BriefPriority.defeat, false,
 				Show(npc),
 				Say(npc, "We lost the North. Regroup and try again.")),
