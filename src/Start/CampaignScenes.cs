@@ -31,12 +31,12 @@ public static class CampaignScenes
 	{
 		bool intro = scene == "Parallax";
 		MapScenes.Map map = MapScenes.Make();
-		// Preset owners and armies. Parallax: the player (0) holds A, the enemy (1) holds B, the rest is neutral.
-		// E1L1: the player holds all but B. E1L2: the enemy holds all but A, in force.
-		foreach (string t in new[] { "A", "B", "C", "D", "E", "F" })
+		// Preset owners and armies. The player (0) holds A in force, the enemy (1) holds B; Parallax leaves C neutral
+		// and the player holds the rest; E1L1 gives the player the rest; in E1L2 the enemy holds the rest in force.
+		foreach (string t in new[] { "C", "D", "E", "F" })
 		{
-			if (scene == "E1L1") Preset(map, t, 0, 2);
 			if (scene == "E1L2") Preset(map, t, 1, 10);
+			else if (scene != "Parallax" || t != "C") Preset(map, t, 0, 2);
 		}
 		Preset(map, "A", 0, scene == "E1L2" ? 1 : 6);
 		Preset(map, "B", 1, 1);
@@ -66,14 +66,13 @@ public static class CampaignScenes
 		{
 			Brief("Opening", BriefEvent.onLevelLoad, null, BriefPriority.none, true,
 				Show(npc),
-				Say(npc, intro ? "Commander, the North is yours to take. Your fleet waits at A." : "The Raiders are back at B. Drive them off."),
+				Say(npc, intro ? "Commander, the Raiders hold B. Your fleet waits at A." : "The Raiders are back at B. Drive them off."),
 				Objective(intro ? "Conquer C" : "Hold A"),
 				Objective("Destroy the Raiders")),
 			Brief("Reinforcements", BriefEvent.conquerTerritory, C, BriefPriority.none, false,
 				Show(npc),
-				Say(npc, "C is ours. Settlers at E join us."),
-				new BriefAction { action = ActionType.setTerritoryOwner, territory = E, playerNumber = 0 },
-				new BriefAction { action = ActionType.setArmiesForTerritory, territory = E, amount = 5 }),
+				Say(npc, "C is ours. Reinforcements land at E."),
+				new BriefAction { action = ActionType.setArmiesForTerritory, territory = E, amount = 7 }),
 			Brief("Won", BriefEvent.onVictory, null, BriefPriority.victory, true,
 				Show(npc),
 				Say(npc, "The Raiders are gone. On to the next system."),
