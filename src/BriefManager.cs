@@ -1030,10 +1030,7 @@ public class BriefManager : MonoBehaviour
 						foreach (EventDrivenBrief eventBrief in eventDrivenActions) {
 							if (eventBrief.trigger == BriefEvent.conquerTerritory && eventBrief.territory.name == fromTerritoryName) {
 								if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
-									// Returns from the whole handler: one matching brief that
-									// ignores AI players stops every other brief for this event as
-									// well.
-									return;
+									continue;
 								}
 
 								if (checkPrereqs (eventBrief.prereqs, eventBrief)) {
@@ -1057,7 +1054,7 @@ public class BriefManager : MonoBehaviour
 						foreach (EventDrivenBrief eventBrief in eventDrivenActions) {
 							if (eventBrief.trigger == BriefEvent.conquerContinent && eventBrief.continent.name == continentName) {
 								if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
-									return;
+									continue;
 								}
 
 								if (checkPrereqs (eventBrief.prereqs, eventBrief)) {
@@ -1080,7 +1077,7 @@ public class BriefManager : MonoBehaviour
 						foreach (EventDrivenBrief eventBrief in eventDrivenActions) {
 							if (eventBrief.trigger == BriefEvent.conquerPlanet && eventBrief.planet.name == planetName) {
 								if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
-									return;
+									continue;
 								}
 
 								if (checkPrereqs (eventBrief.prereqs, eventBrief)) {
@@ -1103,7 +1100,7 @@ public class BriefManager : MonoBehaviour
 						foreach (EventDrivenBrief eventBrief in eventDrivenActions) {
 							if (eventBrief.trigger == BriefEvent.attackTerritory && eventBrief.territory != null && eventBrief.territory.name == fromTerritoryName) {
 								if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
-									return;
+									continue;
 								}
 
 								if (checkPrereqs (eventBrief.prereqs, eventBrief)) {
@@ -1132,7 +1129,7 @@ public class BriefManager : MonoBehaviour
 								// below needs strictly more.
 								if (eventBrief.trigger == BriefEvent.placeOnTerritory && eventBrief.territory.name == fromTerritoryName && amount >= eventBrief.numberToPlace) {
 									if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
-										return;
+										continue;
 									}
 
 									if (checkPrereqs (eventBrief.prereqs, eventBrief)) {
@@ -1160,7 +1157,7 @@ public class BriefManager : MonoBehaviour
 							foreach (EventDrivenBrief eventBrief in eventDrivenActions) {
 								if (eventBrief.trigger == BriefEvent.reinforceTerritory && eventBrief.territory.name == fromTerritoryName && amount > eventBrief.numberToPlace) {
 									if (eventBrief.ignoreAIPlayer && player != null && !player.isHuman) {
-										return;
+										continue;
 									}
 
 									if (checkPrereqs (eventBrief.prereqs, eventBrief)) {

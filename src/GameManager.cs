@@ -1638,7 +1638,7 @@ public partial class GameManager : MonoBehaviour
 			reinforceParameters.Add (BriefManager.EVENT_TYPE, BriefEvent.reinforceTerritory);
 			reinforceParameters.Add ("territoryName", territoryToPlace.name);
 			reinforceParameters.Add ("amount", numberOfArmiesPlacedThisTurn);
-			reinforceParameters.Add ("player", currentPlayerIndex);
+			reinforceParameters.Add ("player", immutablePlayers.IndexOf (currentPlayersTurn));
 			NotificationCenter.DefaultCenter.PostNotification (this, BriefManager.BRIEF_EVENT, reinforceParameters);
 		}
 
@@ -1648,7 +1648,7 @@ public partial class GameManager : MonoBehaviour
 		parameters.Add (BriefManager.EVENT_TYPE, BriefEvent.placeOnTerritory);
 		parameters.Add ("territoryName", territoryToPlace.name);
 		parameters.Add ("amount", numberOfArmiesPlacedThisTurn);
-		parameters.Add ("player", currentPlayerIndex);
+		parameters.Add ("player", immutablePlayers.IndexOf (currentPlayersTurn));
 		NotificationCenter.DefaultCenter.PostNotification (this, BriefManager.BRIEF_EVENT, parameters);
 
 
