@@ -78,10 +78,10 @@ public static class CampaignScenes
 				Say(npc, "The Raiders are gone. On to the next system."),
 				scene == "E1L2" ? new BriefAction { action = ActionType.attemptBuyEpisode, episodeItemName = "episode_2", levelToLoad = "E2L1" }
 					: new BriefAction { action = ActionType.loadLevel, levelToLoad = intro ? "E1L1" : "E1L2" }),
-			Brief("Lost", BriefEvent.onDefeat, null, BriefPriority.defeat, false,
-				Show(npc),
-				Say(npc, "We lost the North. Regroup and try again.")),
+			// Only "Defeat!" (a brief menu would hide the HUD while the game types Restart on its button).
+			Brief("Lost", BriefEvent.onDefeat, null, BriefPriority.defeat, false),
 		};
+		briefs.eventDrivenActions[3].showBriefMenu = false;
 		MapScenes.Activate(map, level, npcObject, briefs.gameObject);
 	}
 
