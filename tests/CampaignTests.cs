@@ -1,0 +1,91 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>Campaign list and launch, a level with its briefs, unlock, defeat and auto-save (C1-C3), through the start's host.</summary>
+public class CampaignTests
+{
+	// From the Introduction's Continue: place the five armies on A, close the tutorials, take C with five.
+	static readonly string[] TakeC = { "click BriefContinue", "wait 2", "click TutorialCancelArea", "wait 1", "tap A", "click FudAmount 5", "wait 6",
+		"click TutorialCancelArea", "tap A", "wait 1", "click FudTarget C", "click FudAmount 5" };
+
+	static string[] Play(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+	[Fact]
+	public void CampaignTabListsUnlockedLevelsLaunchesOneAndOffersTheNextEpisode()
+	{
+		using (var run = new GameRun())
+		{
+			string first = run.Launch("click MainMarket", "click Nav Campaign", "screen", "click Launch Introduction", "wait 12", "screen");
+			string[] s = GameRun.Screens(first);
+			Assert.Contains("button Launch Introduction", s[0]);
+			Assert.Contains("button Launch Training 1", s[0]);
+			Assert.DoesNotContain("Episode 1 Level 2", s[0]);
+			Assert.Contains("(Parallax,", s[1]);
+			Assert.Contains("text NpcName: Admiral Vance", s[1]);
+
+			string second = run.Launch("SetCurrentCampaignLevel 12", "click MainMarket", "click Nav Campaign", "screen");
+			string tab = GameRun.Screens(second)[0];
+			Assert.Contains("button Buy Episode 2 [Untagged]: 200", tab);
+			Assert.Contains("button Launch Episode 1 Level 10", tab);
+			Assert.Empty(GameRun.Errors(first + second));
+		}
+	}
+
+	[Fact]
+	public void IntroductionBriefsOnLoadAndOnAConquest()
+	{
+		using (var run = new GameRun())
+		{
+			string output = run.Launch(Play(new[] { "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12", "screen",
+				"click BriefMenu", "wait 1", "screen", "click MarketClose", "wait 1", "screen" }, TakeC, new[] { "wait 20", "screen" }));
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("territory A: Commander (human), 6 armies", s[0]);
+			Assert.Contains("territory B: Raider, 1 armies", s[0]);
+			Assert.Contains("territory C: Settlers, 1 armies", s[0]);
+			Assert.Contains("text BriefMessage: Commander, the Raiders hold B. Your fleet waits at A.", s[0]);
+			Assert.Contains("text Objective1:  - Conquer C", s[0]);
+			Assert.Contains("button BriefContinue [BriefStartButton]: Continue", s[0]);
+			Assert.Contains("button Nav Games", s[1]);
+			Assert.DoesNotContain("BriefContinue", s[1]);
+			Assert.Contains("button BriefContinue", s[2]);
+			Assert.Contains("territory C: Commander (human)", s[3]);
+			Assert.Contains("territory E: Commander (human), 7 armies", s[3]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	[Fact]
+	public void WinUnlocksTheNextLevelDefeatOffersRestartAndTheAutoSaveResumes()
+	{
+		using (var run = new GameRun())
+		{
+			string won = run.Launch(Play(new[] { "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12" }, TakeC,
+				new[] { "wait 20", "click TutorialCancelArea", "tap A", "wait 1",
+					"click FudTarget B", "click FudAmount 5", "wait 20", "click TutorialCancelArea", "wait 10", "screen", "click TutorialCancelArea", "click BriefContinue", "wait 10",
+					"screen", "click BriefMenu", "click Nav Campaign", "screen" }));
+			string[] s = GameRun.Screens(won);
+			Assert.Contains("text BriefMessage: The Raiders are gone. On to the next system.", s[0]);
+			Assert.Contains("(E1L1,", s[1]);
+			Assert.Contains("button Launch Episode 1 Level 2", s[2]);
+			Assert.Contains("\"AvailableCampaignIndex\": 3", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
+			Assert.Contains("\"campaignIndex\": 3", File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()));
+
+			// After a restart of the program the campaign's auto-save is in the Games tab.
+			string resumed = run.Launch("click MainMarket", "click Nav Games", "screen");
+			Assert.Contains("text GameExpires: Campaign Auto Save", GameRun.Screens(resumed)[0]);
+			Assert.Empty(GameRun.Errors(won + resumed));
+		}
+		using (var run = new GameRun())
+		{
+			string lost = run.Launch("SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
+				"click TutorialCancelArea", "wait 1", "tap A", "click FudAmount 3", "wait 3", "click TutorialCancelArea", "click NextStageButton", "wait 2",
+				"click TutorialCancelArea", "click NextStageButton", "wait 60", "screen", "click NextStageButton", "wait 14", "screen");
+			string[] l = GameRun.Screens(lost);
+			Assert.Contains("button NextStageButton [NextStageButton]: Restart", l[0]);
+			Assert.Contains("(E1L2,", l[1]);
+			Assert.Contains("territory A: Commander (human), 1 armies", l[1]);
+			Assert.Empty(GameRun.Errors(lost));
+		}
+	}
+}
