@@ -36,7 +36,8 @@ public static class CampaignScenes
 		foreach (string t in new[] { "C", "D", "E", "F" })
 		{
 			if (scene == "E1L2") Preset(map, t, 1, 10);
-			else if (scene != "Parallax" || t != "C") Preset(map, t, 0, 2);
+			else if (scene == "Parallax" && t == "C") Preset(map, t, -1, 1);
+			else Preset(map, t, 0, 2);
 		}
 		Preset(map, "A", 0, scene == "E1L2" ? 1 : 6);
 		Preset(map, "B", 1, 1);
