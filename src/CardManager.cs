@@ -640,10 +640,9 @@ public class CardManager : MonoBehaviour
             shouldShowReinforceCardTutorial = true;
         }
 
-        // The button is picked before addCard, so it uses the count from before the card is added,
-        // and a hand with one card also writes button 0. newCard is used without a null check, so
-        // cardToAward must index a non-null entry in cardInstances.
-        int index = player.cards.Count > 0 ? player.cards.Count - 1 : 0;
+        // The button is picked before addCard: the new card goes on the first free button. newCard
+        // is used without a null check, so cardToAward must index a non-null entry in cardInstances.
+        int index = player.cards.Count;
         cardButtons[index].gameObject.SetActive(true);
         cardButtons[index].setText(string.Empty);
         cardButtons[index].interactable = false;
