@@ -466,8 +466,7 @@ public class CardManager : MonoBehaviour
         List<Card> cardsInHand = new List<Card>();
 
         // Buttons are refreshed only when the hand fits in the button list, with one spare slot
-        // needed for awardCard. An empty hand leaves cardsVisible unchanged. Each card starts half
-        // transparent to show it is unselected.
+        // needed for awardCard. Each card starts half transparent to show it is unselected.
         if (player != null && player.cards != null && player.cards.Count > 0 && player.cards.Count < cardButtons.Count)
         {
             for (int i = 0; i < player.cards.Count; i++)
@@ -485,9 +484,8 @@ public class CardManager : MonoBehaviour
                 cardButtons[getIndexOfButton(cardButtons[i])].image.color = tempColor;
                 cardsInHand.Add(player.cards[i]);
             }
-
-            cardsVisible = _isVisible;
         }
+        cardsVisible = _isVisible;
 
         if (player != null)
         {
