@@ -1492,8 +1492,7 @@ public partial class GameManager : MonoBehaviour
 
 				destinationTer = TerritoryManager.instance.getTerritoryByName (action.destination);
 				if (destinationTer != null) {
-					// destinationPreviousArmies is restored before the switch. The nuke_card case
-					// then overwrites it with originPreviousArmies.
+					// destinationPreviousArmies is restored before the switch.
 					destinationTer.setNumberOfArmies (action.destinationPreviousArmies);
 				}
 
@@ -1516,7 +1515,7 @@ public partial class GameManager : MonoBehaviour
 				originTer.setNumberOfArmies (action.originPreviousArmies);
 				break;
 
-			case "reinfore_card":
+			case "reinforce_card":
 			case "reinforce":
 				originTer = TerritoryManager.instance.getTerritoryByName (action.originTerritory);
 				originTer.setNumberOfArmies (action.originPreviousArmies);
@@ -1529,7 +1528,7 @@ public partial class GameManager : MonoBehaviour
 					destinationTer.currentOwner = immutablePlayers [action.destinationPreviousOwner];
 				}
 
-				destinationTer.setNumberOfArmies (action.originPreviousArmies);
+				destinationTer.setNumberOfArmies (action.destinationPreviousArmies);
 
 				break;
 
