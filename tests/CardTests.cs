@@ -31,6 +31,8 @@ public class CardTests
 
 	static string[] Commands(params IEnumerable<string>[] parts) => parts.SelectMany(p => p).ToArray();
 
+	static string[] Territories(string screen) => screen.Split('\n').Where(l => l.StartsWith("territory ")).ToArray();
+
 	static JObject Inventory(GameRun run) => new JObject(((JArray)JObject.Parse(File.ReadAllText(
 		Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()))["inventory"])
 		.Select(i => new JProperty((string)i["itemName"], i["quantity"])));
@@ -85,6 +87,56 @@ public class CardTests
 			Assert.Contains("text StatusBox: 16 fighters to place", s[2]);
 			Assert.Contains("button NextStageButton", s[2]);
 			Assert.DoesNotContain("CardSlot", s[2]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	/// <summary>Ends the human's turn from attack and skips the bot's.</summary>
+	static readonly string[] EndTurn = { "click NextStageButton", "click NextStageButton", "wait 4", "click NextStageButton", "wait 10" };
+
+	[Fact]
+	public void PowerCardsNukeWormHoleAndUndoOneATurnThreeAtMost()
+	{
+		using (var run = new GameRun())
+		{
+			SeenTutorials(run.device);
+			string output = run.Launch(Commands(new[] { "click MainMarket", "click Nav Store", "AddCredits 50", "click Buy Nuke", "click Buy Nuke",
+				"click Buy Worm Hole", "click Buy Worm Hole", "click Buy Undo", "click MarketClose" }, Offline(1, "EarthAndMoon"),
+				// Turn 1: a worm hole carries 2 of C's 4 fighters to D; an undo in the same turn is refused.
+				new[] { "tap C", "tap C", "click FudAmount 3", "wait 2", "click CardsButton", "screen", "click ReinforceCard", "tap C",
+					"click FudAmount 2", "wait 3", "tap D 1.5", "screen", "click DialogButton1", "wait 4", "click CardsButton", "click UndoCard",
+					"screen", "click DialogButton3", "click CardsButton" }, EndTurn,
+				// Turn 2: a long press on B targets the nuke.
+				new[] { "click CardsButton", "click NukeCard", "tap B 1.5", "screen", "click DialogButton1", "wait 2", "screen",
+					"tap D", "tap D", "click FudAmount 3", "wait 2" }, EndTurn,
+				// Turn 3: the third worm hole, D to C.
+				new[] { "tap D", "tap D", "click FudAmount 3", "wait 2", "click CardsButton", "click ReinforceCard", "tap D", "click FudAmount 3",
+					"wait 3", "tap C 1.5", "click DialogButton1", "wait 4" }, EndTurn,
+				// Turn 4: C takes A; a fourth power card is refused, and the turn is undone.
+				new[] { "screen", "tap C", "tap C", "click FudAmount 3", "wait 2", "tap C", "click FudTarget A", "click FudAmount 5", "wait 5", "screen",
+					"click CardsButton", "click NukeCard", "screen", "click DialogButton3", "click UndoCard", "screen", "click DialogButton1",
+					"wait 2", "screen" }));
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("button ReinforceCard [Untagged]: 2", s[0]);
+			Assert.Contains("text DialogText: Confirm Destination: D", s[1]);
+			Assert.Matches("territory C: .* \\(human\\), 2 armies", s[2]);
+			Assert.Matches("territory D: .* \\(human\\), 3 armies", s[2]);
+			Assert.Contains("text DialogText: Only one Power Card may be played per turn", s[2]);
+			Assert.Contains("button UsedPowerCard0", s[2]);
+			Assert.Contains("text DialogText: Confirm target: B", s[3]);
+			Assert.Contains("territory B: Neutral, 1 armies", s[4]);
+			Assert.Matches("territory A: .* \\(human\\), 5 armies", s[6]);
+			Assert.Contains("text DialogText: All Power Card slots currently in use", s[7]);
+			Assert.Contains("button UsedPowerCard2", s[7]);
+			Assert.Contains("text DialogText: Undo full turn or only Attack Mode?", s[8]);
+			// The whole turn undone: the map as the turn found it, and its armies to place again.
+			Assert.Equal(Territories(s[5]), Territories(s[9]));
+			Assert.Contains("text StatusBox: 3 fighters to place", s[9]);
+			// Each card played left the inventory, on the server too.
+			JObject inventory = Inventory(run);
+			Assert.Equal(1, (int)inventory["nuke_card"]);
+			Assert.Equal(0, (int)inventory["reinforce_card"]);
+			Assert.Equal(0, (int)inventory["undo_card"]);
 			Assert.Empty(GameRun.Errors(output));
 		}
 	}
