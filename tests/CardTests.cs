@@ -140,4 +140,55 @@ public class CardTests
 			Assert.Empty(GameRun.Errors(output));
 		}
 	}
+
+	/// <summary>Joins a random online game on EarthAndMoon as a new user of that name, on the run's current device.</summary>
+	static string Join(GameRun run, string name)
+	{
+		run.device = Path.Combine(run.root, name);
+		SeenTutorials(run.device);
+		return run.Launch("click MainNewGame", "click Map EarthAndMoon", "click OnlineRandomGame", "type UserNameInput " + name,
+			"click UserNameAccept", "wait 2", "click PlayerSlot1", "click NewGameLaunch", "wait 3");
+	}
+
+	[Fact]
+	public void AnOpponentsReplayShowsPowerCardsAsPlayed()
+	{
+		using (var run = new GameRun())
+		{
+			string output = Join(run, "alice") + Join(run, "bob");
+			JObject map = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "MapState")).Single()));
+			string first = ((string)map["players"][(int)map["playersTurn"]]["name"]).ToLowerInvariant();
+			string second = first == "alice" ? "bob" : "alice";
+			var owners = (JObject)map["territoryToOwnerMap"];
+			string[] mine = owners.Properties().Where(p => (int)p.Value == (int)map["playersTurn"]).Select(p => p.Name).OrderBy(n => n).ToArray();
+			string theirs = owners.Properties().First(p => (int)p.Value != (int)map["playersTurn"]).Name;
+			string x = mine[0], y = mine[1], w = mine[2];
+
+			// The first player leaves 3 fighters on x and 2 on y; the second nukes x.
+			run.device = Path.Combine(run.root, first);
+			output += run.Launch(Commands(new[] { "click MainMarket", "click Launch EarthAndMoon", "wait 8", "tap " + x, "tap " + x,
+				"click FudAmount 2", "wait 2", "tap " + y, "tap " + y, "click FudAmount 1", "wait 2" }, EndTurn.Take(2), new[] { "wait 5" }));
+			run.device = Path.Combine(run.root, second);
+			output += run.Launch(Commands(new[] { "click MainMarket", "click Nav Store", "click Buy Nuke", "click MarketClose",
+				"click Launch EarthAndMoon", "wait 12", "tap " + theirs, "tap " + theirs, "click FudAmount 3", "wait 2", "click CardsButton",
+				"click NukeCard", "tap " + x + " 1.5", "click DialogButton1", "wait 2" }, EndTurn.Take(2), new[] { "wait 5" }));
+
+			// The first player sees x keep its 3 fighters until the nuke is replayed, then worm-holes one of y's 2 to w.
+			run.device = Path.Combine(run.root, first);
+			string replayed = run.Launch(Commands(new[] { "click MainMarket", "click Nav Store", "click Buy Worm Hole", "click MarketClose",
+				"click Launch EarthAndMoon", "wait 1", "screen", "wait 10", "screen", "tap " + w, "tap " + w, "click FudAmount 3", "wait 2",
+				"click CardsButton", "click ReinforceCard", "tap " + y, "tap " + y, "click FudAmount 1", "wait 3", "tap " + w + " 1.5",
+				"click DialogButton1", "wait 4", "screen" }, EndTurn.Take(2), new[] { "wait 5" }));
+			string[] s = GameRun.Screens(replayed);
+			Assert.Matches("territory " + x + ": \\w+ \\(human\\), 3 armies", s[0]);
+			Assert.Contains("territory " + x + ": Neutral, 1 armies", s[1]);
+			Assert.Matches("territory " + y + ": \\w+ \\(human\\), 1 armies", s[2]);
+
+			// The second player's replay leaves y as the first player left it.
+			run.device = Path.Combine(run.root, second);
+			string seen = run.Launch("click MainMarket", "click Launch EarthAndMoon", "wait 12", "screen");
+			Assert.Matches("territory " + y + ": \\w+, 1 armies", GameRun.Screens(seen)[0]);
+			Assert.Empty(GameRun.Errors(output + replayed + seen));
+		}
+	}
 }
