@@ -191,4 +191,44 @@ public class CardTests
 			Assert.Empty(GameRun.Errors(output + replayed + seen));
 		}
 	}
+
+	[Fact]
+	public void UndoOfTheAttackModeKeepsThePlacements()
+	{
+		using (var run = new GameRun())
+		{
+			SeenTutorials(run.device);
+			string output = run.Launch(Commands(new[] { "click MainMarket", "click Nav Store", "click Buy Undo", "click MarketClose" },
+				Offline(1, "EarthAndMoon"), new[] { "tap C", "tap C", "click FudAmount 3", "wait 2", "screen", "tap C", "click FudTarget A",
+				"click FudAmount 3", "wait 5", "screen", "click CardsButton", "click UndoCard", "click DialogButton2", "wait 2", "screen", "tap C",
+				"screen" }));
+			string[] s = GameRun.Screens(output);
+			Assert.Matches("territory A: .* \\(human\\)", s[1]);
+			Assert.Equal(Territories(s[0]), Territories(s[2]));
+			Assert.Contains("text StatusBox: Attack Mode", s[2]);
+			Assert.Contains("button FudTarget A", s[3]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	[Theory]
+	[InlineData(10, "iron carbon uranium")]
+	[InlineData(4, "iron iron iron")]
+	[InlineData(6, "carbon carbon carbon")]
+	[InlineData(8, "uranium uranium uranium")]
+	[InlineData(10, "iron iron iron carbon uranium")]
+	[InlineData(0, "iron iron carbon carbon")]
+	[InlineData(0, "uranium carbon")]
+	public void ASetTradesForItsValue(int armies, string hand)
+	{
+		UnityEngine.Engine.Reset();
+		CardManager cards = new UnityEngine.GameObject("CardManager").AddComponent<CardManager>();
+		List<Card> held = hand.Split(' ').Select(type =>
+		{
+			Card card = new UnityEngine.GameObject(type).AddComponent<Card>();
+			card.cardType = (ReinforcementCardType)Enum.Parse(typeof(ReinforcementCardType), type);
+			return card;
+		}).ToList();
+		Assert.Equal(armies, cards.checkValueForCards(held));
+	}
 }
