@@ -51,6 +51,7 @@ public class CardTests
 			// Each conquering turn ends with its card shown, each on the next free card button.
 			Assert.Contains("text StatusBox: Reinforcement Card", s[0]);
 			Assert.Contains("button CardSlot0 [OnSelectCard] (disabled)", s[0]);
+			Assert.Contains("button CardAnimationButton [Untagged]: uranium", s[0]);
 			Assert.Contains("button CardSlot1 [OnSelectCard] (disabled)", s[1]);
 			Assert.DoesNotContain("CardSlot0", s[1]);
 			// A hand holding a set is shown at the turn's start with the set selected.

@@ -364,6 +364,9 @@ static class UiPrefabs
 		hud.cardAnimationObject = cardAnimation;
 		hud.cardAnimationButton = Btn("CardAnimationButton", cardAnimation.transform, string.Empty);
 		hud.cardAnimationText = LabelOf(hud.cardAnimationButton);
+		CardAnimationClip clip = cardAnimation.AddComponent<CardAnimationClip>();
+		clip.animator = cardAnimation.GetComponent<Animator>();
+		clip.card = hud.cardAnimationButton.gameObject;
 
 		// The HUD's own confirmation dialog (hideConfirmationDialog is the Continue callback of several dialogs).
 		hud.confirmationDialog = Build.Image("HudDialog", t);
