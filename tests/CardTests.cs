@@ -46,7 +46,7 @@ public class CardTests
 			string output = run.Launch(Commands(Offline(4), Turn("D", 13, "C", 6, "screen"), Turn("D", 13, "C", 7, "screen"),
 				Turn("D", 13, "C", 8), new[] { "screen", "click CardSlot0", "screen", "click CardSlot0", "click CardsButton",
 				"AddArmies 0 10", "tap D", "tap D", "click FudAmount 13", "wait 2", "click CardsButton", "click TradeCardsButton", "screen",
-				"tap D", "screen" }));
+				"tap D", "screen", "click FudAmount 10", "wait 2", "click NextStageButton", "click NextStageButton", "screen" }));
 			string[] s = GameRun.Screens(output);
 			// Each conquering turn ends with its card shown, each on the next free card button.
 			Assert.Contains("text StatusBox: Reinforcement Card", s[0]);
@@ -63,6 +63,9 @@ public class CardTests
 			Assert.Contains("text StatusBox: 10 fighters to place", s[4]);
 			Assert.DoesNotContain("CardSlot", s[4]);
 			Assert.Contains("button FudAmount 10 [Untagged]: 10 | 100%", s[5]);
+			// The bot, holding A, B, C and F (6 armies a turn), trades its set too.
+			Assert.Contains("[NextStageButton]: Skip", s[6]);
+			Assert.Contains("text StatusBox: 14 fighters to place", s[6]);
 			Assert.Empty(GameRun.Errors(output));
 		}
 	}
