@@ -341,12 +341,14 @@ public class HudAttributes : MonoBehaviour {
     }
 
     /// <summary>
-    /// StopAllCoroutines stops every coroutine on this component, including queued card animations.
+    /// StopAllCoroutines stops every coroutine on this component, including queued card animations,
+    /// so none of them holds the animation flag any more.
     /// </summary>
     public void stopCardAnimation() {
 
         StopCoroutine("cardAnimationEnumerator");
         StopAllCoroutines();
+        cardAnimationMutex = false;
     }
 
     public void clearMessageBox() {
@@ -380,6 +382,7 @@ public class HudAttributes : MonoBehaviour {
 	/// </summary>
 	void OnDisable() {
 		StopAllCoroutines();
+		cardAnimationMutex = false;
 		StopCoroutine("showCenterMessageEnumerator");
 		centerDisplay.setText(string.Empty);
 		centerDisplay.gameObject.SetActive(false);
