@@ -113,7 +113,7 @@ public class CardTests
 				// Turn 2: a long press on B targets the nuke.
 				new[] { "click CardsButton", "click NukeCard", "tap B 1.5", "screen", "click DialogButton1", "wait 2", "screen",
 					"tap D", "tap D", "click FudAmount 3", "wait 2" }, EndTurn,
-				// Turn 3: the third worm hole, D to C.
+				// Turn 3: a second worm hole (the third power card played), D to C.
 				new[] { "tap D", "tap D", "click FudAmount 3", "wait 2", "click CardsButton", "click ReinforceCard", "tap D", "click FudAmount 3",
 					"wait 3", "tap C 1.5", "click DialogButton1", "wait 4" }, EndTurn,
 				// Turn 4: C takes A; a fourth power card is refused, and the turn is undone.
