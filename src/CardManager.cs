@@ -328,11 +328,11 @@ public class CardManager : MonoBehaviour
             player = GameManager.instance.currentPlayersTurn;
         }
 
-        // A local player holding 5 or more cards is held in a forced-trade state: requests to hide
+        // A local human holding 5 or more cards is held in a forced-trade state: requests to hide
         // are ignored until the hand drops below 5 cards, and then the flag clears.
         if (showingForcedCards)
         {
-            if (player != null && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
+            if (player != null && player.isHuman && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
             {
                 GameManager.instance.setStatusMessage("Must trade with 5 or more cards");
                 if (!_isVisible)
@@ -346,7 +346,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        if (player != null && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
+        if (player != null && player.isHuman && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
         {
             GameManager.instance.setStatusMessage("Must trade with 5 or more cards");
             showingForcedCards = true;
@@ -466,8 +466,7 @@ public class CardManager : MonoBehaviour
         List<Card> cardsInHand = new List<Card>();
 
         // Buttons are refreshed only when the hand fits in the button list, with one spare slot
-        // needed for awardCard. An empty hand leaves cardsVisible unchanged. Each card starts half
-        // transparent to show it is unselected.
+        // needed for awardCard. Each card starts half transparent to show it is unselected.
         if (player != null && player.cards != null && player.cards.Count > 0 && player.cards.Count < cardButtons.Count)
         {
             for (int i = 0; i < player.cards.Count; i++)
@@ -485,9 +484,8 @@ public class CardManager : MonoBehaviour
                 cardButtons[getIndexOfButton(cardButtons[i])].image.color = tempColor;
                 cardsInHand.Add(player.cards[i]);
             }
-
-            cardsVisible = _isVisible;
         }
+        cardsVisible = _isVisible;
 
         if (player != null)
         {
@@ -640,10 +638,9 @@ public class CardManager : MonoBehaviour
             shouldShowReinforceCardTutorial = true;
         }
 
-        // The button is picked before addCard, so it uses the count from before the card is added,
-        // and a hand with one card also writes button 0. newCard is used without a null check, so
-        // cardToAward must index a non-null entry in cardInstances.
-        int index = player.cards.Count > 0 ? player.cards.Count - 1 : 0;
+        // The button is picked before addCard: the new card goes on the first free button. newCard
+        // is used without a null check, so cardToAward must index a non-null entry in cardInstances.
+        int index = player.cards.Count;
         cardButtons[index].gameObject.SetActive(true);
         cardButtons[index].setText(string.Empty);
         cardButtons[index].interactable = false;
