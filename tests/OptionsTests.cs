@@ -132,6 +132,31 @@ public class OptionsTests
 		}
 	}
 
+	[Fact]
+	public void TwoToastsQueuedTheSecondShowsOnceTheFirstHides()
+	{
+		using (var run = new GameRun())
+		{
+			// Bob joins Alice's random game: her relaunch toasts her turn, and the server's "Game found" push toasts it too.
+			foreach (string name in new[] { "alice", "bob" })
+			{
+				run.device = Path.Combine(run.root, name);
+				run.Launch("wait 2", "click MainNewGame", "click OnlineRandomGame", "type UserNameInput " + name, "click UserNameAccept",
+					"wait 1", "click TutorialNext", "click PlayerSlot1", "click NewGameLaunch", "wait 2");
+			}
+			run.device = Path.Combine(run.root, "alice");
+			string output = run.Launch("wait 1", "screen", "click ToastClose", "screen", "wait 7", "screen");
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("OneSignal: notification 'Game found on Classic.'", output);
+			Assert.Contains("text ToastText: Your turn against Bob on Classic.", s[0]);
+			// Closed at t=2, the first gives way to the second, which hides by itself before t=10 (left open, the first would
+			// hide by itself after t=6, and the second after t=12).
+			Assert.Contains("text ToastText: Your turn against Bob on Classic.", s[1]);
+			Assert.DoesNotContain("ToastText", s[2]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
 	[Theory]
 	[InlineData(5, "")]
 	[InlineData(1, "click RateStar5")]
