@@ -63,7 +63,7 @@ public class CampaignTests
 			string won = run.Launch(Play(new[] { "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12" }, TakeC,
 				new[] { "wait 20", "click TutorialCancelArea", "tap A", "wait 1",
 					"click FudTarget B", "click FudAmount 5", "wait 20", "click TutorialCancelArea", "wait 10", "screen", "click TutorialCancelArea", "click BriefContinue", "wait 10",
-					"screen", "click BriefMenu", "click Nav Campaign", "screen" }));
+					"screen", "click BriefContinue", "wait 2", "tap A", "click FudAmount 5", "wait 3", "click MenuButton", "click Nav Campaign", "screen" }));
 			string[] s = GameRun.Screens(won);
 			Assert.Contains("text BriefMessage: The Raiders are gone. On to the next system.", s[0]);
 			Assert.Contains("(E1L1,", s[1]);
@@ -71,9 +71,13 @@ public class CampaignTests
 			Assert.Contains("\"AvailableCampaignIndex\": 3", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
 			Assert.Contains("\"campaignIndex\": 3", File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()));
 
-			// After a restart of the program the campaign's auto-save is in the Games tab.
-			string resumed = run.Launch("click MainMarket", "click Nav Games", "screen");
-			Assert.Contains("text GameExpires: Campaign Auto Save", GameRun.Screens(resumed)[0]);
+			// After a restart of the program the campaign's auto-save (E1L1, five placed on A) is in the Games tab and resumes.
+			string resumed = run.Launch("click MainMarket", "click TutorialCancelArea", "click Nav Games", "screen", "click Launch Introduction", "wait 14", "screen");
+			string[] r = GameRun.Screens(resumed);
+			Assert.Contains("text GameExpires: Campaign Auto Save", r[0]);
+			Assert.Contains("(E1L1,", r[1]);
+			Assert.Contains("territory A: Commander (human), 11 armies", r[1]);
+			Assert.Contains("territory B: Raider, 1 armies", r[1]);
 			Assert.Empty(GameRun.Errors(won + resumed));
 		}
 		using (var run = new GameRun())
