@@ -91,5 +91,17 @@ public class CampaignTests
 			Assert.Contains("territory A: Commander (human), 1 armies", l[1]);
 			Assert.Empty(GameRun.Errors(lost));
 		}
+		using (var run = new GameRun())
+		{
+			// E1L2 is Episode 1's last level here: the admin command leaves the Raiders only B, which C takes; the next
+			// level is in Episode 2, whose sale the victory brief offers; Menu opens it in the store.
+			string won = run.Launch("SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
+				"click TutorialCancelArea", "wait 1", "SetVictoryConditionsForPlayer 0", "wait 1", "click TutorialCancelArea", "tap A", "click FudAmount 3", "wait 3",
+				"click TutorialCancelArea", "tap C", "wait 1", "click FudTarget B", "click FudAmount 9", "wait 20", "screen", "click DialogButton2", "wait 2", "screen");
+			string[] w = GameRun.Screens(won);
+			Assert.Contains("text DialogText: Story continued in the next episode for 200 credits.", w[0]);
+			Assert.Contains("button Buy Episode 2 [Untagged]: 200", w[1]);
+			Assert.Empty(GameRun.Errors(won));
+		}
 	}
 }
