@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Campaign list and launch, a level with its briefs, unlock, defeat and auto-save (C1-C3), through the start's host.</summary>
+/// <summary>Campaign list and launch, a level with its briefs, unlock, the next episode's sale, defeat and auto-save (C1-C3), through the start's host.</summary>
 public class CampaignTests
 {
 	// From the Introduction's Continue: place the five armies on A, close the tutorials, take C with five.
@@ -71,7 +71,8 @@ public class CampaignTests
 			Assert.Contains("\"AvailableCampaignIndex\": 3", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
 			Assert.Contains("\"campaignIndex\": 3", File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()));
 
-			// After a restart of the program the campaign's auto-save (E1L1, five placed on A) is in the Games tab and resumes.
+			// After a restart of the program the campaign's auto-save (E1L1, five placed on A) is in the Games tab and resumes
+			// (the market's Free credits tutorial pauses the game until it is closed, as a player does before Launch).
 			string resumed = run.Launch("click MainMarket", "click TutorialCancelArea", "click Nav Games", "screen", "click Launch Introduction", "wait 14", "screen");
 			string[] r = GameRun.Screens(resumed);
 			Assert.Contains("text GameExpires: Campaign Auto Save", r[0]);
