@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Campaign list and launch, a level with its briefs, unlock, defeat and auto-save (C1-C3), through the start's host.</summary>
+/// <summary>Campaign list and launch, a level with its briefs, unlock, the next episode's sale, defeat and auto-save (C1-C3), through the start's host.</summary>
 public class CampaignTests
 {
 	// From the Introduction's Continue: place the five armies on A, close the tutorials, take C with five.
@@ -63,7 +63,7 @@ public class CampaignTests
 			string won = run.Launch(Play(new[] { "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12" }, TakeC,
 				new[] { "wait 20", "click TutorialCancelArea", "tap A", "wait 1",
 					"click FudTarget B", "click FudAmount 5", "wait 20", "click TutorialCancelArea", "wait 10", "screen", "click TutorialCancelArea", "click BriefContinue", "wait 10",
-					"screen", "click BriefMenu", "click Nav Campaign", "screen" }));
+					"screen", "click BriefContinue", "wait 2", "tap A", "click FudAmount 5", "wait 3", "click MenuButton", "click Nav Campaign", "screen" }));
 			string[] s = GameRun.Screens(won);
 			Assert.Contains("text BriefMessage: The Raiders are gone. On to the next system.", s[0]);
 			Assert.Contains("(E1L1,", s[1]);
@@ -71,9 +71,14 @@ public class CampaignTests
 			Assert.Contains("\"AvailableCampaignIndex\": 3", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
 			Assert.Contains("\"campaignIndex\": 3", File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()));
 
-			// After a restart of the program the campaign's auto-save is in the Games tab.
-			string resumed = run.Launch("click MainMarket", "click Nav Games", "screen");
-			Assert.Contains("text GameExpires: Campaign Auto Save", GameRun.Screens(resumed)[0]);
+			// After a restart of the program the campaign's auto-save (E1L1, five placed on A) is in the Games tab and resumes
+			// (the market's Free credits tutorial pauses the game until it is closed, as a player does before Launch).
+			string resumed = run.Launch("click MainMarket", "click TutorialCancelArea", "click Nav Games", "screen", "click Launch Introduction", "wait 14", "screen");
+			string[] r = GameRun.Screens(resumed);
+			Assert.Contains("text GameExpires: Campaign Auto Save", r[0]);
+			Assert.Contains("(E1L1,", r[1]);
+			Assert.Contains("territory A: Commander (human), 11 armies", r[1]);
+			Assert.Contains("territory B: Raider, 1 armies", r[1]);
 			Assert.Empty(GameRun.Errors(won + resumed));
 		}
 		using (var run = new GameRun())
@@ -86,6 +91,18 @@ public class CampaignTests
 			Assert.Contains("(E1L2,", l[1]);
 			Assert.Contains("territory A: Commander (human), 1 armies", l[1]);
 			Assert.Empty(GameRun.Errors(lost));
+		}
+		using (var run = new GameRun())
+		{
+			// E1L2 is Episode 1's last level here: the admin command leaves the Raiders only B, which C takes; the next
+			// level is in Episode 2, whose sale the victory brief offers; Menu opens it in the store.
+			string won = run.Launch("SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
+				"click TutorialCancelArea", "wait 1", "SetVictoryConditionsForPlayer 0", "wait 1", "click TutorialCancelArea", "tap A", "click FudAmount 3", "wait 3",
+				"click TutorialCancelArea", "tap C", "wait 1", "click FudTarget B", "click FudAmount 9", "wait 20", "screen", "click DialogButton2", "wait 2", "screen");
+			string[] w = GameRun.Screens(won);
+			Assert.Contains("text DialogText: Story continued in the next episode for 200 credits.", w[0]);
+			Assert.Contains("button Buy Episode 2 [Untagged]: 200", w[1]);
+			Assert.Empty(GameRun.Errors(won));
 		}
 	}
 }
