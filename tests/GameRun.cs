@@ -32,7 +32,8 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
-	/// <summary>Starts the program, feeds it the commands, and returns what it printed.</summary>
+	/// <summary>Starts the program, feeds it the commands, and returns what it printed. A line "sleep SECONDS" is not
+	/// sent: the clock runs that long before the next lines reach the game (which runs no frames meanwhile).</summary>
 	public string Launch(params string[] commands)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Program + "\"")
@@ -50,7 +51,11 @@ public sealed class GameRun : IDisposable
 		{
 			var error = p.StandardError.ReadToEndAsync();
 			var output = p.StandardOutput.ReadToEndAsync();
-			foreach (string c in commands) p.StandardInput.WriteLine(c);
+			foreach (string c in commands)
+			{
+				if (c.StartsWith("sleep ")) { p.StandardInput.Flush(); System.Threading.Thread.Sleep(TimeSpan.FromSeconds(double.Parse(c.Substring(6)))); }
+				else p.StandardInput.WriteLine(c);
+			}
 			p.StandardInput.Close();
 			if (!p.WaitForExit(120000)) { p.Kill(true); throw new TimeoutException("the game did not end"); }
 			return output.Result + error.Result;

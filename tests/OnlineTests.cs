@@ -122,6 +122,28 @@ public class OnlineTests
 	}
 
 	[Fact]
+	public void GamePastItsExpiryIsForfeitedFromItsRow()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device;
+			FirstRound(run, alice, Path.Combine(run.root, "bob"));
+			// Alice's turn runs out 20 s from now: her row, shown before, counts down to it while the clock runs, and
+			// the game is forfeited (gone from the list when it is next shown).
+			string file = Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0];
+			long expire = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 20;
+			File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "\"expireTime\": \\d+", "\"expireTime\": " + expire));
+			run.device = alice;
+			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClose", "click MainMarket", "click TutorialCancelArea",
+				"screen", "sleep 25", "wait 3", "click MarketClose", "click MainMarket", "screen")));
+			Assert.Contains("button Forfeit Classic", s[0]);
+			Assert.DoesNotContain("Forfeit Classic", s[1]);
+			string[] users = Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Select(File.ReadAllText).ToArray();
+			Assert.Contains(users, u => u.Contains("\"ALICE\"") && Regex.IsMatch(u, "\"forfeits\": 1\\b"));
+		}
+	}
+
+	[Fact]
 	public void FriendGameInvitationAccepted()
 	{
 		using (var run = new GameRun())
