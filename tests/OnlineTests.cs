@@ -15,17 +15,16 @@ public class OnlineTests
 
 	static string[] With(string[] first, params string[] then) => first.Concat(then).ToArray();
 
-	// Commands that tap a territory the local human owns on that screen, after the fast switch to the planet it names
-	// (North A-C, South D-F), or back, when none is there; and that territory's name. (After a replay, a tap selects
-	// nothing until the planet is switched.)
+	// Commands that tap a territory the local human owns on that screen, on the planet shown (North A-C, South D-F; the
+	// fast switch names the other) or, when none is there, on the other after the fast switch; and that territory's name.
 	static string[] TapOwned(string screen, out string territory)
 	{
 		string[] owned = Regex.Matches(screen, @"territory (\w+): \w+ \(human\)").Select(m => m.Groups[1].Value).OrderBy(t => t).ToArray();
-		bool north = screen.Contains("[FastSwitchSelect]: North");
+		bool north = screen.Contains("[FastSwitchSelect]: South");
 		territory = owned.FirstOrDefault(t => "ABC".Contains(t) == north);
-		if (territory != null) return new[] { "click FastSwitchButton", "wait 3", "tap " + territory };
+		if (territory != null) return new[] { "tap " + territory };
 		territory = owned[0];
-		return new[] { "click FastSwitchButton", "wait 3", "click FastSwitchButton", "wait 3", "tap " + territory };
+		return new[] { "click FastSwitchButton", "wait 3", "tap " + territory };
 	}
 
 	// Places all the fighters on a territory the local human owns, then attack and reinforce pass: the turn ends.
