@@ -1414,12 +1414,12 @@ public class ApplicationManager : MonoBehaviour
                     {
                         if (mapState.Get<string>("createdBy") != ParseUser.CurrentUser.ObjectId && mapState.round == 0 && mapState.playersTurn == 0)
                         {// skip this game
-                            return;
+                            continue;
                         }
 
                         if (mapState.isExpired)
                         {
-                            return;
+                            continue;
                         }
 
                     // LOAD THE GAME

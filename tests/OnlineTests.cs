@@ -143,6 +143,23 @@ public class OnlineTests
 	}
 
 	[Fact]
+	public void AnExpiredGameDoesNotHideAnotherGamesTurnToast()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device, bob = Path.Combine(run.root, "bob");
+			RandomGame(run, alice, bob);
+			RandomGame(run, alice, bob);
+			// The newer game (scanned first) expired before Alice comes back; the older one still waits for her.
+			string newer = Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))
+				.OrderBy(f => Regex.Match(File.ReadAllText(f), "\"createdAt\": \"([^\"]+)").Groups[1].Value).Last();
+			File.WriteAllText(newer, Regex.Replace(File.ReadAllText(newer), "\"expireTime\": \\d+", "\"expireTime\": 1"));
+			run.device = alice;
+			Assert.Contains("text ToastText: Your turn against Bob on Classic.", GameRun.Screens(run.Launch(With(Relaunch, "screen")))[0]);
+		}
+	}
+
+	[Fact]
 	public void FriendGameInvitationAccepted()
 	{
 		using (var run = new GameRun())
