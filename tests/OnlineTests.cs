@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -31,6 +32,47 @@ public class OnlineTests
 	// Places all the fighters on a territory the local human owns, then attack and reinforce pass: the turn ends.
 	static string[] PlayTurn(string screen) => With(TapOwned(screen, out _), "click FudAmount " + Regex.Match(screen, @"(\d+) fighters to place").Groups[1].Value,
 		"wait 2", "click TutorialNext", "click NextStageButton", "wait 2", "click TutorialNext", "click NextStageButton", "wait 5", "screen");
+
+	// Classic's borders (src/Start/MapScenes.cs), leaving out F's orbit link, which moves each round.
+	static bool Linked(string a, string b) => new[] { "AB", "AC", "BC", "CD", "DE", "DF", "EF" }.Contains(string.Concat(new[] { a, b }.OrderBy(t => t)));
+
+	// Commands that take all the opponent's territories in one turn. 200 fighters are placed on the human's territories
+	// bordering them (half of those left on each but the last), and each of these attacks with half its fighters; a territory
+	// none of them borders is attacked from the one taken before it with all its fighters (the first amount offered, counting
+	// down). Each tap follows a fast switch to its planet and is repeated, as the first may select nothing; tutorials are closed.
+	static string[] ConquerAll(string screen)
+	{
+		var armies = Regex.Matches(screen, @"territory (\w+): \w+( \(human\))?, (\d+) armies")
+			.ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Success ? int.Parse(m.Groups[3].Value) : 0);
+		string From(string t) => armies.Keys.OrderBy(s => s).FirstOrDefault(s => armies[s] > 0 && Linked(s, t));
+		string[] theirs = armies.Keys.Where(t => armies[t] == 0).OrderBy(t => From(t) == null).ThenBy(t => t).ToArray();
+		string[] sources = theirs.Select(From).Where(s => s != null).Distinct().ToArray();
+		bool north = !screen.Contains("[FastSwitchSelect]: North");
+		var c = new List<string> { "AddArmies 0 " + (200 - int.Parse(Regex.Match(screen, @"(\d+) fighters to place").Groups[1].Value)) };
+		void Tap(string t, params string[] then)
+		{
+			do { c.AddRange(new[] { "click FastSwitchButton", "wait 3" }); north = !north; } while ("ABC".Contains(t) != north);
+			c.AddRange(new[] { "click TutorialCancelArea", "tap " + t, "tap " + t }.Concat(then));
+		}
+		int left = 200;
+		foreach (string s in sources)
+		{
+			int placed = s == sources.Last() ? left : left / 2;
+			Tap(s, "click FudAmount " + placed, "wait 2");
+			armies[s] += placed;
+			left -= placed;
+		}
+		for (int i = 0; i < theirs.Length; i++)
+		{
+			string from = From(theirs[i]) ?? theirs[i - 1];
+			int half = (armies[from] - 1) / 2;
+			Tap(from, "click FudTarget " + theirs[i]);
+			c.AddRange(armies[from] > 0 ? new[] { "click FudAmount " + half } : Enumerable.Range(1, 200).Reverse().Select(n => "click FudAmount " + n));
+			c.AddRange(new[] { "wait 5", "click TutorialCancelArea", "wait 5", "click TutorialCancelArea", "wait 5" });
+			armies[from] -= half;
+		}
+		return c.ToArray();
+	}
 
 	// Alice asks for a random game, Bob joins it: one game, Alice's turn.
 	static void RandomGame(GameRun run, string alice, string bob)
@@ -172,6 +214,26 @@ public class OnlineTests
 			Assert.Contains("text StatusBox: Alice's turn", s[1]);
 			string game = File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0]);
 			Assert.Matches("\"ignoredPlayers\": \\{\\s*\"\\w+\": \\[\\s*\"\\w+\"", game);
+		}
+	}
+
+	// After the first round Alice, with 200 more fighters (the admin console), takes all of Bob's territories in her turn:
+	// Victory on her screen, and the server counts her win and his loss.
+	[Fact]
+	public void OnlineConquestWinCountsWinAndLossOnTheServer()
+	{
+		using (var run = new GameRun())
+		{
+			string alice = run.device;
+			FirstRound(run, alice, Path.Combine(run.root, "bob"));
+			run.device = alice;
+			string loaded = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 10", "screen")))[0];
+			string won = GameRun.Screens(run.Launch(With(With(With(Relaunch, "click ToastClickArea", "wait 10"), ConquerAll(loaded)), "screen")))[0];
+			Assert.Contains("button CenterDisplay [Untagged]: Victory!", won);
+			Assert.DoesNotMatch(@"territory \w+: Bob", won);
+			string[] users = Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Select(File.ReadAllText).ToArray();
+			Assert.Contains(users, u => u.Contains("\"ALICE\"") && Regex.IsMatch(u, "\"wins\": 1\\b"));
+			Assert.Contains(users, u => u.Contains("\"BOB\"") && Regex.IsMatch(u, "\"losses\": 1\\b"));
 		}
 	}
 }

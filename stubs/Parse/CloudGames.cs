@@ -417,7 +417,7 @@ namespace Parse
 		/// <summary>mapStateId, actionQueue (the turn's actions as JSON), userShips → the game after the
 		/// caller's turn: every action applied to the stored map (battles rolled with the game's seeded
 		/// dice, so they come out as they did on the player's device), a card for a turn with a
-		/// conquest, beaten players out (their losses counted), the actions kept for the next players to
+		/// conquest, beaten players out (their losses counted, and the winner's win), the actions kept for the next players to
 		/// replay, and the turn given to the next player. Refused when it is not the caller's turn.</summary>
 		static JToken SubmitTurn(CloudRequest request)
 		{
@@ -515,7 +515,16 @@ namespace Parse
 				position--;
 			}
 			if (victory || players.Count < MinimumPlayers)
+			{
+				// The one player left after the first round has won, counted here as the beaten players' losses are.
+				JObject winner = players.Count == 1 ? LoadUser((string)players[0]["objectId"]) : null;
+				if (winner != null && IntField(mapState, "round") > 0)
+				{
+					winner["wins"] = IntField(winner, "wins") + 1;
+					SaveUser(winner);
+				}
 				EndGame(mapState);
+			}
 			else
 			{
 				int next = position + 1;

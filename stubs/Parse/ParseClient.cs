@@ -120,16 +120,27 @@ namespace Parse
 		/// decoded like any Parse value and converted to T.</summary>
 		public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
 		{
-			return UnityEngine.Engine.Background(() =>
+			lock (order)
 			{
-				var encoded = new JObject();
-				if (parameters != null)
-					foreach (var pair in parameters)
-						encoded[pair.Key] = ParseCoder.Encode(pair.Value);
-				JToken result = ParseServer.CallFunction(name, encoded, ParseUser.CurrentSessionToken);
-				return (T)ParseCoder.ConvertTo(ParseCoder.Decode(result), typeof(T));
-			});
+				// Calls reach the server in the order they were made, as requests sent one after another from a device.
+				Task before = last;
+				Task<T> call = UnityEngine.Engine.Background(() =>
+				{
+					Task.WhenAny(before).Wait();
+					var encoded = new JObject();
+					if (parameters != null)
+						foreach (var pair in parameters)
+							encoded[pair.Key] = ParseCoder.Encode(pair.Value);
+					JToken result = ParseServer.CallFunction(name, encoded, ParseUser.CurrentSessionToken);
+					return (T)ParseCoder.ConvertTo(ParseCoder.Decode(result), typeof(T));
+				});
+				last = call;
+				return call;
+			}
 		}
+
+		static readonly object order = new object();
+		static Task last = Task.CompletedTask;
 	}
 
 	public static class ParseAnalytics
