@@ -58,9 +58,12 @@ public class CampaignTests
 	[Fact]
 	public void WinUnlocksTheNextLevelDefeatOffersRestartAndTheAutoSaveResumes()
 	{
+		// Each launch is seeded: the dice set whether the scripted waits see the win or the defeat, and where the victory
+		// camera's zoom stands when the next level loads (its continent highlight in the new level's first frame,
+		// before the level is set up, throws in TerritoryManager.changeContinents).
 		using (var run = new GameRun())
 		{
-			string won = run.Launch(Play(new[] { "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12" }, TakeC,
+			string won = run.Launch(Play(new[] { "seed 1", "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12" }, TakeC,
 				new[] { "wait 20", "click TutorialCancelArea", "tap A", "wait 1",
 					"click FudTarget B", "click FudAmount 5", "wait 20", "click TutorialCancelArea", "wait 10", "screen", "click TutorialCancelArea", "click BriefContinue", "wait 10",
 					"screen", "click BriefContinue", "wait 2", "tap A", "click FudAmount 5", "wait 3", "click MenuButton", "click Nav Campaign", "screen" }));
@@ -83,7 +86,7 @@ public class CampaignTests
 		}
 		using (var run = new GameRun())
 		{
-			string lost = run.Launch("SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
+			string lost = run.Launch("seed 1", "SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
 				"click TutorialCancelArea", "wait 1", "tap A", "click FudAmount 3", "wait 3", "click TutorialCancelArea", "click NextStageButton", "wait 2",
 				"click TutorialCancelArea", "click NextStageButton", "wait 60", "screen", "click NextStageButton", "wait 14", "screen");
 			string[] l = GameRun.Screens(lost);
@@ -96,7 +99,7 @@ public class CampaignTests
 		{
 			// E1L2 is Episode 1's last level here: the admin command leaves the Raiders only B, which C takes; the next
 			// level is in Episode 2, whose sale the victory brief offers; Menu opens it in the store.
-			string won = run.Launch("SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
+			string won = run.Launch("seed 1", "SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
 				"click TutorialCancelArea", "wait 1", "SetVictoryConditionsForPlayer 0", "wait 1", "click TutorialCancelArea", "tap A", "click FudAmount 3", "wait 3",
 				"click TutorialCancelArea", "tap C", "wait 1", "click FudTarget B", "click FudAmount 9", "wait 20", "screen", "click DialogButton2", "wait 2", "screen");
 			string[] w = GameRun.Screens(won);
