@@ -37,7 +37,7 @@ public class CampaignTests
 	{
 		using (var run = new GameRun())
 		{
-			string output = run.Launch(Play(new[] { "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12", "screen",
+			string output = run.Launch(Play(new[] { "seed 1", "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12", "screen",
 				"click BriefMenu", "wait 1", "screen", "click MarketClose", "wait 1", "screen" }, TakeC, new[] { "wait 20", "screen" }));
 			string[] s = GameRun.Screens(output);
 			Assert.Contains("territory A: Commander (human), 6 armies", s[0]);
