@@ -490,12 +490,7 @@ namespace Parse
 				cards[userId] = new JArray();
 				RemovePlayer(mapState, i);
 				if (i < position) position--;
-				JObject beaten = LoadUser(userId);
-				if (beaten != null && IntField(mapState, "round") > 0)
-				{
-					beaten["losses"] = IntField(beaten, "losses") + 1;
-					SaveUser(beaten);
-				}
+				CountResult(mapState, userId, "losses");
 				Push(new[] { userId }, "You have been defeated on " + mapState["mapName"] + ".", mapStateId);
 			}
 
@@ -516,13 +511,9 @@ namespace Parse
 			}
 			if (victory || players.Count < MinimumPlayers)
 			{
-				// The one player left after the first round has won, counted here as the beaten players' losses are.
-				JObject winner = players.Count == 1 ? LoadUser((string)players[0]["objectId"]) : null;
-				if (winner != null && IntField(mapState, "round") > 0)
-				{
-					winner["wins"] = IntField(winner, "wins") + 1;
-					SaveUser(winner);
-				}
+				// The one player left has won, counted here as the beaten players' losses are.
+				if (players.Count == 1)
+					CountResult(mapState, (string)players[0]["objectId"], "wins");
 				EndGame(mapState);
 			}
 			else
@@ -603,6 +594,17 @@ namespace Parse
 				}
 				previous[i] = renumbered;
 			}
+		}
+
+		/// <summary>Adds one to the user's wins, losses or forfeits; only after the first round, as the client
+		/// counts them.</summary>
+		static void CountResult(JObject mapState, string userId, string field)
+		{
+			JObject user = LoadUser(userId);
+			if (user == null || IntField(mapState, "round") < 1)
+				return;
+			user[field] = IntField(user, field) + 1;
+			SaveUser(user);
 		}
 
 		static bool OwnsTerritory(JObject owners, int immutableIndex)
@@ -780,13 +782,7 @@ namespace Parse
 			bool over = mapState["gameOver"] != null && (bool)mapState["gameOver"];
 			if (position < 0 || over)
 				return null;
-			JObject quitter = LoadUser(request.UserId);
-			if (quitter != null && IntField(mapState, "round") > 0)
-			{
-				// the client counts a forfeit after the first round only, as here
-				quitter["forfeits"] = IntField(quitter, "forfeits") + 1;
-				SaveUser(quitter);
-			}
+			CountResult(mapState, request.UserId, "forfeits");
 			int me = IndexOfPlayer((JArray)mapState["immutablePlayers"], request.UserId);
 			var owners = (JObject)mapState["territoryToOwnerMap"];
 			foreach (var pair in owners.Properties())
@@ -799,12 +795,7 @@ namespace Parse
 				if (players.Count == 1)
 				{
 					string winnerId = (string)players[0]["objectId"];
-					JObject winner = LoadUser(winnerId);
-					if (winner != null && IntField(mapState, "round") > 0)
-					{
-						winner["wins"] = IntField(winner, "wins") + 1;
-						SaveUser(winner);
-					}
+					CountResult(mapState, winnerId, "wins");
 					Push(new[] { winnerId }, caller["username"] + " left the game on " + mapState["mapName"] + ".", mapStateId);
 				}
 				EndGame(mapState);
