@@ -33,12 +33,37 @@ public class CampaignTests
 	}
 
 	[Fact]
-	public void IntroductionBriefsOnLoadAndOnAConquest()
+	public void EveryLevelOfTheCampaignListLoads()
+	{
+		// All twelve entries unlocked by the admin command, each launched from the brief's Menu; DialogButton1 answers
+		// the Introduction's "see the briefing?" (Yes) and a later launch's "overwrite the Auto Save?" (Continue).
+		string[] scenes = { "Training1", "Training2", "Parallax", "E1L2", "E1L3", "E1L4", "E1L5", "E1L6", "E1L7", "E1L8", "E1L9", "E1L10" };
+		string[] labels = scenes.Select(n => n == "Parallax" ? "Introduction" : n.StartsWith("Training") ? "Training " + n.Substring(8) : "Episode 1 Level " + n.Substring(3)).ToArray();
+		using (var run = new GameRun())
+		{
+			string output = run.Launch(Play(new[] { "SetCurrentCampaignLevel 12", "click MainMarket" },
+				labels.SelectMany(l => new[] { "click Nav Campaign", "click Launch " + l, "click DialogButton1", "wait 14", "screen", "click BriefMenu" }).ToArray()));
+			string[] s = GameRun.Screens(output);
+			for (int i = 0; i < scenes.Length; i++)
+			{
+				Assert.Contains("(" + scenes[i] + ",", s[i]);
+				Assert.Contains("text NpcName: Admiral Vance", s[i]);
+				Assert.Contains("territory B: Raider", s[i]);
+			}
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	[Fact]
+	public void IntroductionBriefsOnLoadAndOnAConquestAndItsAutoSaveResumesAfterARestart()
 	{
 		using (var run = new GameRun())
 		{
 			string output = run.Launch(Play(new[] { "seed 1", "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12", "screen",
 				"click BriefMenu", "wait 1", "screen", "click MarketClose", "wait 1", "screen" }, TakeC, new[] { "wait 20", "screen" }));
+			// After a restart the campaign's auto-save is in the Games tab and resumes its level (the market's Free credits
+			// tutorial pauses the game until it is closed, as a player does before Launch).
+			output += run.Launch("click MainMarket", "click TutorialCancelArea", "click Nav Games", "screen", "click Launch Introduction", "wait 14", "screen");
 			string[] s = GameRun.Screens(output);
 			Assert.Contains("territory A: Commander (human), 6 armies", s[0]);
 			Assert.Contains("territory B: Raider, 1 armies", s[0]);
@@ -51,12 +76,16 @@ public class CampaignTests
 			Assert.Contains("button BriefContinue", s[2]);
 			Assert.Contains("territory C: Commander (human)", s[3]);
 			Assert.Contains("territory E: Commander (human), 7 armies", s[3]);
+			Assert.Contains("text GameExpires: Campaign Auto Save", s[4]);
+			Assert.Contains("(Parallax,", s[5]);
+			Assert.Contains("territory C: Commander (human)", s[5]);
+			Assert.Contains("territory E: Commander (human), 7 armies", s[5]);
 			Assert.Empty(GameRun.Errors(output));
 		}
 	}
 
 	[Fact]
-	public void WinUnlocksTheNextLevelDefeatOffersRestartAndTheAutoSaveResumes()
+	public void WinUnlocksTheNextLevelDefeatOffersRestartAndTheLastLevelOffersTheNextEpisode()
 	{
 		// Each launch is seeded: the dice set whether the scripted waits see the win or the defeat, and where the victory
 		// camera's zoom stands when the next level loads (its continent highlight in the new level's first frame,
@@ -66,23 +95,14 @@ public class CampaignTests
 			string won = run.Launch(Play(new[] { "seed 1", "click MainMarket", "click Nav Campaign", "click Launch Introduction", "wait 12" }, TakeC,
 				new[] { "wait 20", "click TutorialCancelArea", "tap A", "wait 1",
 					"click FudTarget B", "click FudAmount 5", "wait 20", "click TutorialCancelArea", "wait 10", "screen", "click TutorialCancelArea", "click BriefContinue", "wait 10",
-					"screen", "click BriefContinue", "wait 2", "tap A", "click FudAmount 5", "wait 3", "click MenuButton", "click Nav Campaign", "screen" }));
+					"screen", "click BriefContinue", "wait 2", "click MenuButton", "click Nav Campaign", "screen" }));
 			string[] s = GameRun.Screens(won);
 			Assert.Contains("text BriefMessage: The Raiders are gone. On to the next system.", s[0]);
 			Assert.Contains("(E1L1,", s[1]);
 			Assert.Contains("button Launch Episode 1 Level 2", s[2]);
 			Assert.Contains("\"AvailableCampaignIndex\": 3", File.ReadAllText(Path.Combine(run.device, "PlayerPrefs.json")));
 			Assert.Contains("\"campaignIndex\": 3", File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Single()));
-
-			// After a restart of the program the campaign's auto-save (E1L1, five placed on A) is in the Games tab and resumes
-			// (the market's Free credits tutorial pauses the game until it is closed, as a player does before Launch).
-			string resumed = run.Launch("click MainMarket", "click TutorialCancelArea", "click Nav Games", "screen", "click Launch Introduction", "wait 14", "screen");
-			string[] r = GameRun.Screens(resumed);
-			Assert.Contains("text GameExpires: Campaign Auto Save", r[0]);
-			Assert.Contains("(E1L1,", r[1]);
-			Assert.Contains("territory A: Commander (human), 11 armies", r[1]);
-			Assert.Contains("territory B: Raider, 1 armies", r[1]);
-			Assert.Empty(GameRun.Errors(won + resumed));
+			Assert.Empty(GameRun.Errors(won));
 		}
 		using (var run = new GameRun())
 		{
@@ -97,11 +117,11 @@ public class CampaignTests
 		}
 		using (var run = new GameRun())
 		{
-			// E1L2 is Episode 1's last level here: the admin command leaves the Raiders only B, which C takes; the next
-			// level is in Episode 2, whose sale the victory brief offers; Menu opens it in the store.
-			string won = run.Launch("seed 1", "SetCurrentCampaignLevel 4", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 2", "wait 14", "click BriefContinue", "wait 2",
-				"click TutorialCancelArea", "wait 1", "SetVictoryConditionsForPlayer 0", "wait 1", "click TutorialCancelArea", "tap A", "click FudAmount 3", "wait 3",
-				"click TutorialCancelArea", "tap C", "wait 1", "click FudTarget B", "click FudAmount 9", "wait 20", "screen", "click DialogButton2", "wait 2", "screen");
+			// E1L10 is Episode 1's last level: the Raiders hold only B, which A takes; the next level is in Episode 2,
+			// whose sale the victory brief offers; Menu opens it in the store.
+			string won = run.Launch("seed 1", "SetCurrentCampaignLevel 12", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 10", "wait 14", "click BriefContinue", "wait 2",
+				"click TutorialCancelArea", "wait 1", "tap A", "click FudAmount 5", "wait 6", "click TutorialCancelArea", "tap A", "wait 1", "click FudTarget B",
+				"click FudAmount 10", "wait 20", "click TutorialCancelArea", "wait 10", "screen", "click DialogButton2", "wait 2", "screen");
 			string[] w = GameRun.Screens(won);
 			Assert.Contains("text DialogText: Story continued in the next episode for 200 credits.", w[0]);
 			Assert.Contains("button Buy Episode 2 [Untagged]: 200", w[1]);

@@ -83,7 +83,7 @@ public class OptionsTests
 			Assert.DoesNotContain("button MenuButton", screens[0]);
 			Assert.Contains("button MenuButton", screens[1]);
 			Assert.Contains("text StatusBox: Press New Game to begin\n", screens[1]);
-			Assert.Contains("(Parallax, t=9.5)", screens[1]);
+			Assert.Contains("(MainMenu, t=9.5)", screens[1]);
 			Assert.Contains("button MarketCredits [Untagged]: 150", screens[2]);
 			Assert.Contains("Cerium | 3/2", screens[2]);
 			Assert.Equal(new[] { "Error: AddCredits: 'many' is not a valid Int32 for amount" }, GameRun.Errors(output));

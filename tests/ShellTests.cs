@@ -12,7 +12,7 @@ public class ShellTests
 		{
 			string output = run.Launch("screen", "click MainMarket", "screen");
 			string[] screens = GameRun.Screens(output);
-			Assert.Contains("(Parallax,", screens[0]);
+			Assert.Contains("(MainMenu,", screens[0]);
 			Assert.Contains("[NewGameMenuButton]", screens[0]);
 			Assert.Contains("button MarketClose", screens[1]);
 			Assert.Empty(GameRun.Errors(output));

@@ -3,31 +3,27 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The campaign levels, built in code on the map scene (MapScenes): "Parallax" (the introduction briefing, which the
-/// Campaign button and the campaign list load by name; at boot the same scene is only the main menu's backdrop) and
-/// "E1L1". Each level holds its CampaignLevelManager (player, enemy and neutral configurations), preset owners and
-/// armies, an NPC and its BriefManager with briefs on level load, on a conquest, on victory and on defeat. Art is
-/// blank.
+/// The campaign levels, built in code on the map scene (MapScenes): every level of the campaign list (UiScene), with
+/// "E1L1" after "Parallax" (the Introduction, which the list's entry, the Campaign button and the campaign list load by
+/// name). Each level holds its CampaignLevelManager (player, enemy and neutral configurations), preset owners and
+/// armies, an NPC and its BriefManager with briefs on level load, on a conquest, on victory (which loads the next
+/// level; the last offers Episode 2) and on defeat. Art is blank.
 /// </summary>
 public static class CampaignScenes
 {
-	/// <summary>Registers the campaign levels that are scenes of their own (build indexes after the maps).</summary>
+	/// <summary>Registers the campaign levels as scenes of their own (build indexes after the maps).</summary>
 	public static void Register()
 	{
-		Engine.RegisterScene("E1L1", 20, () => Level("E1L1"));
-		Engine.RegisterScene("E1L2", 21, () => Level("E1L2"));
+		List<string> levels = new List<string>(UiPrefabs.CampaignLevels);
+		levels.Insert(levels.IndexOf("Parallax") + 1, "E1L1");
+		for (int i = 0; i < levels.Count; i++)
+		{
+			string scene = levels[i], next = i + 1 < levels.Count ? levels[i + 1] : null;
+			Engine.RegisterScene(scene, 20 + i, () => Level(scene, next));
+		}
 	}
 
-	/// <summary>The Parallax scene as a campaign level: every load after the boot's (the boot's shows the main
-	/// menu only). False at boot.</summary>
-	public static bool Parallax()
-	{
-		if (PersistantData.instance == null || PersistantData.instance.numberOfLevelLoads < 1) return false;
-		Level("Parallax");
-		return true;
-	}
-
-	static void Level(string scene)
+	static void Level(string scene, string next)
 	{
 		bool intro = scene == "Parallax";
 		MapScenes.Map map = MapScenes.Make();
@@ -77,8 +73,8 @@ public static class CampaignScenes
 			Brief("Won", BriefEvent.onVictory, null, BriefPriority.victory, true,
 				Show(npc),
 				Say(npc, "The Raiders are gone. On to the next system."),
-				scene == "E1L2" ? new BriefAction { action = ActionType.attemptBuyEpisode, episodeItemName = "episode_2", levelToLoad = "E2L1" }
-					: new BriefAction { action = ActionType.loadLevel, levelToLoad = intro ? "E1L1" : "E1L2" }),
+				next == null ? new BriefAction { action = ActionType.attemptBuyEpisode, episodeItemName = "episode_2", levelToLoad = "E2L1" }
+					: new BriefAction { action = ActionType.loadLevel, levelToLoad = next }),
 			// Only "Defeat!" (a brief menu would hide the HUD while the game types Restart on its button).
 			Brief("Lost", BriefEvent.onDefeat, null, BriefPriority.defeat, false),
 		};

@@ -4,9 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The engine's scenes, built in code: "FirstScene" (build index 0, the boot scene) and "Parallax" (build index 1,
-/// the main menu's scene), with what they and the prefabs of ApplicationManager held. Content is the smallest the
-/// start needs; art is blank.
+/// The engine's scenes, built in code: "FirstScene" (build index 0, the boot scene) and "MainMenu" (build index 1,
+/// the main menu's scene; "Parallax" is the campaign's Introduction, CampaignScenes), with what they and the prefabs
+/// of ApplicationManager held. Content is the smallest the start needs; art is blank.
 /// </summary>
 public static class Scenes
 {
@@ -14,7 +14,7 @@ public static class Scenes
 	public static void Register()
 	{
 		Engine.RegisterScene("FirstScene", 0, FirstScene);
-		Engine.RegisterScene("Parallax", 1, Parallax);
+		Engine.RegisterScene("MainMenu", 1, MainMenu);
 		MapScenes.Register();
 		CampaignScenes.Register();
 	}
@@ -42,9 +42,8 @@ public static class Scenes
 	/// held, which undoes the game's pauses and SetTimeScale, and its Escape quits where the game's back button
 	/// closes the open window: CameraFovController, on the camera rig).
 	/// </summary>
-	static void Parallax()
+	static void MainMenu()
 	{
-		if (CampaignScenes.Parallax()) return;
 		TerritoryManager territories = EmptyMap("TerritoryManager");
 		ApplicationManager manager = AppManager();
 		GameObject admin = Inactive("Admin");
