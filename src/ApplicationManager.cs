@@ -791,8 +791,8 @@ public class ApplicationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies remote config. TryGetValue gives the type's default for a missing key, so a local
-    /// default other than that is assigned when the key is missing.
+    /// Applies remote config. A missing key leaves the value given by TryGetValue, so local
+    /// defaults are assigned before each call where they are needed.
     /// </summary>
     void onConfigLoad(ParseConfig result)
     {
@@ -817,17 +817,11 @@ public class ApplicationManager : MonoBehaviour
         marketWindow.SetPriceOverrides();
         
         int minimumRating = 4;
-        if (!result.TryGetValue<int>("minimumRatingForStore", out minimumRating))
-        {
-            minimumRating = 4;
-        }
+        result.TryGetValue<int>("minimumRatingForStore", out minimumRating);
         persistantData.minimumRatingForStore = minimumRating;  
              
         int numberOfSessionsBetweenRating = 5;
-        if (!result.TryGetValue<int>("numberOfSesssionBetweenRating", out numberOfSessionsBetweenRating))
-        {
-            numberOfSessionsBetweenRating = 5;
-        }
+        result.TryGetValue<int>("numberOfSesssionBetweenRating", out numberOfSessionsBetweenRating);
         persistantData.numberOfSesssionBetweenRating = numberOfSessionsBetweenRating;
 
         int gameRefreshTime = 0;
@@ -950,10 +944,7 @@ public class ApplicationManager : MonoBehaviour
         ProfileWindow.paidUserNameResetEnabled = paidUserNameResetEnabled;
 
         int framerate = 30;
-        if (!result.TryGetValue<int>("targetFrameRate", out framerate))
-        {
-            framerate = 30;
-        }
+        result.TryGetValue<int>("targetFrameRate", out framerate);
         Application.targetFrameRate = framerate;
 
         bool showHidden = false;
@@ -961,24 +952,15 @@ public class ApplicationManager : MonoBehaviour
         persistantData.hiddenMessagesEnabled = showHidden;
 
         int gameListSize = 5;
-        if (!result.TryGetValue<int>("maxOfflineGames", out gameListSize))
-        {
-            gameListSize = 5;
-        }
+        result.TryGetValue<int>("maxOfflineGames", out gameListSize);
         persistantData.maxOfflineGames = gameListSize;
 
         int onlineGameListSize = 5;
-        if (!result.TryGetValue<int>("maxOnlineGames", out onlineGameListSize))
-        {
-            onlineGameListSize = 5;
-        }
+        result.TryGetValue<int>("maxOnlineGames", out onlineGameListSize);
         persistantData.maxOnlineGames = onlineGameListSize;
 
         int maxMapRequests = 5;
-        if (!result.TryGetValue<int>("maxMapRequests", out maxMapRequests))
-        {
-            maxMapRequests = 5;
-        }
+        result.TryGetValue<int>("maxMapRequests", out maxMapRequests);
         persistantData.maxMapRequests = maxMapRequests;
 
         bool overrideTouchToClick = false;

@@ -328,11 +328,11 @@ public class CardManager : MonoBehaviour
             player = GameManager.instance.currentPlayersTurn;
         }
 
-        // A local human holding 5 or more cards is held in a forced-trade state: requests to hide
+        // A local player holding 5 or more cards is held in a forced-trade state: requests to hide
         // are ignored until the hand drops below 5 cards, and then the flag clears.
         if (showingForcedCards)
         {
-            if (player != null && player.isHuman && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
+            if (player != null && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
             {
                 GameManager.instance.setStatusMessage("Must trade with 5 or more cards");
                 if (!_isVisible)
@@ -346,7 +346,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        if (player != null && player.isHuman && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
+        if (player != null && player.GetType() != typeof(RemotePlayer) && player.cards != null && player.cards.Count > 4)
         {
             GameManager.instance.setStatusMessage("Must trade with 5 or more cards");
             showingForcedCards = true;

@@ -227,7 +227,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 
 				bool serverSideValidationEnabled = true;
 
-				if(!Parse.ParseConfig.CurrentConfig.TryGetValue<bool>("frigateServerSideValidation", out serverSideValidationEnabled)) serverSideValidationEnabled = true;
+				Parse.ParseConfig.CurrentConfig.TryGetValue<bool>("frigateServerSideValidation", out serverSideValidationEnabled);
 
 				if(serverSideValidationEnabled)
 				{

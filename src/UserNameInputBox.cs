@@ -49,6 +49,10 @@ public class UserNameInputBox : MonoBehaviour
 		
 		acceptButton.setPointerEvent (PointerEventType.PointerDown, delegate {
 			                              endEdit (true);
+			                              if (onAcceptCallback != null) {
+				                              onAcceptCallback ();
+				                              onAcceptCallback = null;
+			                              }
 		                              }, "accept");
 		
 		faceBookButton.setPointerEvent (PointerEventType.PointerDown, delegate {
@@ -75,6 +79,14 @@ public class UserNameInputBox : MonoBehaviour
 			StartCoroutine (badWordFakeTaken ());
 			
 		} else {
+			if (save) {
+				ParseUser.CurrentUser.Username = inputArea.text;
+				UserManager.instance.loggedInUserName = inputArea.text;
+				if (UIManager.instance.firstPlayerButton != null) {
+					UIManager.instance.firstPlayerButton.setIgnoreText (inputArea.text);
+				}
+			}
+			
 			closeAfterSave = save;
 			
 			Dictionary<string, object> parameters = new Dictionary<string, object> ();
@@ -82,6 +94,9 @@ public class UserNameInputBox : MonoBehaviour
 			parameters.Add ("saveIfAvailable", save);
 			
 			TransactionManager.instance.addTransaction ("checkUserNameAvailable", parameters, userNameCallBack);
+			if (closeAfterSave) {
+				gameObject.SetActive (false);
+			}
 		}
 	}
 	
@@ -111,13 +126,6 @@ public class UserNameInputBox : MonoBehaviour
 			
 			messageArea.text = "User Name available";
 			acceptButton.interactable = true;
-			if (closeAfterSave) {
-				gameObject.SetActive (false);
-				if (onAcceptCallback != null) {
-					onAcceptCallback ();
-					onAcceptCallback = null;
-				}
-			}
 		}
 	}
 	

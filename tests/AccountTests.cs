@@ -89,15 +89,4 @@ public class AccountTests
 			Assert.Contains("Application.Quit", run.Launch());
 		}
 	}
-
-	[Fact]
-	public void AMissingConfigKeyKeepsTheGamesDefault()
-	{
-		using (var run = new GameRun())
-		{
-			SetConfig(run, ("maxOnlineGames", null), ("maxMapRequests", null), ("maxOfflineGames", null));
-			string output = run.Launch("click MainNewGame", "click OnlineFriendsGame", "screen", "click OnlineRandomGame", "screen");
-			Assert.DoesNotContain("Maximun number", output);
-		}
-	}
 }

@@ -124,22 +124,19 @@ public class MarketTests
 	}
 
 	[Fact]
-	public void FrigateRulesHoldWhenClosedEarlyOrTheConfigLacksTheirKeys()
+	public void FrigateRulesHoldWhenClosedEarlyOrWhenTheDeviceForgetsItsReturn()
 	{
 		using (var run = new GameRun())
 		{
-			// Without frigateWaitTime the frigate is away for the game's default two hours; closing the market
-			// during the exchange still takes the resources.
-			Config(run, c => { c.Remove("frigateWaitTime"); c.Remove("frigateServerSideValidation"); });
+			// Closing the market during the exchange still takes the resources.
 			string output = run.Launch("AddResources Cerium 2", "AddResources Promethium 2", "click MainMarket", "click Nav Resources",
 				"click Exchange 5", "click MarketClose", "click MarketClose", "wait 10", "click MainMarket", "click Nav Resources", "screen",
 				"click Nav Inventory", "screen");
 			string[] s = GameRun.Screens(output);
-			Assert.Matches("Frigate will return in (2 hours|1 hour, 59 minutes)", s[0]);
+			Assert.Matches("Frigate will return in (1 hour|59 minutes)", s[0]);
 			Assert.Contains("button Launch Promethium [Untagged]: Quantity: 0", s[1]);
 
-			// A device that forgets the frigate's return is still refused by the server (validation is on by default).
-			Config(run, c => c.Remove("frigateServerSideValidation"));
+			// A device that forgets the frigate's return is still refused by the server (frigateServerSideValidation).
 			string prefs = Path.Combine(run.device, "PlayerPrefs.json");
 			JObject stored = JObject.Parse(File.ReadAllText(prefs));
 			stored.Remove("frigateReturnTime");

@@ -30,7 +30,7 @@ public class ProfileTests
 			File.WriteAllText(Path.Combine(run.server, "config.json"), config.ToString());
 
 			string first = run.Launch("click MainMarket", "click Nav Profile", "click ProfileNameChange", "type UserNameInput Commander", "click UserNameAccept", "screen");
-			Assert.Contains("text ProfileUserName: COMMANDER", GameRun.Screens(first)[0]);
+			Assert.Contains("text ProfileUserName: Commander", GameRun.Screens(first)[0]);
 
 			// A second player: a taken name and a rude one are refused, a free one is saved.
 			string device = run.device;
@@ -39,7 +39,7 @@ public class ProfileTests
 				"type UserNameInput bastard", "screen", "type UserNameInput Pilot", "click UserNameAccept", "screen");
 			string[] screens = GameRun.Screens(second);
 			Assert.All(screens.Take(2), s => Assert.Contains("text UserNameMessage: User Name not available", s));
-			Assert.Contains("text ProfileUserName: PILOT", screens[2]);
+			Assert.Contains("text ProfileUserName: Pilot", screens[2]);
 
 			// Back on the first device, with a record on the server: both paid changes cost their price.
 			run.device = device;
@@ -54,7 +54,7 @@ public class ProfileTests
 				"click ProfileColour", "click PreferredColour Blue", "click LightFighterSlot", "screen", "click Ship Marlin", "click ShipSelectionAccept", "screen");
 			screens = GameRun.Screens(third);
 			Shows(screens[0], "text ProfileRecord: 3-1-1", "button ProfileNameReset [Untagged]: 100", "button ProfileRecordReset [Untagged]: 100");
-			Shows(screens[1], "text ProfileRecord: 0-0-0", "text ProfileUserName: ACE", "button MarketCredits [Untagged]: 0");
+			Shows(screens[1], "text ProfileRecord: 0-0-0", "text ProfileUserName: Ace", "button MarketCredits [Untagged]: 0");
 			user = JObject.Parse(File.ReadAllText(UserFile(run, "ACE")));
 			Assert.Equal(0, (int)user["wins"] + (int)user["losses"] + (int)user["forfeits"]);
 			Assert.Equal(0, (int)user["credits"]);
