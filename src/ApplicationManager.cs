@@ -834,12 +834,14 @@ public class ApplicationManager : MonoBehaviour
 
         // Both versions and the update URL are stored in PlayerPrefs, so Awake can enforce the
         // minimum version on the next start.
+        bool updateRequired = false;
         if (!string.IsNullOrEmpty(minimumVersion))
         {
             PlayerPrefs.SetString("minimumVersion", minimumVersion);
             PlayerPrefs.SetString("updateURL", updateUrl);
             if (isVersionLowerThanMinimumVersion(Application.version, minimumVersion))
             {
+                updateRequired = true;
                 // A blocking dialog is shown with no cancel button. Accepting it opens the store
                 // and quits.
                 UserNotificationManager.instance.showConfirmationDialog("Update required to continue playing", "Update", "Update Required", () =>
@@ -857,8 +859,9 @@ public class ApplicationManager : MonoBehaviour
 
             PlayerPrefs.SetString("updateVersion", updateVersion);
             PlayerPrefs.SetString("updateURL", updateUrl);
-            // The optional update shows a dialog that does not block and does not quit.
-            if (isVersionLowerThanMinimumVersion(Application.version, updateVersion))
+            // The optional update shows a dialog that does not block and does not quit, unless the
+            // forced one is shown.
+            if (!updateRequired && isVersionLowerThanMinimumVersion(Application.version, updateVersion))
             {
                 if (string.IsNullOrEmpty(updateVersionMessage))
                 {

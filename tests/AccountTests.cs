@@ -11,16 +11,12 @@ public class AccountTests
 
 	static string FirstPlayer(string screen) => Regex.Match(screen, @"button PlayerSlot0 \[\w+\]: (\S+)").Groups[1].Value;
 
-	/// <summary>The server's config with some values changed (a copy in SERVER_DATA takes precedence); null drops the key.</summary>
+	/// <summary>The server's config with some values changed (a copy in SERVER_DATA takes precedence).</summary>
 	static void SetConfig(GameRun run, params (string key, object value)[] values)
 	{
 		string shipped = Path.Combine(System.AppContext.BaseDirectory, "Parse", "config.json");
 		JObject config = JObject.Parse(File.ReadAllText(shipped));
-		foreach (var (key, value) in values)
-		{
-			if (value == null) config.Remove(key);
-			else config[key] = JToken.FromObject(value);
-		}
+		foreach (var (key, value) in values) config[key] = JToken.FromObject(value);
 		Directory.CreateDirectory(run.server);
 		File.WriteAllText(Path.Combine(run.server, "config.json"), config.ToString());
 	}
@@ -81,10 +77,13 @@ public class AccountTests
 			Assert.Contains("button Buy Nuke [Untagged]: 7 |", screens[2]);
 			Assert.Contains("Online games at one time is 0.", screens[3]);
 
-			SetConfig(run, ("minimumVersion", "1.2"));
-			screens = GameRun.Screens(run.Launch("screen", "click DialogCancelArea", "screen"));
+			// Both versions above the app's: only the forced dialog shows, and its Update quits.
+			SetConfig(run, ("minimumVersion", "1.2"), ("updateVersion", "1.1"));
+			output = run.Launch("screen", "click DialogCancelArea", "screen", "click DialogButton3");
+			screens = GameRun.Screens(output);
 			Assert.Contains("text DialogTitle: Update Required", screens[0]);
 			Assert.Contains("text DialogTitle: Update Required", screens[1]);
+			Assert.Contains("Application.Quit", output);
 			// The next launch is sent to the update page before any config arrives.
 			Assert.Contains("Application.Quit", run.Launch());
 		}
