@@ -6,7 +6,6 @@ public enum BriefEvent {
 	onLevelLoad,
 	placeOnTerritory,
 	attackTerritory,
-	attackOrDefendTerritory,
 	reinforceTerritory,
 	conquerTerritory,
 	conquerContinent,

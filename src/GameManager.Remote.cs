@@ -327,18 +327,15 @@ public partial class GameManager
 				while (cameraRig.isAutoRotating && FighterManager.instance.animationEnabled) {
 					yield return null;
 				}
-				CardManager.instance.animationOnly = true;
-				CardManager.instance.targetTerritory = destination;
-				CardManager.instance.executeNuclearCardAttack ();
-				CardManager.instance.animationOnly = false;
 			}
-			//the nuke leaves the territory to the neutral player with the fewest armies
+			//the nuke leaves the territory to the neutral player with the fewest armies (the card was paid when played;
+			//the attack switches fighter animation on when it ends, so the setting is kept)
 			bool animationEnabled = FighterManager.instance.animationEnabled;
-			FighterManager.instance.animationEnabled = false;
-			destination.setNumberOfArmies (Constants.MINIMUM_ARMIES);
-			destination.currentOwner = neutralPlayer;
+			CardManager.instance.animationOnly = true;
+			CardManager.instance.targetTerritory = destination;
+			CardManager.instance.executeNuclearCardAttack ();
+			CardManager.instance.animationOnly = false;
 			FighterManager.instance.animationEnabled = animationEnabled;
-			CardManager.instance.hasUsedPowerCardThisTurn = true;
 			break;
 
 		case Constants.IN_GAME_CURRENCY_UNDO_POWERUP:

@@ -2137,8 +2137,8 @@ public partial class GameManager : MonoBehaviour
 
 					//change name of gameButtonToNewGame
 					if (!isCampaignGame) {
-					nextStageButton.typeOutText ("New Game");
-					instance.nextStageButtonState = NextStageButtonState.newgame;
+						nextStageButton.typeOutText ("New Game");
+						instance.nextStageButtonState = NextStageButtonState.newgame;
 					}
 				} else {
 					UIManager.instance.hudAttributes.showCenterMessage ("Victory!", 30);

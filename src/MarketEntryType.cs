@@ -2,7 +2,6 @@
 /// The kind of item a MarketEntry sells.
 /// </summary>
 public enum MarketEntryType {
-	item,
 	ship,
 	map
 }

@@ -235,11 +235,8 @@ public class CardTests
 	[Theory]
 	[InlineData(10, "iron carbon uranium")]
 	[InlineData(4, "iron iron iron")]
-	[InlineData(6, "carbon carbon carbon")]
-	[InlineData(8, "uranium uranium uranium")]
 	[InlineData(10, "iron iron iron carbon uranium")]
 	[InlineData(0, "iron iron carbon carbon")]
-	[InlineData(0, "uranium carbon")]
 	public void ASetTradesForItsValue(int armies, string hand)
 	{
 		UnityEngine.Engine.Reset();

@@ -1,5 +1,5 @@
 // Stand-in for the OneSignal push SDK: this device's push id is kept in the device folder; notifications for this
-// machine (the server stand-in's _Push records addressed to that id, or ones handed to Deliver) reach the registered handler.
+// machine (the server stand-in's _Push records addressed to that id) reach the registered handler.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,7 +63,7 @@ public static class OneSignal
 	}
 
 	// Delivers a notification to this machine's app: the registered handler runs on the main thread.
-	public static void Deliver(string message, Dictionary<string, object> additionalData, bool isActive)
+	static void Deliver(string message, Dictionary<string, object> additionalData, bool isActive)
 	{
 		Action deliver = () =>
 		{

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Purchasing (Unity IAP, billing): the store holds the products the code registers and every purchase answers unpaid (a failure), unless a test sets TestPurchasesPaid.
+// Stand-in for UnityEngine.Purchasing (Unity IAP, billing): the store holds the products the code registers and every purchase answers unpaid (a failure).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -58,7 +58,7 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition { get; }
 		public ProductMetadata metadata { get; }
 		public bool availableToPurchase => true;
-		public string receipt { get; internal set; }
+		public string receipt { get; }
 		internal Product(ProductDefinition definition, ProductMetadata metadata) { this.definition = definition; this.metadata = metadata; }
 	}
 
@@ -72,7 +72,6 @@ namespace UnityEngine.Purchasing
 	public class PurchaseEventArgs
 	{
 		public Product purchasedProduct { get; }
-		internal PurchaseEventArgs(Product product) { purchasedProduct = product; }
 	}
 
 	public interface IStoreListener
@@ -104,8 +103,6 @@ namespace UnityEngine.Purchasing
 	{
 		// Prices of the store's products (in US dollars) by product id; a product without one costs nothing.
 		public static readonly Dictionary<string, decimal> prices = new Dictionary<string, decimal>();
-		// Only tests set this: purchases are then paid and handed to ProcessPurchase. By default every purchase is declined.
-		public static bool TestPurchasesPaid;
 
 		// The store answers on a later frame, as the real one does.
 		static readonly Queue<Action> answers = new Queue<Action>();
@@ -143,12 +140,6 @@ namespace UnityEngine.Purchasing
 				{
 					Debug.Log("Store: product unavailable");
 					Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
-				}
-				else if (TestPurchasesPaid)
-				{
-					Debug.Log("Store: purchase of " + product.definition.id + " paid (test)");
-					product.receipt = "{\"Store\":\"TestStore\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\",\"Payload\":\"\"}";
-					Later(() => listener.ProcessPurchase(new PurchaseEventArgs(product)));
 				}
 				else
 				{
