@@ -145,7 +145,7 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void ForfeitFromTheGameRowCountsOnTheServer()
+	public void ForfeitFromTheGameRowCountsOnTheServerAndEndsTheGameForTheWinner()
 	{
 		using (var run = new GameRun())
 		{
@@ -159,6 +159,12 @@ public class OnlineTests
 			string[] users = Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Select(File.ReadAllText).ToArray();
 			Assert.Contains(users, u => u.Contains("\"BOB\"") && Regex.IsMatch(u, "\"wins\": 1\\b"));
 			Assert.Contains(users, u => u.Contains("\"ALICE\"") && Regex.IsMatch(u, "\"forfeits\": 1\\b"));
+			// Bob, the winner, is told by the push; the game is over, so it gives no "your turn" toast and is not listed.
+			run.device = Path.Combine(run.root, "bob");
+			string won = run.Launch(With(Relaunch, "screen", "click MainMarket", "click TutorialCancelArea", "click Nav Games", "screen"));
+			Assert.Contains("OneSignal: notification 'ALICE left the game on Classic.'", won);
+			Assert.DoesNotContain("Your turn against", won);
+			Assert.DoesNotMatch(@"button \w+ Classic", GameRun.Screens(won)[1]);
 		}
 	}
 

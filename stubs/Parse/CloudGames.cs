@@ -768,7 +768,7 @@ namespace Parse
 		/// <summary>mapStateId → the caller leaves the game: out of the turn order, territories to neutral,
 		/// cards dropped, the game off the caller's list. If it was the caller's turn the next player
 		/// plays. After the first round the forfeit is counted. When one player is left after the first round, that player wins (counted here,
-		/// as no victory is played out) and the game is over; a declined invitation just ends it.</summary>
+		/// as no victory is played out) and the game is over, and expired; a declined invitation just ends it.</summary>
 		static JToken PlayerForfeit(CloudRequest request)
 		{
 			JObject caller = request.RequireUser();
@@ -799,6 +799,8 @@ namespace Parse
 					Push(new[] { winnerId }, caller["username"] + " left the game on " + mapState["mapName"] + ".", mapStateId);
 				}
 				EndGame(mapState);
+				// No one plays it again: it expires now, so a device that fetches it for the push drops it (isExpired).
+				mapState["expireTime"] = UnixTime(TimeSpan.Zero);
 			}
 			else if (wasTurn)
 			{
