@@ -252,12 +252,13 @@ public class OnlineTests
 			run.device = bob;
 			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 3", "screen", "wait 20", "screen")));
 			Assert.Contains("text ToastText: Alice: hello there", s[0]);
-			string[] ignore = { "click MessageButton", "click MessageRow0Ignore", "screen", "click DialogButton1", "click MessageClose" };
+			string[] ignore = { "click MessageButton", "click MessageRow0Ignore", "screen", "click DialogButton1", "screen", "click MessageClose" };
 			s = GameRun.Screens(run.Launch(With(With(With(Relaunch, "click ToastClickArea", "wait 25"), ignore), PlayTurn(s[1]))));
 			Assert.Contains("text DialogTitle: Ignore Player", s[0]);
-			Assert.Contains("text StatusBox: Alice's turn", s[1]);
+			Assert.Matches(@"button MessageRow0Ignore .*: Ignored\n", s[1]);
+			Assert.Contains("text StatusBox: Alice's turn", s[2]);
 			string game = File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0]);
-			Assert.Matches("\"ignoredPlayers\": \\{\\s*\"\\w+\": \\[\\s*\"\\w+\"", game);
+			Assert.Matches("\"ignoredPlayers\": \\{[^}]*\"\\w+\": \\[\\s*\"\\w+\"", game);
 		}
 	}
 

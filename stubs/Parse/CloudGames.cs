@@ -172,7 +172,7 @@ namespace Parse
 				["previousActions"] = new JArray(),
 				["reinforcementCards"] = cards,
 				["usedPowerCards"] = new JArray(),
-				["ignoredPlayers"] = new JObject(),
+				["ignoredPlayers"] = cards.DeepClone(), // an empty list for each player
 				["userPowerCardThisTurn"] = false,
 				["awardCard"] = false,
 				["gameOver"] = false,
