@@ -302,9 +302,8 @@ public static class ButtonExtensions {
 	{
 		if (button != null && button.gameObject != null)
 		{
-			// Does not activate the hierarchy, so only an active text under an active button is
-			// found.
-			Text buttonText = button.gameObject.GetComponentInChildren<Text>();
+			// Inactive texts are included, so a text deactivated by an earlier call is found again.
+			Text buttonText = button.gameObject.GetComponentInChildren<Text>(true);
 			
 			if (buttonText != null) // Unsafe...
 			{
@@ -314,16 +313,15 @@ public static class ButtonExtensions {
 					if (textEnabled)
 					{
 						
-						// A lerp factor of 1 simply returns the target, so this only restores full
-						// alpha; it does not reactivate a text that was deactivated below.
+						// A lerp factor of 1 simply returns the target, so this restores full alpha;
+						// the text deactivated below is activated again.
 						buttonText.color = Color.Lerp(buttonText.color, new Color(buttonText.color.r, buttonText.color.g, buttonText.color.b, 1), 1);
+						buttonText.gameObject.SetActive(true);
 					}
 					else
 					{
 						// Set it lower
 						buttonText.color = new Color(buttonText.color.r, buttonText.color.g, buttonText.color.b, 0.5f);
-						// Once deactivated, this text can no longer be found by
-						// GetComponentInChildren, so a later call with true cannot reach it.
 						buttonText.gameObject.SetActive(false);
 					}
 				}

@@ -14,13 +14,13 @@ public class Initializer : MonoBehaviour
 	{
 		if(instance != null && instance != this){
 			Destroy(this.gameObject);
+			return;
 		}
 
 		instance = this;
 		this.initializedObjects = new List<GameObject>();
 		foreach (GameObject current in this.gameObjectsToIntialize)
 		{
-		    this.initializedObjects.Add((GameObject)Instantiate(current, new Vector3(9999f, 9999f, 9999f), Quaternion.identity));
 		    this.initializedObjects.Add((GameObject)Instantiate(current, new Vector3(9999f, 9999f, 9999f), Quaternion.identity));
 		}
 	}

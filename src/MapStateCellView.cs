@@ -462,6 +462,7 @@ public class MapStateCellView : EnhancedScrollerCellView
         {
             infoBox.rows[i].gameObject.SetActive(false);
         }
+        infoBox.rows[row].gameObject.SetActive(true);
         infoBox.rows[row].backgroundImage.color = headerBackgroundColor;
         infoBox.rows[row].playerName.text = "Player";
         infoBox.rows[row].territories.text = "Wins";

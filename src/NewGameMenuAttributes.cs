@@ -119,7 +119,11 @@ public class NewGameMenuAttributes : MonoBehaviour, IEnhancedScrollerDelegate
 	private void updateQuantities(string itemId = "", int balance = 0, int amountAdded = 0){
 		// Only acts while the menu is shown in the hierarchy and an item id was given.
 		if(gameObject != null && gameObject.activeInHierarchy && !string.IsNullOrEmpty(itemId)){
-			centerOnBattleSpace(itemId);
+			// centerOnBattleSpace matches friendly names, so the item's entry gives its name.
+			MarketEntry marketEntry = ApplicationManager.instance.marketWindow.getMarketEntry(itemId);
+			if(marketEntry != null){
+				centerOnBattleSpace(marketEntry.friendlyName);
+			}
 		}
 	}
 	

@@ -1,5 +1,5 @@
 /*
- * Marks its own game object to survive scene loads, resetting both persist lists at Awake.
+ * Marks its own game object and each listed game object to survive scene loads; objectsToPersist is reset at Awake.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ public class ObjectPersistance : MonoBehaviour
 	private void Awake(){
 		DontDestroyOnLoad (gameObject);
 		objectsToPersist = new List<object> ();
-		gameObjectsToPersist = new List<GameObject> ();
+		gameObjectsToPersist = gameObjectsToPersist ?? new List<GameObject> ();
 		foreach (var gameobject in gameObjectsToPersist) {
 			DontDestroyOnLoad (gameobject);
 		}

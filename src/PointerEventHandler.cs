@@ -100,7 +100,7 @@ public class PointerEventHandler : MonoBehaviour, IPointerDownHandler, IPointerU
 		if (eventsToAction != null) {
 			eventsToAction.Clear ();
 		}
-		ApplicationManager.instance.pointerEventHandlers.Remove (this);
+		ApplicationManager.instance.pointerEventHandlers.RemoveAll (handler => handler == this);
 		Button button = this.GetComponent<Button>();
 		if(button != null ){
 			button.onClick.RemoveAllListeners ();

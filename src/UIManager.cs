@@ -94,6 +94,7 @@ public class UIManager : MonoBehaviour
         if (instance != null && instance != this)
         {
             Destroy(this.gameObject);
+            return;
         }
 
         instance = this;
@@ -370,7 +371,7 @@ public class UIManager : MonoBehaviour
                 }
             case "RemoveGameSave":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => updateGames());
+                    button.setPointerEvent(PointerEventType.PointerDown, () => removeGameSave());
                     break;
                 }
             //FastSwitch Buttons
@@ -597,30 +598,34 @@ public class UIManager : MonoBehaviour
     }
     private void removeGameSave()
     {
-        ApplicationManager.instance.removeGame(ApplicationManager.instance.onlineGames[levelIndex]);
+        if (levelIndex < ApplicationManager.instance.onlineGames.Count)
+        {
+            ApplicationManager.instance.removeGame(ApplicationManager.instance.onlineGames[levelIndex]);
+        }
         updateGameMenu();
     }
 
     /// <summary>
     /// Loads the selected saved game only if it is not the map already loaded. Existing players are
-    /// deleted first in every case where the index is valid.
+    /// deleted first whenever another game is loaded; the loaded game keeps its players.
     /// </summary>
     private void continueGame()
     {
         if (ApplicationManager.instance.onlineGames != null && ApplicationManager.instance.onlineGames.Count > 0 && levelIndex < ApplicationManager.instance.onlineGames.Count)
         {
 
-            GameManager.instance.deletePlayers();
             if (GameManager.instance.currentMapState != null)
             {
                 if (GameManager.instance.currentMapState.ObjectId != ApplicationManager.instance.onlineGames[levelIndex].ObjectId)
                 {
+                    GameManager.instance.deletePlayers();
                     GameManager.instance.loadGame(ApplicationManager.instance.onlineGames[levelIndex], false);
                 }
 
             }
             else
             {
+                GameManager.instance.deletePlayers();
                 GameManager.instance.loadGame(ApplicationManager.instance.onlineGames[levelIndex], false);
             }
 
@@ -719,8 +724,8 @@ public class UIManager : MonoBehaviour
             friendlyName = ParseUser.CurrentUser.Username;
 
         }
-        // ParseUser.CurrentUser is read here without a null check, in both modes.
-        PlayerConfiguration playerConfig = new PlayerConfiguration(firstPlayerColor, factions [factionIndex], true, false, friendlyName, ParseUser.CurrentUser.ObjectId, UserManager.instance.facebookId, null);
+        // With no user logged in, the first player has no objectId.
+        PlayerConfiguration playerConfig = new PlayerConfiguration(firstPlayerColor, factions [factionIndex], true, false, friendlyName, ParseUser.CurrentUser != null ? ParseUser.CurrentUser.ObjectId : null, UserManager.instance.facebookId, null);
         playerSelectionHuman(configuration: playerConfig, isFirstPlayer:true);
 
 
@@ -815,7 +820,7 @@ public class UIManager : MonoBehaviour
 
     /// <summary>
     /// Wraps around at both ends. Example: with 3 games, going right from index 2 gives 0, and
-    /// going left from 0 gives 2.
+    /// going left from 0 gives 2. With no games, the index stays 0.
     /// </summary>
     private void paginateLevelSelect(bool right)
     {
@@ -832,7 +837,7 @@ public class UIManager : MonoBehaviour
             levelIndex--;
             if (levelIndex < 0)
             {
-                levelIndex = ApplicationManager.instance.onlineGames.Count - 1;
+                levelIndex = Mathf.Max(0, ApplicationManager.instance.onlineGames.Count - 1);
             }
         }
         updateLevelSelectPreviewFrame();
