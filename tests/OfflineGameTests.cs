@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -48,6 +49,21 @@ public class OfflineGameTests
 			Assert.Contains("(EarthAndMoon,", screens[4]);
 			Assert.Contains(": " + colour + ", 1 armies", screens[4]);
 			Assert.Contains("(human), 1 armies", screens[4]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	[Fact]
+	public void AnOfflineGameStartsWithNoUserLoggedIn()
+	{
+		using (var run = new GameRun())
+		{
+			// The first launch signs a user up; then the server loses it and the device its session, so the log-in fails.
+			run.Launch("wait 2");
+			Directory.Delete(run.server, true);
+			File.Delete(Path.Combine(run.device, "Parse", "currentUser.json"));
+			string output = run.Launch(Launch.Append("screen").ToArray());
+			Assert.Matches("territory B: \\w+ \\(human\\), 1 armies", GameRun.Screens(output)[0]);
 			Assert.Empty(GameRun.Errors(output));
 		}
 	}

@@ -113,6 +113,24 @@ public class OnlineTests
 		}
 	}
 
+	[Fact]
+	public void ContinueLoadsTheListedGameAndLeavesTheLoadedOneAsItIs()
+	{
+		using (var run = new GameRun())
+		{
+			run.Launch(JoinRandom("alice"));
+			run.device = Path.Combine(run.root, "bob");
+			// "<" while Bob's games list is empty; his join then makes the game, the only one listed.
+			string output = run.Launch(With(With(new[] { "click MainPreviewLeft" }, JoinRandom("bob")),
+				"click MainContinue", "wait 10", "screen", "click MainContinue", "wait 2", "screen"));
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("text StatusBox: Alice's turn", s[0]);
+			Assert.Equal(3, Regex.Matches(s[0], @"territory \w+: Bob \(human\), 1 armies").Count);
+			Assert.Equal(Regex.Matches(s[0], "territory .*").Select(m => m.Value), Regex.Matches(s[1], "territory .*").Select(m => m.Value));
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
 	// A random game's first round: Alice loads it and plays her turn, Bob loads it (her moves replayed) and plays his.
 	// The screens: Alice's dealt map, her turn ended, Bob's toast and his map after the replay, his turn ended.
 	static string[] FirstRound(GameRun run, string alice, string bob)
