@@ -791,8 +791,8 @@ public class ApplicationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies remote config. A missing key leaves the value given by TryGetValue, so local
-    /// defaults are assigned before each call where they are needed.
+    /// Applies remote config. TryGetValue gives the type's default for a missing key, so a local
+    /// default other than that is assigned when the key is missing.
     /// </summary>
     void onConfigLoad(ParseConfig result)
     {
@@ -817,11 +817,17 @@ public class ApplicationManager : MonoBehaviour
         marketWindow.SetPriceOverrides();
         
         int minimumRating = 4;
-        result.TryGetValue<int>("minimumRatingForStore", out minimumRating);
+        if (!result.TryGetValue<int>("minimumRatingForStore", out minimumRating))
+        {
+            minimumRating = 4;
+        }
         persistantData.minimumRatingForStore = minimumRating;  
              
         int numberOfSessionsBetweenRating = 5;
-        result.TryGetValue<int>("numberOfSesssionBetweenRating", out numberOfSessionsBetweenRating);
+        if (!result.TryGetValue<int>("numberOfSesssionBetweenRating", out numberOfSessionsBetweenRating))
+        {
+            numberOfSessionsBetweenRating = 5;
+        }
         persistantData.numberOfSesssionBetweenRating = numberOfSessionsBetweenRating;
 
         int gameRefreshTime = 0;
@@ -947,7 +953,10 @@ public class ApplicationManager : MonoBehaviour
         ProfileWindow.paidUserNameResetEnabled = paidUserNameResetEnabled;
 
         int framerate = 30;
-        result.TryGetValue<int>("targetFrameRate", out framerate);
+        if (!result.TryGetValue<int>("targetFrameRate", out framerate))
+        {
+            framerate = 30;
+        }
         Application.targetFrameRate = framerate;
 
         bool showHidden = false;
@@ -955,15 +964,24 @@ public class ApplicationManager : MonoBehaviour
         persistantData.hiddenMessagesEnabled = showHidden;
 
         int gameListSize = 5;
-        result.TryGetValue<int>("maxOfflineGames", out gameListSize);
+        if (!result.TryGetValue<int>("maxOfflineGames", out gameListSize))
+        {
+            gameListSize = 5;
+        }
         persistantData.maxOfflineGames = gameListSize;
 
         int onlineGameListSize = 5;
-        result.TryGetValue<int>("maxOnlineGames", out onlineGameListSize);
+        if (!result.TryGetValue<int>("maxOnlineGames", out onlineGameListSize))
+        {
+            onlineGameListSize = 5;
+        }
         persistantData.maxOnlineGames = onlineGameListSize;
 
         int maxMapRequests = 5;
-        result.TryGetValue<int>("maxMapRequests", out maxMapRequests);
+        if (!result.TryGetValue<int>("maxMapRequests", out maxMapRequests))
+        {
+            maxMapRequests = 5;
+        }
         persistantData.maxMapRequests = maxMapRequests;
 
         bool overrideTouchToClick = false;

@@ -11,12 +11,16 @@ public class AccountTests
 
 	static string FirstPlayer(string screen) => Regex.Match(screen, @"button PlayerSlot0 \[\w+\]: (\S+)").Groups[1].Value;
 
-	/// <summary>The server's config with some values changed (a copy in SERVER_DATA takes precedence).</summary>
+	/// <summary>The server's config with some values changed (a copy in SERVER_DATA takes precedence); null drops the key.</summary>
 	static void SetConfig(GameRun run, params (string key, object value)[] values)
 	{
 		string shipped = Path.Combine(System.AppContext.BaseDirectory, "Parse", "config.json");
 		JObject config = JObject.Parse(File.ReadAllText(shipped));
-		foreach (var (key, value) in values) config[key] = JToken.FromObject(value);
+		foreach (var (key, value) in values)
+		{
+			if (value == null) config.Remove(key);
+			else config[key] = JToken.FromObject(value);
+		}
 		Directory.CreateDirectory(run.server);
 		File.WriteAllText(Path.Combine(run.server, "config.json"), config.ToString());
 	}
@@ -76,6 +80,12 @@ public class AccountTests
 			Assert.Contains("text GameInfo: Test news", screens[1]);
 			Assert.Contains("button Buy Nuke [Untagged]: 7 |", screens[2]);
 			Assert.Contains("Online games at one time is 0.", screens[3]);
+
+			// A config without the game limits keeps the game's default of five.
+			SetConfig(run, ("maxMapRequests", null));
+			output = run.Launch("click MainNewGame", "click OnlineRandomGame", "screen");
+			Assert.DoesNotContain("Map Requests at one time", output);
+			Assert.Contains("button UserNameAccept", output);
 
 			// Both versions above the app's: only the forced dialog shows, and its Update quits.
 			SetConfig(run, ("minimumVersion", "1.2"), ("updateVersion", "1.1"));
