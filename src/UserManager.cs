@@ -170,7 +170,8 @@ public class UserManager : MonoBehaviour {
 				// An item not yet present starts with a count of 1.
 				if (!hasItem) {
 					Dictionary<string, object> newItem = new Dictionary<string, object>();
-					newItem.Add(newItemName, 1);
+					newItem.Add("itemName", newItemName);
+					newItem.Add("quantity", 1);
 					inventory.Add(newItem);
 				}
 			}
@@ -736,11 +737,12 @@ public class UserManager : MonoBehaviour {
 							PlayerActionManager.instance.removeActionFromActionQueue(count);
 							List<string> ignoreList = null;
 							if (GameManager.instance.currentMapState.ignoredPlayers != null) {
-								GameManager.instance.currentMapState.ignoredPlayers.TryGetValue(ParseUser.CurrentUser.ObjectId, out ignoreList);
+								if (!GameManager.instance.currentMapState.ignoredPlayers.TryGetValue(ParseUser.CurrentUser.ObjectId, out ignoreList)) {
+									ignoreList = new List<string>();
+								}
 							} else {
 								GameManager.instance.currentMapState.ignoredPlayers = new Dictionary<string, List<string>>();
 								ignoreList = new List<string>();
-								ignoreList.Add(player.objectId);
 								GameManager.instance.currentMapState.ignoredPlayers.Add(ParseUser.CurrentUser.ObjectId, ignoreList);
 							}
 							if (ignoreList != null) {
@@ -769,11 +771,12 @@ public class UserManager : MonoBehaviour {
 						// 4) redo the local action
 						List<string> ignoreList = null;
 						if (GameManager.instance.currentMapState.ignoredPlayers != null) {
-							GameManager.instance.currentMapState.ignoredPlayers.TryGetValue(ParseUser.CurrentUser.ObjectId, out ignoreList);
+							if (!GameManager.instance.currentMapState.ignoredPlayers.TryGetValue(ParseUser.CurrentUser.ObjectId, out ignoreList)) {
+								ignoreList = new List<string>();
+							}
 						} else {
 							GameManager.instance.currentMapState.ignoredPlayers = new Dictionary<string, List<string>>();
 							ignoreList = new List<string>();
-							ignoreList.Add(player.objectId);
 							GameManager.instance.currentMapState.ignoredPlayers.Add(ParseUser.CurrentUser.ObjectId, ignoreList);
 						}
 						if (ignoreList != null) {
@@ -858,9 +861,11 @@ public class UserManager : MonoBehaviour {
 					if (facebookFriends != null && x < facebookFriends.Count) {
 						bool finder = true;
 						// hack until a better way to fix acient friends with names longer than playerBotton name limit
-						foreach (FriendData faker in tempFriendData) {
-							if (faker.objectId == facebookFriends[x].objectId && faker.name.Length > 15) {
-								finder = false;
+						if (tempFriendData != null) {
+							foreach (FriendData faker in tempFriendData) {
+								if (faker.objectId == facebookFriends[x].objectId && faker.name.Length > 15) {
+									finder = false;
+								}
 							}
 						}
 						if (!string.IsNullOrEmpty(facebookFriends[x].objectId) && finder) {

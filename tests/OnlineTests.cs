@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>Online games between two devices sharing one server (O1-O5), through the start's host.</summary>
@@ -252,11 +253,19 @@ public class OnlineTests
 			run.device = bob;
 			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClickArea", "wait 3", "screen", "wait 20", "screen")));
 			Assert.Contains("text ToastText: Alice: hello there", s[0]);
-			string[] ignore = { "click MessageButton", "click MessageRow0Ignore", "screen", "click DialogButton1", "screen", "click MessageClose" };
+			// A game without an ignore map yet: Bob ignores Alice, unblocks her (the box reopened reads Ignore) and ignores her again.
+			string file = Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0];
+			JObject stored = JObject.Parse(File.ReadAllText(file));
+			stored.Remove("ignoredPlayers");
+			File.WriteAllText(file, stored.ToString());
+			string[] ignore = { "click MessageButton", "click MessageRow0Ignore", "screen", "click DialogButton1", "screen", "click MessageClose",
+				"click MessageButton", "click MessageRow0Ignore", "click DialogButton1", "click MessageClose", "click MessageButton", "screen",
+				"click MessageRow0Ignore", "click DialogButton1", "click MessageClose" };
 			s = GameRun.Screens(run.Launch(With(With(With(Relaunch, "click ToastClickArea", "wait 25"), ignore), PlayTurn(s[1]))));
 			Assert.Contains("text DialogTitle: Ignore Player", s[0]);
 			Assert.Matches(@"button MessageRow0Ignore .*: Ignored\n", s[1]);
-			Assert.Contains("text StatusBox: Alice's turn", s[2]);
+			Assert.Matches(@"button MessageRow0Ignore .*: Ignore\n", s[2]);
+			Assert.Contains("text StatusBox: Alice's turn", s[3]);
 			string game = File.ReadAllText(Directory.GetFiles(Path.Combine(run.server, "classes", "MapState"))[0]);
 			Assert.Matches("\"ignoredPlayers\": \\{[^}]*\"\\w+\": \\[\\s*\"\\w+\"", game);
 		}
