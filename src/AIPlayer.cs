@@ -358,7 +358,7 @@ public abstract class AIPlayer : Player
 		
 		foreach (Territory bridge in bridges) {
 			List<Territory> currentPathList = shortestPathBetweenTerritories(origin,bridge);
-			if (currentPathList.Count < pathList.Count)
+			if (currentPathList.Count > 0 && (pathList.Count == 0 || currentPathList.Count < pathList.Count))
 			{
 				pathList = currentPathList;
 			}
@@ -381,11 +381,11 @@ public abstract class AIPlayer : Player
 		
 		foreach (Territory bridge in bridges) {
 			// Only owned border territories are tried after the first, whose path may be empty if
-			// unreachable, which makes it shortest.
+			// unreachable; an empty path (no path) never counts as the shortest.
 			if (bridge.currentOwner == origin.currentOwner)
 			{
 				List<Territory> currentPathList = shortestPathBetweenControlledTerritories(origin,bridge);
-				if (currentPathList.Count < pathList.Count)
+				if (currentPathList.Count > 0 && (pathList.Count == 0 || currentPathList.Count < pathList.Count))
 				{
 					pathList = currentPathList;
 				}
@@ -409,9 +409,10 @@ public abstract class AIPlayer : Player
 		
 		nextPath.Add (origin);
 		queue.Enqueue (nextPath);
+		// A territory is queued once, by the first (shortest) path reaching it.
+		HashSet<Territory> visited = new HashSet<Territory> { origin };
 		
-		// Caps the search at about 2000 expansions, since each queued entry copies its path and
-		// the queue can grow fast.
+		// Caps the search at about 2000 expansions, since each queued entry copies its path.
 		int iter = 2000;
 		while (queue.Count > 0) {
 			List<Territory> path = queue.Dequeue();
@@ -425,7 +426,7 @@ public abstract class AIPlayer : Player
 			Territory[] neighboringNodes = TerritoryManager.instance.getNeighbors(currentNode);
 			foreach (Territory node in neighboringNodes) {
 				List<Territory> newPath = new List<Territory>(path);
-				if (!newPath.Contains(node)){
+				if (visited.Add(node)){
 					newPath.Add(node);
 					queue.Enqueue(newPath);
 				}
@@ -454,6 +455,7 @@ public abstract class AIPlayer : Player
 		
 		nextPath.Add (origin);
 		queue.Enqueue (nextPath);
+		HashSet<Territory> visited = new HashSet<Territory> { origin };
 		
 		int iter = 2000;
 		while (queue.Count > 0) {
@@ -468,7 +470,7 @@ public abstract class AIPlayer : Player
 			Territory[] neighboringNodes = TerritoryManager.instance.getNeighbors(currentNode);
 			foreach (Territory node in neighboringNodes) {
 				List<Territory> newPath = new List<Territory>(path);
-				if (!newPath.Contains(node)){
+				if (visited.Add(node)){
 					if (node.currentOwner == origin.currentOwner)
 					{
 						newPath.Add(node);

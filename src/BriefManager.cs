@@ -1321,8 +1321,8 @@ public class BriefManager : MonoBehaviour
 				//see if this completion means briefs with multiple prereqs are completed
 				if (briefsWithPrereqs != null && briefsWithPrereqs.Count > 0) {
 					// After each event, every waiting brief is taken out of eventDrivenActions and
-					// checked again. RemoveAt inside the forward loop skips the element that
-					// follows.
+					// checked again. After a RemoveAt the index steps back, so the brief that moves
+					// into its place is checked too.
 					for (int i = 0; i < briefsWithPrereqs.Count; i++) {
 						EventDrivenBrief brief = briefsWithPrereqs [i];
 						//remove this from event brief list so it doesn't trigger twice unless its recurring
@@ -1334,14 +1334,14 @@ public class BriefManager : MonoBehaviour
 							// A repeatable brief that passes goes back into eventDrivenActions but
 							// stays in the waiting list.
 							if (brief.onlyExecuteOnce) {
-								briefsWithPrereqs.RemoveAt (i);
+								briefsWithPrereqs.RemoveAt (i--);
 							} else {
 								//put it back if it can happen multiple times
 								eventDrivenActions.Add (brief);
 							}
 						} else if (brief.removeIfFailPrereq) {
 							//this brief said it shouldnt run if a prereq fails, remove it from tracking
-							briefsWithPrereqs.RemoveAt (i);
+							briefsWithPrereqs.RemoveAt (i--);
 						}
 					}
 				}
@@ -1389,8 +1389,8 @@ public class BriefManager : MonoBehaviour
 				}
 			} else {
 				foundAllPrereqs = false;
-				//if we need ALL prereqs to pass get out of the loop
-				if(!brief.OR){
+				//if we need ALL prereqs to pass get out of the loop, unless this is the number of turns check being skipped
+				if(!brief.OR && !(prereq.type == PrereqType.numberOfTurns && skipNumberOfTurnsPrereq)){
 					break;
 				}
 			}

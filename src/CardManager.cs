@@ -144,7 +144,7 @@ public class CardManager : MonoBehaviour
         {
             cardsToCheck = selectedCards;
         }
-        int armyTotal = checkValueForCards(cardsToCheck);
+        int armyTotal = checkValueForCards(cardsToCheck, true);
 
         if (armyTotal > 0)
         {
@@ -249,7 +249,7 @@ public class CardManager : MonoBehaviour
         return validTrade;
     }
 
-    public int checkValueForCards(List<Card> cardsToCheck = null)
+    public int checkValueForCards(List<Card> cardsToCheck = null, bool isTrade = false)
     {
         if (cardsToCheck == null)
         {
@@ -301,20 +301,24 @@ public class CardManager : MonoBehaviour
             if (Constants.IS_PROGRESSIVE_CARD_TRADE_IN && armyTotal > 0)
             {
                 // With progressive trade-in on, the set type no longer sets the reward: the trade
-                // pays the running amount and then advances it. Worked: 4, 6, 8, 10, 12, 15, then
+                // pays the running amount and then advances it; a check without a trade (the hand
+                // shown, a card selected) only reads it. Worked: 4, 6, 8, 10, 12, 15, then
                 // +5 each trade (20, 25, ...). The amount is kept per CardManager, not per player,
                 // so every player's trades share one rising sequence.
                 armyTotal = progressiveTradeInAmount;
                 // The case labels reuse the per-type reward constants as steps of the sequence;
                 // changing a reward constant also changes the progression.
-                switch (progressiveTradeInAmount)
+                if (isTrade)
                 {
-                    case CONVERT_NUMBER_TRADE_CARDS_IRON: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_CARBON; break;
-                    case CONVERT_NUMBER_TRADE_CARDS_CARBON: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_URANIUM; break;
-                    case CONVERT_NUMBER_TRADE_CARDS_URANIUM: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_THE_SAME; break;
-                    case CONVERT_NUMBER_TRADE_CARDS_THE_SAME: progressiveTradeInAmount = CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS; break;
-                    case CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS: progressiveTradeInAmount = CONVERT_NUMBER_MAX_TRADE_IN_CARDS; break;
-                    default: progressiveTradeInAmount += CONVERT_NUMBER_ADD_TRADE_IN; break;
+                    switch (progressiveTradeInAmount)
+                    {
+                        case CONVERT_NUMBER_TRADE_CARDS_IRON: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_CARBON; break;
+                        case CONVERT_NUMBER_TRADE_CARDS_CARBON: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_URANIUM; break;
+                        case CONVERT_NUMBER_TRADE_CARDS_URANIUM: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_THE_SAME; break;
+                        case CONVERT_NUMBER_TRADE_CARDS_THE_SAME: progressiveTradeInAmount = CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS; break;
+                        case CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS: progressiveTradeInAmount = CONVERT_NUMBER_MAX_TRADE_IN_CARDS; break;
+                        default: progressiveTradeInAmount += CONVERT_NUMBER_ADD_TRADE_IN; break;
+                    }
                 }
             }
         }
@@ -499,8 +503,8 @@ public class CardManager : MonoBehaviour
 
         // When the hand already holds a set, those three cards are selected automatically. This
         // also sets statusSet, which keeps the power-up panel hidden so the trade view takes
-        // priority. checkValueForCards is called here and again on each onSelectCard, so it
-        // advances the progressive amount each time.
+        // priority. checkValueForCards is called here and again on each onSelectCard; only a
+        // trade advances the progressive amount.
         if (cardsVisible)
         {
             if (checkValueForCards(cardsInHand) > 0)

@@ -11,8 +11,8 @@ public class Continent : MonoBehaviour
     /** continent bonus value **/
     public int bonus = -1;
 
-    /** list of territory references **/
-    public List<Territory> territories { get; set; }
+    /** list of territory references (serialized, so the list OnValidate collects in the editor reaches a build) **/
+    public List<Territory> territories;
 
     /** 
      * Method that collects the territories placed under this continent.

@@ -18,9 +18,10 @@ public class PlayerActionManager : MonoBehaviour {
 
 	// Use this for initialization
 	void Awake () {
-		// A duplicate destroys its own object but still becomes the instance below.
+		// A duplicate destroys its own object and leaves the first as the instance.
 		if (instance != null && instance != this) {
 			Destroy(this.gameObject);
+			return;
 		}
 		
 		instance = this;

@@ -450,8 +450,10 @@ public class Territory : MonoBehaviour
                     else
                     {
                         // Without animation, the colours and continent outlines change at once.
-                        // This mirrors what transitionTerritoryColor does at the end of its fade,
-                        // but without the messages, particles or sound.
+                        // This mirrors what transitionTerritoryColor and raiseFortress do at the
+                        // end, but without the messages, particles or sound.
+                        fortress.transform.parent = transform;
+                        fortress.setLabelText(name);
                         GetComponent<Renderer>().sharedMaterial = owner.playerColor.territoryMaterial;
                         border.GetComponent<Renderer>().sharedMaterial = owner.playerColor.territoryOutlineMaterial;
 

@@ -52,6 +52,7 @@ public class TerritoryManager : MonoBehaviour
         if (instance != null && instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
         instance = this;
