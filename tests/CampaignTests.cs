@@ -82,6 +82,22 @@ public class CampaignTests
 			Assert.Contains("territory E: Commander (human), 7 armies", s[5]);
 			Assert.Empty(GameRun.Errors(output));
 		}
+		using (var run = new GameRun())
+		{
+			// Episode 1 Level 3's two briefs wait two turns from the first round's end, where the player's hold on A is first
+			// seen: both land (D and E at 9) at the third round's end. A round: five armies on A, one at a time; attack and
+			// reinforcement passed; the Raider's turn skipped.
+			string[] round = Enumerable.Repeat(new[] { "tap A", "click FudAmount 1", "wait 1" }, 5).SelectMany(c => c).Concat(new[] { "click TutorialCancelArea",
+				"click NextStageButton", "wait 2", "click TutorialCancelArea", "click NextStageButton", "wait 2", "click NextStageButton", "wait 20", "screen" }).ToArray();
+			string output = run.Launch(Play(new[] { "seed 1", "SetCurrentCampaignLevel 5", "click MainMarket", "click Nav Campaign", "click Launch Episode 1 Level 3",
+				"wait 14", "click BriefContinue", "wait 2", "click TutorialCancelArea", "wait 1" }, round, round, round));
+			string[] s = GameRun.Screens(output);
+			Assert.Contains("territory D: Commander (human), 2 armies", s[1]);
+			Assert.Contains("territory E: Commander (human), 2 armies", s[1]);
+			Assert.Contains("territory D: Commander (human), 9 armies", s[2]);
+			Assert.Contains("territory E: Commander (human), 9 armies", s[2]);
+			Assert.Empty(GameRun.Errors(output));
+		}
 	}
 
 	[Fact]

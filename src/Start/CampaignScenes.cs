@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// "E1L1" after "Parallax" (the Introduction, which the list's entry, the Campaign button and the campaign list load by
 /// name). Each level holds its CampaignLevelManager (player, enemy and neutral configurations), preset owners and
 /// armies, an NPC and its BriefManager with briefs on level load, on a conquest, on victory (which loads the next
-/// level; the last offers Episode 2) and on defeat. Art is blank.
+/// level; the last offers Episode 2) and on defeat; E1L3 also briefs twice (armies land at D, at E) once A has been held two turns. Art is blank.
 /// </summary>
 public static class CampaignScenes
 {
@@ -79,6 +79,16 @@ public static class CampaignScenes
 			Brief("Lost", BriefEvent.onDefeat, null, BriefPriority.defeat, false),
 		};
 		briefs.eventDrivenActions[3].showBriefMenu = false;
+		// E1L3: two briefs wait on a turn-count prereq counted from the turn the player's hold on A (the other prereq)
+		// is first seen; then reinforcements land at D and at E.
+		foreach (string t in scene == "E1L3" ? new[] { "D", "E" } : new string[0])
+		{
+			EventDrivenBrief held = Brief("Held " + t, BriefEvent.numberOfTurns, null, BriefPriority.none, false, Show(npc), Say(npc, "A has held two turns. Reinforcements land at " + t + "."),
+				new BriefAction { action = ActionType.setArmiesForTerritory, territory = map.byName[t], amount = 9 });
+			held.prereqs.Add(new Prereq { type = PrereqType.controlTerritory, playerNumber = 0, territory = map.byName["A"] });
+			held.prereqs.Add(new Prereq { type = PrereqType.numberOfTurns, numberOfTurns = 2, whenOtherPrereqsAreMet = true });
+			briefs.eventDrivenActions.Add(held);
+		}
 		MapScenes.Activate(map, level, npcObject, briefs.gameObject);
 	}
 
