@@ -56,6 +56,7 @@ public class AdvertisementManager : MonoBehaviour {
         if (instance != null && instance != this)
         {
             Destroy(this.gameObject);
+            return;
         }
         instance = this;
 
@@ -93,7 +94,7 @@ public class AdvertisementManager : MonoBehaviour {
 		if (Advertisement.isSupported) { 
 			if (!Advertisement.isInitialized)
 			{
-	        	Advertisement.Initialize (GAME_ID_ANDROID);
+	        	Advertisement.Initialize (Application.platform == RuntimePlatform.IPhonePlayer ? GAME_ID_IOS : GAME_ID_ANDROID);
 			}
 		} else {
 			Debug.Log("Platform not supported for Unity Ads");

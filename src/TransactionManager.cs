@@ -37,7 +37,7 @@ public class TransactionManager : MonoBehaviour {
 		// A manager whose property already points at another instance destroys its own GameObject.
 		if (instance != null && instance != this) {
 			Destroy(gameObject);
-			
+			return;
 		}
 		
 		instance = this;
