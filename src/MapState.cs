@@ -468,9 +468,9 @@ public class MapState : ParseObject
             foreach (KeyValuePair<string, object> keyValuePair in ignoredConversion)
             {
               List<string> ignoredPlayersList = new List<string>();
-              if (keyValuePair.Value.GetType() != typeof(List<int>))
+              if (keyValuePair.Value.GetType() != typeof(List<string>))
               {
-                List<object> ignoredListEntries = (List<object>)keyValuePair.Value;
+                System.Collections.IEnumerable ignoredListEntries = (System.Collections.IEnumerable)keyValuePair.Value;
                 foreach (object o in ignoredListEntries)
                 {
                   ignoredPlayersList.Add(o.ToString());
@@ -768,7 +768,7 @@ public class MapState : ParseObject
   /// </summary>
   public void setPlayerColors(List<PlayerColor> playerColors)
   {
-    if (players == null)
+    if (players.Count == 0)
     {
       players = new List<PlayerData>(playerColors.Count);
       foreach (PlayerColor playerColour in playerColors)
@@ -960,7 +960,7 @@ public class MapState : ParseObject
       }
       return previousPlayersActions;
     }
-    set { this["previousActions"] = value; }
+    set { previousPlayersActions = value; this["previousActions"] = value; }
   }
   /// <summary>
   /// The cache is keyed by player userId.
