@@ -33,7 +33,7 @@ public static partial class ParseObjectExtensions
 			object data = atribute.Value;
 			// Nested JSON objects become dictionaries before being added; other values are added
 			// as deserialized.
-			if(atribute.Value.GetType() == typeof(JObject)){
+			if(atribute.Value != null && atribute.Value.GetType() == typeof(JObject)){
 				data = convertJObjectToDictionary(atribute.Value);
 			}
 			parseObject.Add(atribute.Key,data);			
@@ -81,12 +81,12 @@ public static partial class ParseObjectExtensions
 			friends = new List<FriendData>();
 			if (user.ContainsKey ("friendData") && user["friendData"] != null) {
 				// A list stored by setUserFriends comes back as is; otherwise the value is read as
-				// raw dictionaries from ParseUser.CurrentUser.
+				// raw dictionaries from the same user.
 				if(user["friendData"].GetType () == typeof(List<FriendData>)){
 					
 					friends = (List<FriendData>)user["friendData"];
 				}else{
-					List<object> decodedString = ParseUser.CurrentUser.Get<List<object>> ("friendData");
+					List<object> decodedString = user.Get<List<object>> ("friendData");
 					foreach (var friendData in decodedString) {
 						Dictionary<string,object> frienD = (Dictionary<string,object>)friendData;
 						FriendData friend = new FriendData(); 
