@@ -280,7 +280,7 @@ public class UserNotificationManager : MonoBehaviour
 		return ApplicationManager.instance.numberOfLifetimeSessions > 0 &&
 		PersistantData.instance.numberOfSesssionBetweenRating > 0 &&
 		ApplicationManager.instance.numberOfLifetimeSessions % PersistantData.instance.numberOfSesssionBetweenRating == 0 &&
-		(!ParseUser.CurrentUser.ContainsKey ("recievedRatingReward") || ParseUser.CurrentUser.Get<bool> ("recievedRatingReward")) &&
+		(!ParseUser.CurrentUser.ContainsKey ("recievedRatingReward") || !ParseUser.CurrentUser.Get<bool> ("recievedRatingReward")) &&
 		KeyValueStorage.GetValue ("RatedApp") != "true";
 	}
 }
