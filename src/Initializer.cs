@@ -14,6 +14,7 @@ public class Initializer : MonoBehaviour
 	{
 		if(instance != null && instance != this){
 			Destroy(this.gameObject);
+			return;
 		}
 
 		instance = this;
