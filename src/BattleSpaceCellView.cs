@@ -55,7 +55,9 @@ public class BattleSpaceCellView : EnhancedScrollerCellView {
             spinning.tiltVeiw = entry.previewTilt;
             spinning.yRotationSpeed = entry.previewRotationSpeed;
 
-            _buttonSelector.buttons.Add(button);
+            if(_buttonSelector.buttons.IndexOf(button) < 0) {
+                _buttonSelector.buttons.Add(button);
+            }
 
             // A shuffle preview cycles through what the player already owns: purchased maps or
             // purchased ships of this entry's fighter type.

@@ -101,8 +101,9 @@ public class CountDownTextBox : MonoBehaviour
 
         if(gameObject.activeSelf && callBack != null)
         {
-            callBack.Invoke();
+            UnityAction completedCallBack = callBack;
             clearTargetTime();
+            completedCallBack.Invoke();
         }
     }
 

@@ -290,7 +290,7 @@ public class CreditsWindow : MonoBehaviour
             }
         }
 
-        return PersistantData.instance.adsEnabled && AdvertisementManager.instance.isRewardedAdReady() && AdvertisementManager.instance.numberOfRewardedAdsPlayedToday < PersistantData.instance.rewardedAdDailyLimit && PersistantData.instance.nextAdAvailable < DateTime.Now;
+        return AdvertisementManager.instance != null && PersistantData.instance.adsEnabled && AdvertisementManager.instance.isRewardedAdReady() && AdvertisementManager.instance.numberOfRewardedAdsPlayedToday < PersistantData.instance.rewardedAdDailyLimit && PersistantData.instance.nextAdAvailable < DateTime.Now;
     }
 
     private void onMarketPurchase(string product)
@@ -382,5 +382,17 @@ public class CreditsWindow : MonoBehaviour
 		{
 			refreshView();
 		}
+	}
+
+	private void OnDestroy()
+	{
+		// Release the handlers Start added to the shared store and balance events
+		if(IAPService.instance != null)
+		{
+			IAPService.instance.onMarketPurchase -= onMarketPurchase;
+			IAPService.instance.onStoreError -= onStoreError;
+			IAPService.instance.onMarketPurchaseStarted -= onMarketPurchaseStarted;
+		}
+		StoreInventory.OnGoodBalanceChanged -= refreshView;
 	}
 }

@@ -223,22 +223,23 @@ public class ExchangeCellView : EnhancedScrollerCellView
         {
 			if(!animatingExchange)
 			{
+				animatingExchange = true;
 				SoundManager.PlaySFX(ApplicationManager.instance.cameraRig.targetCamera.gameObject, "exchange");	
 
 				bool serverSideValidationEnabled = true;
 
-				Parse.ParseConfig.CurrentConfig.TryGetValue<bool>("frigateServerSideValidation", out serverSideValidationEnabled);
+				if(!Parse.ParseConfig.CurrentConfig.TryGetValue<bool>("frigateServerSideValidation", out serverSideValidationEnabled)) serverSideValidationEnabled = true;
 
 				if(serverSideValidationEnabled)
 				{
-					TransactionManager.instance.addTransaction("exchangeResources", null, setUserEchangeCallback);	
+					TransactionManager.instance.addTransaction("exchangeResources", null, (Parse.ParseObject result, Parse.ParseException error) => setUserEchangeCallback(result, error, order));	
 				}
 				else
 				{
 					// Drop off items
 					var parameters = new Dictionary<string, object>();
 					parameters.Add("amount", m_order.currencyReward);
-					TransactionManager.instance.addTransaction("addCredits", parameters, addCreditsCallback);	
+					TransactionManager.instance.addTransaction("addCredits", parameters, (int result, Parse.ParseException error) => addCreditsCallback(result, error, order));	
 
 					ApplicationManager.instance.StartCoroutine(animateResourceTradeIn(order));
 				}
@@ -253,32 +254,41 @@ public class ExchangeCellView : EnhancedScrollerCellView
 	}
 
 	/** Method that handles setting the user resources in the database **/
-	private void setUserEchangeCallback(Parse.ParseObject result, Parse.ParseException error)
+	private void setUserEchangeCallback(Parse.ParseObject result, Parse.ParseException error, ExchangeOrder order)
 	{
 		if(error != null)
 		{
+			animatingExchange = false;
 			UserNotificationManager.instance.showConfirmationDialog(error.Message, "Close", "Star Engine");
 		}
 		else
 		{
 			// Drop off items
-            ApplicationManager.instance.StartCoroutine(animateResourceTradeIn(m_order));
+            ApplicationManager.instance.StartCoroutine(animateResourceTradeIn(order));
 
 			var parameters = new Dictionary<string, object>();
-			parameters.Add("amount", m_order.currencyReward);
-			TransactionManager.instance.addTransaction("addCredits", parameters, addCreditsCallback);
+			parameters.Add("amount", order.currencyReward);
+			TransactionManager.instance.addTransaction("addCredits", parameters, (int credits, Parse.ParseException creditsError) => addCreditsCallback(credits, creditsError, order));
 		}
 	}
     
     /** 
-	 * Method that handles a store inventory update from the back end.
+	 * Method that handles a store inventory update from the back end. On an error the items the trade-in takes are given back.
 	 * 
 	 **/
-	private void addCreditsCallback(int result, Parse.ParseException error)
+	private void addCreditsCallback(int result, Parse.ParseException error, ExchangeOrder order)
 	{
 		if(error == null)
 		{	
 			StoreInventory.SetCredits(result);
+		}
+		else
+		{
+			UserNotificationManager.instance.showConfirmationDialog(error.Message, "Close", "Star Engine");
+			for(int i = 0; i < order.requirements.Count; i++)
+			{
+				StoreInventory.GiveItem(order.requirements[i].type.ToString(), order.requirements[i].quantity);
+			}
 		}
 	}
 

@@ -904,7 +904,7 @@ public class MarketWindow : MonoBehaviour, IEnhancedScrollerDelegate
 		{
 			animator.SetTrigger("depart");
 			var waitTime = 120;
-			ParseConfig.CurrentConfig.TryGetValue<int>("frigateWaitTime", out waitTime);
+			if (!ParseConfig.CurrentConfig.TryGetValue<int>("frigateWaitTime", out waitTime)) waitTime = 120;
 			TimeSpan frigateWaitTimeToAdd = new TimeSpan(0, waitTime, 3);
 			frigateReturnTime = DateTime.Now + frigateWaitTimeToAdd;
 			frigateText.setTargetTime(frigateReturnTime, () =>

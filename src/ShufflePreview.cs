@@ -114,8 +114,8 @@ public class ShufflePreview : MonoBehaviour {
 			// Each renderer's materials are replaced by new copies of transitionMaterial that
 			// carry the original texture, taken from _MainTexture when the first material has it
 			// and from mainTexture otherwise. The copies are collected so _Phase can be driven on
-			// all of them.
-			List<MeshRenderer> renderers = new List<MeshRenderer>(currentPreviewObject.GetComponentsInChildren<MeshRenderer>(true));
+			// all of them. An entry without a preview object has no renderers and shows nothing for its turn.
+			List<MeshRenderer> renderers = currentPreviewObject == null ? null : new List<MeshRenderer>(currentPreviewObject.GetComponentsInChildren<MeshRenderer>(true));
 			List<Material> materials = new List<Material>();
 			if (renderers != null)
 			{
@@ -128,16 +128,16 @@ public class ShufflePreview : MonoBehaviour {
 				foreach (MeshRenderer mr in renderers)
 				{
 					var materialList = new List<Material>();
-					Material[] mats = mr.materials;
+					Material[] mats = mr.sharedMaterials;
 					for (int i = 0; i < mats.Length;i++)
 					{
 						Material thisMaterial = mats[i];
 						Material trueMat = Instantiate(transitionMaterial) as Material;
 						
 						//attempt to track changes to the _MainTexture
-						if (mr.material.HasProperty ("_MainTexture")) {
+						if (mr.sharedMaterial.HasProperty ("_MainTexture")) {
 							mainTexture = thisMaterial.GetTexture ("_MainTexture");
-						} else if (mr.material.mainTexture != null) {
+						} else if (mr.sharedMaterial.mainTexture != null) {
 							mainTexture = thisMaterial.mainTexture;
 						}
 						

@@ -124,6 +124,21 @@ public class MarketTests
 	}
 
 	[Fact]
+	public void AConfigWithoutTheFrigateKeysKeepsTheirDefaults()
+	{
+		using (var run = new GameRun())
+		{
+			Config(run, c => { c.Remove("frigateWaitTime"); c.Remove("frigateServerSideValidation"); });
+			string output = run.Launch("AddResources Cerium 2", "AddResources Promethium 2", "click MainMarket", "click Nav Resources",
+				"click Exchange 5", "wait 10", "screen");
+			// The frigate is away the default 120 minutes, and the exchange went through the server (exchangeResources).
+			Assert.Matches("Frigate will return in (2 hours|1 hour, 59 minutes)", GameRun.Screens(output)[0]);
+			Assert.NotNull(ServerUser(run)["lastExchange"]);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
+
+	[Fact]
 	public void FrigateRulesHoldWhenClosedEarlyOrWhenTheDeviceForgetsItsReturn()
 	{
 		using (var run = new GameRun())
