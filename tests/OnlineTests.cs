@@ -152,10 +152,14 @@ public class OnlineTests
 			string alice = run.device;
 			FirstRound(run, alice, Path.Combine(run.root, "bob"));
 			run.device = alice;
+			// Her profile, seen first with no game on record, offers the paid record reset after the forfeit.
 			string[] s = GameRun.Screens(run.Launch(With(Relaunch, "click ToastClose", "click MainMarket", "click TutorialCancelArea",
-				"click Forfeit Classic", "screen", "click DialogButton3", "wait 3", "screen")));
+				"click Nav Profile", "click Nav Games", "click Forfeit Classic", "screen", "click DialogButton3", "wait 3", "screen",
+				"click Nav Profile", "screen")));
 			Assert.Contains("text DialogTitle: Forfeit Game", s[0]);
 			Assert.DoesNotContain("Forfeit Classic", s[1]);
+			Assert.Contains("text ProfileRecord: 0-0-1", s[2]);
+			Assert.Contains("button ProfileRecordReset", s[2]);
 			string[] users = Directory.GetFiles(Path.Combine(run.server, "classes", "_User")).Select(File.ReadAllText).ToArray();
 			Assert.Contains(users, u => u.Contains("\"BOB\"") && Regex.IsMatch(u, "\"wins\": 1\\b"));
 			Assert.Contains(users, u => u.Contains("\"ALICE\"") && Regex.IsMatch(u, "\"forfeits\": 1\\b"));
