@@ -239,6 +239,8 @@ public class FUD : MonoBehaviour {
 					percentMultiplier--;
 				}
 				StopAllCoroutines();
+				// A fly-in stopped here may hold the mutex; the new fly-ins must not wait on it.
+				buttonMovementMutex = false;
 				StartCoroutine(moveButtons(outerRingButtons, false));
 			}
 		}
@@ -382,6 +384,7 @@ public class FUD : MonoBehaviour {
 				}
 
 				StopAllCoroutines();
+				buttonMovementMutex = false;
 				StartCoroutine(moveButtons(outerTerritoryLabelButtons, true));
 			}
 		}
@@ -778,12 +781,10 @@ public class FUD : MonoBehaviour {
 				didUtilizeReinforce = true;
 				UIManager.instance.hudAttributes.statusBox.text = string.Empty;
 				UIManager.instance.hudAttributes.nextStageButton.typeOutText("Finish Turn");
+				GameManager.instance.currentPlayersTurn.lastActionedTerritory = targetTerritory;
 			}
 		}
 		hideFUD(false);
-		// This overrides every lastActionedTerritory set above, including the placement and
-		// losing-battle branches.
-		GameManager.instance.currentPlayersTurn.lastActionedTerritory = targetTerritory;
 	}
 
 	//Reset the territory buttons so they're hidden

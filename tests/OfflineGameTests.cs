@@ -119,4 +119,14 @@ public class OfflineGameTests
 		Assert.Matches("territory E: \\w+ \\(human\\), 4 armies", screens[3]);
 		Assert.Contains("button FudTarget ", screens[3]);
 	}
+
+	[Fact]
+	public void NextTurnTurnsToTheTerritoryLastPlacedOn()
+	{
+		// The human places on E (South), looks back at North and ends the turn; the next turn turns to E's planet.
+		string[] screens = Play("click FastSwitchButton", "wait 2", "tap E", "click FudAmount 3", "wait 3", "click TutorialCancelArea",
+			"click FastSwitchButton", "wait 2", "click NextStageButton", "click NextStageButton", "click NextStageButton", "wait 3", "screen");
+		Assert.Contains("fighters to place", Line(screens[0], "text StatusBox"));
+		Assert.Matches("view: facing [DEF]", screens[0]);
+	}
 }
