@@ -344,6 +344,8 @@ public class RotateAroundObject : MonoBehaviour
         if (isCentering && startCenteringPoint != Vector3.zero && targetCenteringPoint != Vector3.zero)
         {
             StartCoroutine(rotateCameraBetweenPoints(startCenteringPoint, targetCenteringPoint));
+            // One turn a selection: the coroutine runs over several frames and must not be started again on each.
+            isCentering = false;
         }
 
         if (isAutoRotating)
@@ -1008,7 +1010,7 @@ public class RotateAroundObject : MonoBehaviour
         // tied to frame count, not time. A value below 1 runs no steps at all.
         while (count < (int)centerOnSpeed)
         {
-            transform.Rotate(axisToRoatateAround, -theta / steps);
+            transform.Rotate(axisToRoatateAround, -theta / steps, Space.World);
 
             count++;
 
