@@ -44,6 +44,9 @@ public class TextDelayWriter : MonoBehaviour {
                 textArea.text += character;
                 yield return new WaitForSeconds(this.textSpeed);
             }
+            // An empty text types nothing, so a repeating run waits a frame before it reads the text again.
+            if (fullText.Length == 0)
+                yield return null;
         } while (repeat);
         mutex = false;
     }
@@ -51,6 +54,15 @@ public class TextDelayWriter : MonoBehaviour {
     void OnEnable()
     {
         StartCoroutine(updateText());
+    }
+
+    // A run cut off here gives back its full text and the flag, so the next enable types it again.
+    void OnDisable()
+    {
+        StopAllCoroutines();
+        if (mutex)
+            textArea.text = fullText;
+        mutex = false;
     }
 
 
