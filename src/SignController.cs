@@ -41,6 +41,8 @@ public class SignController : MonoBehaviour
             }
         }
 
+        // OnEnable has already started TurnOn on this first activation; one fade runs, not two.
+        StopAllCoroutines();
         StartCoroutine(TurnOn());
     }
 
@@ -73,11 +75,16 @@ public class SignController : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        // Without autoAnimate, the sign stays lit for turnOffTime seconds before it fades out.
+        // Without autoAnimate, the sign stays lit for turnOffTime seconds before it fades out;
+        // with it, StayOn does the same and the fades loop.
         if(!autoAnimate)
         {
             yield return new WaitForSeconds(turnOffTime);
             StartCoroutine(TurnOff());
+        }
+        else
+        {
+            StartCoroutine(StayOn());
         }
     }
 
@@ -148,12 +155,12 @@ public class SignController : MonoBehaviour
             {
                 textToFadeIn.color = new Color(textToFadeIn.color.r, textToFadeIn.color.g, textToFadeIn.color.b, 0);
             }
-            if(background != null)
-            {
-                // Shown again here because OnDisable hides it.
-                background.gameObject.SetActive(true);
-                background.color = new Color(background.color.r, background.color.g, background.color.b, 0);
-            }
+        }
+        if(background != null)
+        {
+            // Shown again here because OnDisable hides it.
+            background.gameObject.SetActive(true);
+            background.color = new Color(background.color.r, background.color.g, background.color.b, 0);
         }
 
         StartCoroutine(TurnOn());
