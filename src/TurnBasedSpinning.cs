@@ -49,9 +49,10 @@ public class TurnBasedSpinning : MonoBehaviour
         }
 
 
-        // Rebuilt from the rig's current rotation: with degreesPerTurn 90 and the rig at 85
-        // degrees, the target becomes 175.
+        // Rebuilt from the rig's current rotation plus what this object has still to turn, the
+        // easing it left short included: with degreesPerTurn 90, the rig at 85 degrees and this
+        // object 5 degrees short of its last target, the target becomes 180.
         cameraTargetRotation = ApplicationManager.instance.cameraRig.transform.rotation;
-        cameraTargetRotation = Quaternion.Euler(cameraTargetRotation.eulerAngles.x, cameraTargetRotation.eulerAngles.y + degreesPerTurn, cameraTargetRotation.eulerAngles.z);
+        cameraTargetRotation = Quaternion.Euler(cameraTargetRotation.eulerAngles.x, cameraTargetRotation.eulerAngles.y + targetRotation.eulerAngles.y - transform.rotation.eulerAngles.y, cameraTargetRotation.eulerAngles.z);
     }
 }
