@@ -165,14 +165,15 @@ public class UserMessageBox : MonoBehaviour {
             // i is declared outside the loop so the second loop can hide the rows left after the
             // last player.
             int i = 0;
-            // playerRecord is not reset for each player, so a player with no map entry shows the
-            // record of the player before.
+            // playerRecord is reset for each player, so a player with no map entry shows an empty
+            // record.
             string playerRecord = string.Empty;
             for (; i < GameManager.instance.outsidePlayers.Count; i++) {
                 // j is a per-pass copy for the lambdas, which would otherwise all capture the
                 // shared i.
                 int j = i;
                 Player player = GameManager.instance.outsidePlayers[i];
+                playerRecord = string.Empty;
                 foreach (PlayerData playerData in GameManager.instance.currentMapState.players) {
                     if (player.objectId == playerData.userId) {
                         player.friendlyName = playerData.playerName;
