@@ -215,15 +215,18 @@ public class CardTests
 		}
 	}
 
-	[Fact]
-	public void ACardIsShownAfterTheHandWasOpenedWhileTheLastOneWas()
+	// The hand opened and closed, or the HUD hidden and shown, while the last card's animation played.
+	[Theory]
+	[InlineData("click CardsButton", "click CardsButton")]
+	[InlineData("DisableHud", "EnableHud")]
+	public void ACardIsShownAfterTheLastOneWasCutOff(string cutOff, string back)
 	{
 		using (var run = new GameRun())
 		{
 			SeenTutorials(run.device);
 			string output = run.Launch(Commands(Offline(4), new[] { "AddArmies 0 10", "AddArmies 1 5", "tap D", "tap D", "click FudAmount 13",
 				"wait 2", "tap D", "click FudTarget C", "click FudAmount 6", "wait 5", "click NextStageButton", "click NextStageButton",
-				"click CardsButton", "click CardsButton", "wait 60", "tap D", "tap D", "click FudAmount 3", "wait 3", "tap D", "click FudTarget C",
+				cutOff, back, "wait 60", "tap D", "tap D", "click FudAmount 3", "wait 3", "tap D", "click FudTarget C",
 				"click FudAmount 5", "wait 5", "click NextStageButton", "click NextStageButton", "screen" }));
 			string s = GameRun.Screens(output)[0];
 			Assert.Contains("text StatusBox: Reinforcement Card", s);
