@@ -828,6 +828,8 @@ public partial class GameManager : MonoBehaviour
 			//stop bot from taking action
 
 			StopAllCoroutines ();
+			// a stopped stage transition can no longer release its mutex
+			nextStageMutex = false;
 
 			ApplicationManager.instance.cameraRig.stopVictoryCamera();
 

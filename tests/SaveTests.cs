@@ -92,4 +92,24 @@ public class SaveTests
 			Assert.Empty(GameRun.Errors(first + second));
 		}
 	}
+
+	[Fact]
+	public void AGameLaunchedWhileATurnEndsGoesOnToAttack()
+	{
+		using (var run = new GameRun())
+		{
+			// Two games; in the second the human takes B, and the first is launched while the turn's card shows (the stage
+			// change still waits): placing its armies moves it to attack.
+			string output = run.Launch(NewGame(1).Concat(NewGame(1).Skip(1)).Concat(new[]
+			{
+				"AddArmies 0 20", "tap A", "tap A", "click FudAmount 23", "wait 3", "click TutorialCancelArea", "tap A", "click FudTarget B",
+				"click FudAmount 17", "wait 5", "click TutorialCancelArea", "click NextStageButton", "click TutorialCancelArea",
+				"click NextStageButton", "click MainMarket", "click Launch Classic", "tap C", "tap C", "click FudAmount 3", "wait 3", "screen",
+			}).ToArray());
+			string screen = GameRun.Screens(output)[0];
+			Assert.Matches("territory C: \\w+ \\(human\\), 4 armies", screen);
+			Assert.Contains("text StatusBox: Attack Mode", screen);
+			Assert.Empty(GameRun.Errors(output));
+		}
+	}
 }
