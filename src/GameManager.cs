@@ -381,9 +381,9 @@ public partial class GameManager : MonoBehaviour
 
 		switch (mode) {
 		case GameMode.placement:
-			// Too many cards sets the status message directly and leaves the result empty.
+			// Too many cards: the result asks for the trade.
 			if (currentPlayersTurn.cards.Count > 4) {
-				setStatusMessage ("Must Trade in card set");
+				result = "Must Trade in card set";
 			} else if (currentPlayersTurn.placeableArmies > 0) {
 				result = currentPlayersTurn.placeableArmies + " fighters to place";
 			} else {

@@ -77,20 +77,22 @@ public class CardTests
 		{
 			SeenTutorials(run.device);
 			string output = run.Launch(Commands(Offline(2), Turn("B", 13, "A", 6), Turn("B", 13, "A", 10), Turn("A", 13, "C", 11),
-				Turn("C", 16, "D", 9), Turn("D", 16, "E", 12), new[] { "screen", "click CardsButton", "click NextStageButton", "screen",
-				"click TradeCardsButton", "screen" }));
+				Turn("C", 16, "D", 9), Turn("D", 16, "E", 12), new[] { "screen", "tap D", "tap D", "click FudAmount 6", "wait 2", "screen", "click CardsButton",
+				"click NextStageButton", "screen", "click TradeCardsButton", "screen" }));
 			string[] s = GameRun.Screens(output);
-			// Shown at the turn's start; the cards button does not hide it and the turn cannot go on.
+			// Shown at the turn's start and after all the fighters are placed; the cards button does not hide it and the turn
+			// cannot go on.
 			Assert.Contains("text StatusBox: Must Trade in card set", s[0]);
-			Assert.Contains("text StatusBox: Must trade with 5 or more cards", s[1]);
-			foreach (string held in s.Take(2))
+			Assert.Contains("text StatusBox: Must Trade in card set", s[1]);
+			Assert.Contains("text StatusBox: Must trade with 5 or more cards", s[2]);
+			foreach (string held in s.Take(3))
 			{
 				Assert.Contains("button CardSlot4 [OnSelectCard]: Uranium", held);
 				Assert.DoesNotContain("button NextStageButton", held);
 			}
-			Assert.Contains("text StatusBox: 16 fighters to place", s[2]);
-			Assert.Contains("button NextStageButton", s[2]);
-			Assert.DoesNotContain("CardSlot", s[2]);
+			Assert.Contains("text StatusBox: 10 fighters to place", s[3]);
+			Assert.Contains("button NextStageButton", s[3]);
+			Assert.DoesNotContain("CardSlot", s[3]);
 			Assert.Empty(GameRun.Errors(output));
 		}
 	}
