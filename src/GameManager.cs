@@ -1903,8 +1903,8 @@ public partial class GameManager : MonoBehaviour
 
 		//if the attacker is the winner award card and check to see if the defender has been eliminated
 		if (battleWinner == attackingTerritory) {
-			//if there was no transfer from a neutral territory award a card
-			awardCard = !wasTransfer && currentPlayersTurn.GetType () != typeof (RemotePlayer);
+			//if there was no transfer from a neutral territory award a card (a card earned earlier this turn stays)
+			awardCard = awardCard || (!wasTransfer && currentPlayersTurn.GetType () != typeof (RemotePlayer));
 
 			string continentName = TerritoryManager.instance.getContinentNameFromTerritory (defendingTerritory);
 			if (recordAction) { //record this action if it was player initiated
