@@ -1595,6 +1595,9 @@ public partial class GameManager : MonoBehaviour
 
 			//hide loader
 			ApplicationManager.instance.loadingScreen.gameObject.SetActive (false);
+		} else {
+			UserNotificationManager.instance.showConfirmationDialog (error.Message, "Close", "Star Engine");
+			ApplicationManager.instance.loadingScreen.gameObject.SetActive (false);
 		}
 	}
 
