@@ -88,7 +88,7 @@ public partial class GameManager : MonoBehaviour
 		get {
 			List<Player> returnList = new List<Player> ();
 			foreach (Player player in players) {
-				if (player.objectId != ParseUser.CurrentUser.ObjectId) {
+				if (ParseUser.CurrentUser == null || player.objectId != ParseUser.CurrentUser.ObjectId) {
 					returnList.Add (player);
 				}
 			}
