@@ -88,7 +88,7 @@ public partial class GameManager : MonoBehaviour
 		get {
 			List<Player> returnList = new List<Player> ();
 			foreach (Player player in players) {
-				if (player.objectId != ParseUser.CurrentUser.ObjectId) {
+				if (ParseUser.CurrentUser == null || player.objectId != ParseUser.CurrentUser.ObjectId) {
 					returnList.Add (player);
 				}
 			}
@@ -381,9 +381,9 @@ public partial class GameManager : MonoBehaviour
 
 		switch (mode) {
 		case GameMode.placement:
-			// Too many cards sets the status message directly and leaves the result empty.
+			// Too many cards: the result asks for the trade.
 			if (currentPlayersTurn.cards.Count > 4) {
-				setStatusMessage ("Must Trade in card set");
+				result = "Must Trade in card set";
 			} else if (currentPlayersTurn.placeableArmies > 0) {
 				result = currentPlayersTurn.placeableArmies + " fighters to place";
 			} else {
@@ -828,6 +828,8 @@ public partial class GameManager : MonoBehaviour
 			//stop bot from taking action
 
 			StopAllCoroutines ();
+			// a stopped stage transition can no longer release its mutex
+			nextStageMutex = false;
 
 			ApplicationManager.instance.cameraRig.stopVictoryCamera();
 
@@ -1593,6 +1595,9 @@ public partial class GameManager : MonoBehaviour
 
 			//hide loader
 			ApplicationManager.instance.loadingScreen.gameObject.SetActive (false);
+		} else {
+			UserNotificationManager.instance.showConfirmationDialog (error.Message, "Close", "Star Engine");
+			ApplicationManager.instance.loadingScreen.gameObject.SetActive (false);
 		}
 	}
 
@@ -1901,8 +1906,8 @@ public partial class GameManager : MonoBehaviour
 
 		//if the attacker is the winner award card and check to see if the defender has been eliminated
 		if (battleWinner == attackingTerritory) {
-			//if there was no transfer from a neutral territory award a card
-			awardCard = !wasTransfer && currentPlayersTurn.GetType () != typeof (RemotePlayer);
+			//if there was no transfer from a neutral territory award a card (a card earned earlier this turn stays)
+			awardCard = awardCard || (!wasTransfer && currentPlayersTurn.GetType () != typeof (RemotePlayer));
 
 			string continentName = TerritoryManager.instance.getContinentNameFromTerritory (defendingTerritory);
 			if (recordAction) { //record this action if it was player initiated
