@@ -48,11 +48,11 @@ public static partial class ParseObjectExtensions
 	}
 
 	/// <summary>
-	/// Returns 0 for a null user; losses and forfeits follow the same pattern.
+	/// Returns 0 for a null user or a missing field; losses and forfeits follow the same pattern.
 	/// </summary>
 	public static int wins(this ParseUser user){
 		int wins = 0;
-		if (user != null) {
+		if (user != null && user.ContainsKey("wins")) {
 			wins = user.Get<int>("wins");
 		}
 		return wins;
@@ -60,7 +60,7 @@ public static partial class ParseObjectExtensions
 
 	public static int losses(this ParseUser user){
 		int losses = 0;
-		if (user != null) {
+		if (user != null && user.ContainsKey("losses")) {
 			losses = user.Get<int>("losses");
 		}
 		return losses;
@@ -68,7 +68,7 @@ public static partial class ParseObjectExtensions
 
 	public static int forfeits(this ParseUser user){
 		int forfeits = 0;
-		if (user != null) {
+		if (user != null && user.ContainsKey("forfeits")) {
 			forfeits = user.Get<int>("forfeits");
 		}
 		return forfeits;

@@ -141,9 +141,7 @@ public class ProfileWindow : MonoBehaviour
 		// The reset offer appears only when at least one game is on record. A 0-0-0 record hides
 		// the button, which keeps a player from paying to reset nothing.
 		if (paidRecordResetEnabled && ParseUser.CurrentUser != null && 
-			((ParseUser.CurrentUser.ContainsKey("wins") ? ParseUser.CurrentUser.Get<int>("wins") : 0) +
-			(ParseUser.CurrentUser.ContainsKey("losses") ? ParseUser.CurrentUser.Get<int>("losses") : 0) +
-			(ParseUser.CurrentUser.ContainsKey("forfeits") ? ParseUser.CurrentUser.Get<int>("forfeits") : 0)) > 0)
+			(ParseUser.CurrentUser.wins() + ParseUser.CurrentUser.losses() + ParseUser.CurrentUser.forfeits()) > 0)
 		{
 			recordResetButton.gameObject.SetActive(true);
 			var resetRecordEntry = ApplicationManager.instance.marketWindow.getMarketEntry("reset_user_record");
@@ -160,9 +158,7 @@ public class ProfileWindow : MonoBehaviour
 						// The pre-reset counts are kept so resetRecordCallback can restore them if
 						// the server transaction fails. Win, loss and forfeit counts are stored in
 						// x, y and z.
-						previousRecord = new Vector3(ParseUser.CurrentUser.ContainsKey("wins") ? ParseUser.CurrentUser.Get<int>("wins") : 0,
-							ParseUser.CurrentUser.ContainsKey("losses") ? ParseUser.CurrentUser.Get<int>("losses") : 0,
-							ParseUser.CurrentUser.ContainsKey("forfeits") ? ParseUser.CurrentUser.Get<int>("forfeits") : 0);
+						previousRecord = new Vector3(ParseUser.CurrentUser.wins(),ParseUser.CurrentUser.losses(),ParseUser.CurrentUser.forfeits());
 
 						// The counts are zeroed locally before the server confirms the reset. This
 						// lets updateFields show 0-0-0 at once and hide the reset button, because
