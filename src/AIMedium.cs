@@ -21,9 +21,9 @@ public class AIMedium : AIPlayer {
 				territoriesOwned ++;
 			}
 		}
-		controlScore = (float)territoriesOwned / (float)(continent.territories.Length);
+		controlScore = (float)territoriesOwned / continent.territories.Length;
 		numBridges = getIntraContinentBridges(continent).Count;
-		score = controlScore - (float)numBridges * 0.1f;
+		score = controlScore - numBridges * 0.1f;
 		if (controlScore == 0f)
 		{
 			score = -10f;

@@ -53,7 +53,7 @@ public abstract class AIPlayer : Player
 					territoriesOwned ++;
 				}
 			}
-			float continentControlPercent = (float)territoriesOwned / (float)(continent.territories.Length);
+			float continentControlPercent = (float)territoriesOwned / continent.territories.Length;
 			// Exact 1 is safe here because owned equals count gives exactly 1.0.
 			if (continentControlPercent == 1f)
 			{

@@ -68,7 +68,7 @@ public class CardManager : MonoBehaviour
 
         if (blackHoleInstance == null)
         {
-            blackHoleInstance = (Territory)Instantiate(blackHolePrefab);
+            blackHoleInstance = Instantiate(blackHolePrefab);
         }
 
         blackHoleInstance.gameObject.SetActive(false);
@@ -629,7 +629,7 @@ public class CardManager : MonoBehaviour
 
         if (cardInstances.Length > I && cardInstances[I] != null)
         {
-            newCard = (Card)Instantiate(cardInstances[I]);
+            newCard = Instantiate(cardInstances[I]);
         }
 
         if (showAnimation)

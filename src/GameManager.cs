@@ -354,7 +354,7 @@ public partial class GameManager : MonoBehaviour
 		Player newPlayer;
 		//instantiate a new player from prefa
 		if (configuration.isHuman) {
-			newPlayer = Instantiate (playerPrefab) as Player;
+			newPlayer = Instantiate (playerPrefab);
 		} else {
 			newPlayer = PlayerActionManager.instance.instantiateAIPlayer ();
 		}
@@ -538,7 +538,7 @@ public partial class GameManager : MonoBehaviour
 			Analytics.CustomEvent ("Campaign Game Start - " + SceneManager.GetActiveScene ().name);
 			campaignGameStartTime = Time.time;
 			players = new List<Player> ();
-			players.Add (Instantiate (playerPrefab) as Player);
+			players.Add (Instantiate (playerPrefab));
 			players [0].applyPlayerConfiguration (CampaignLevelManager.instance.playerConfiguration);
 
 			foreach (PlayerConfiguration configuration in CampaignLevelManager.instance.enemyConfigurations) {
@@ -1424,7 +1424,7 @@ public partial class GameManager : MonoBehaviour
 			// Online, the logged-in user is local, "Neutral" is the neutral AI, and anyone else is
 			// a RemotePlayer.
 			if (ParseUser.CurrentUser.ObjectId == userId) {
-				Player newPlayer = Instantiate (playerPrefab) as Player;
+				Player newPlayer = Instantiate (playerPrefab);
 				newPlayer.applyPlayerConfiguration (playerConfiguration);
 				result = newPlayer;
 
@@ -1434,14 +1434,14 @@ public partial class GameManager : MonoBehaviour
 				neutralPlayer.objectId = neutralPlayer.friendlyName;
 				result = neutralPlayer;
 			} else {
-				RemotePlayer newPlayer = Instantiate (UIManager.instance.remotePlayerPrefab) as RemotePlayer;
+				RemotePlayer newPlayer = Instantiate (UIManager.instance.remotePlayerPrefab);
 				newPlayer.applyPlayerConfiguration (playerConfiguration);
 				result = newPlayer;
 			}
 		} else {
 			//create a human player
 			if (playerType == "Player") {
-				Player newPlayer = Instantiate (playerPrefab) as Player;
+				Player newPlayer = Instantiate (playerPrefab);
 				newPlayer.applyPlayerConfiguration (playerConfiguration);
 				result = newPlayer;
 				newPlayer.objectId = newPlayer.friendlyName;

@@ -203,13 +203,13 @@ public class PlayerActionManager : MonoBehaviour {
 		AIPlayer aiPlayer = null;
 		switch(aiType) {
 		case AIType.medium:
-			aiPlayer = Instantiate(mediumAIPrefab) as AIMedium;
+			aiPlayer = Instantiate(mediumAIPrefab);
 			break;
 		case AIType.turtle:
-			aiPlayer = Instantiate(turtleAIPrefab) as AITurtle;
+			aiPlayer = Instantiate(turtleAIPrefab);
 			break;
 		case AIType.aggressive:
-			aiPlayer = Instantiate(mediumAIPrefab) as AIMedium;
+			aiPlayer = Instantiate(mediumAIPrefab);
 			break;
 		}
 

@@ -13,7 +13,7 @@ public class PlayerColor : MonoBehaviour {
 				// faction; a null faction throws here.
 				foreach (FighterSetSlector fighterSelector in FighterManager.instance.fighterSelector) {
 					if(fighterSelector.name == this.faction.name) {
-						playerFortress = Instantiate(fighterSelector.fighterSet.fortress) as Fortress;
+						playerFortress = Instantiate(fighterSelector.fighterSet.fortress);
 						// Parked far from the scene so it is not visible until it is placed.
 						this.playerFortress.transform.position = new Vector3(100000, 100000, 100000);
 					}
