@@ -263,8 +263,7 @@ public abstract class AIPlayer : Player
 		bool hasEnemyOnFringe = false;
 		foreach (TerritoryManager.TerritoryData territoryData in continent.territories) {
 
-			Territory[] neighbors = TerritoryManager.instance.getNeighbors(territoryData.territory);
-			foreach (Territory neighborTerritory in neighbors) {
+			foreach (Territory neighborTerritory in TerritoryManager.instance.getNeighbors(territoryData.territory)) {
 				if (neighborTerritory.currentOwner != this && territoryData.territory.currentOwner == this) {
 					hasEnemyOnFringe = true;
 				}
@@ -290,8 +289,7 @@ public abstract class AIPlayer : Player
 	protected List<Territory> getIntraContinentBridges(TerritoryManager.ContinentData continent){
 		List<Territory> bridges = new List<Territory>();
 		foreach (TerritoryManager.TerritoryData territoryData in continent.territories) {
-			Territory[] neighbors = TerritoryManager.instance.getNeighbors(territoryData.territory);
-			foreach (Territory neighborTerritory in neighbors) {
+			foreach (Territory neighborTerritory in TerritoryManager.instance.getNeighbors(territoryData.territory)) {
 				if (TerritoryManager.instance.getContinentNameFromTerritory(neighborTerritory) != continent.name && !bridges.Contains(territoryData.territory)) {
 					bridges.Add(territoryData.territory);
 				}
@@ -306,8 +304,7 @@ public abstract class AIPlayer : Player
 	protected List<Territory> getExtraContinentBridges(TerritoryManager.ContinentData continent){
 		List<Territory> extraBridges = new List<Territory>();
 		foreach (TerritoryManager.TerritoryData territoryData in continent.territories) {
-			Territory[] neighbors = TerritoryManager.instance.getNeighbors(territoryData.territory);
-			foreach (Territory neighborTerritory in neighbors) {
+			foreach (Territory neighborTerritory in TerritoryManager.instance.getNeighbors(territoryData.territory)) {
 				if (TerritoryManager.instance.getContinentNameFromTerritory(neighborTerritory) != continent.name && !extraBridges.Contains(neighborTerritory)) {
 					extraBridges.Add(neighborTerritory);
 				}
@@ -423,8 +420,7 @@ public abstract class AIPlayer : Player
 				break;
 			}
 			
-			Territory[] neighboringNodes = TerritoryManager.instance.getNeighbors(currentNode);
-			foreach (Territory node in neighboringNodes) {
+			foreach (Territory node in TerritoryManager.instance.getNeighbors(currentNode)) {
 				List<Territory> newPath = new List<Territory>(path);
 				if (visited.Add(node)){
 					newPath.Add(node);
@@ -467,8 +463,7 @@ public abstract class AIPlayer : Player
 				break;
 			}
 			
-			Territory[] neighboringNodes = TerritoryManager.instance.getNeighbors(currentNode);
-			foreach (Territory node in neighboringNodes) {
+			foreach (Territory node in TerritoryManager.instance.getNeighbors(currentNode)) {
 				List<Territory> newPath = new List<Territory>(path);
 				if (visited.Add(node)){
 					if (node.currentOwner == origin.currentOwner)

@@ -1110,9 +1110,7 @@ public partial class GameManager : MonoBehaviour
 							//undo the actions starting from the latest
 							for (int actionCounter = (allActions.Count - 1); actionCounter >= 0; actionCounter--) {
 
-								Dictionary<int,List<PlayerAction>> current = allActions [actionCounter];
-
-								foreach (KeyValuePair<int, List<PlayerAction>> entry in current) {
+								foreach (KeyValuePair<int, List<PlayerAction>> entry in allActions [actionCounter]) {
 
 									this.resetPreviousActions (entry.Value);
 

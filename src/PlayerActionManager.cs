@@ -191,8 +191,7 @@ public class PlayerActionManager : MonoBehaviour {
 	}
 
 	public AIPlayer instantiateAIPlayer() {
-		AIType aiType = AIType.medium;
-		return this.instantiateAIPlayer(aiType);
+		return this.instantiateAIPlayer(AIType.medium);
 	}
 
 	/// <summary>

@@ -14,7 +14,6 @@ public class PlayerConfiguration  {
 	/// This overload always uses the medium AI.
 	/// </summary>
 	public PlayerConfiguration(PlayerColor color, Faction playerFaction, bool humanPlayer, bool remotePlayer, string playerName, string _objectId, string _faceBookId, List<int> cards = null) {
-		AIType _aiType = AIType.medium;
 		this.faction = playerFaction;
 		this.playerColor = color;
 		this.isHuman = humanPlayer;
@@ -24,7 +23,7 @@ public class PlayerConfiguration  {
 		this.friendlyName = playerName;
 		this.faceBookId = _faceBookId;
 		this.objectId = _objectId;
-		this.aiType = _aiType;
+		this.aiType = AIType.medium;
 		this.cards = cards;
 	}
 
