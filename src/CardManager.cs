@@ -163,9 +163,9 @@ public class CardManager : MonoBehaviour
                 }
             }
 
-            PlayerAction placementAction = new PlayerAction(Constants.ACTION_TRADE_CARDS, armyTotal, String.Empty, String.Empty, 0, 0);
-            placementAction.cards = cardsToSend.ToArray();
-            PlayerActionManager.instance.addActionToActionQueue(placementAction);
+            PlayerAction tradeAction = new PlayerAction(Constants.ACTION_TRADE_CARDS, armyTotal, String.Empty, String.Empty, 0, 0);
+            tradeAction.cards = cardsToSend.ToArray();
+            PlayerActionManager.instance.addActionToActionQueue(tradeAction);
             currentPlayer.placeableArmies += armyTotal;
             // A trade during attack moves the game back to placement so the new fighters can be
             // placed.
@@ -203,7 +203,7 @@ public class CardManager : MonoBehaviour
     List<Card> trimCardSet(List<Card> cardsToBeTrimmed)
     {
         List<Card> validTrade = new List<Card>();
-        if (cardsToBeTrimmed.Count > CONVERT_NUMBER_MILESTONE_FIVE)
+        if (cardsToBeTrimmed.Count > CONVERT_NUMBER_TOO_FEW_CARDS)
         {
             int ironCount = 0;
             int carbonCount = 0;
@@ -258,7 +258,7 @@ public class CardManager : MonoBehaviour
         int armyTotal = 0;
 
         //We need at least 3 cards.
-        if (cardsToCheck.Count > CONVERT_NUMBER_MILESTONE_FIVE)
+        if (cardsToCheck.Count > CONVERT_NUMBER_TOO_FEW_CARDS)
         {
             int ironCount = 0;
             int carbonCount = 0;
@@ -284,7 +284,7 @@ public class CardManager : MonoBehaviour
             // still counts as the mixed set.
             if (ironCount > 0 && carbonCount > 0 && uraniumCount > 0)//Any 3 types.
             {
-                armyTotal = CONVERT_NUMBER_TRADE_CARDS_THE_SAME;
+                armyTotal = CONVERT_NUMBER_TRADE_CARDS_ONE_OF_EACH;
             }
             else if (ironCount > 2)
             {
@@ -314,8 +314,8 @@ public class CardManager : MonoBehaviour
                     {
                         case CONVERT_NUMBER_TRADE_CARDS_IRON: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_CARBON; break;
                         case CONVERT_NUMBER_TRADE_CARDS_CARBON: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_URANIUM; break;
-                        case CONVERT_NUMBER_TRADE_CARDS_URANIUM: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_THE_SAME; break;
-                        case CONVERT_NUMBER_TRADE_CARDS_THE_SAME: progressiveTradeInAmount = CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS; break;
+                        case CONVERT_NUMBER_TRADE_CARDS_URANIUM: progressiveTradeInAmount = CONVERT_NUMBER_TRADE_CARDS_ONE_OF_EACH; break;
+                        case CONVERT_NUMBER_TRADE_CARDS_ONE_OF_EACH: progressiveTradeInAmount = CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS; break;
                         case CONVERT_NUMBER_PROGRESSIVE_TRADE_CARDS: progressiveTradeInAmount = CONVERT_NUMBER_MAX_TRADE_IN_CARDS; break;
                         default: progressiveTradeInAmount += CONVERT_NUMBER_ADD_TRADE_IN; break;
                     }
@@ -615,21 +615,21 @@ public class CardManager : MonoBehaviour
             player = GameManager.instance.currentPlayersTurn;
         }
 
-        int I;
+        int cardTypeIndex;
         Card newCard = null;
 
         if (cardToAward >= 0)
         {
-            I = cardToAward;
+            cardTypeIndex = cardToAward;
         }
         else
         {
-            I = GameManager.instance.nextRandom(0, 3);
+            cardTypeIndex = GameManager.instance.nextRandom(0, 3);
         }
 
-        if (cardInstances.Length > I && cardInstances[I] != null)
+        if (cardInstances.Length > cardTypeIndex && cardInstances[cardTypeIndex] != null)
         {
-            newCard = Instantiate(cardInstances[I]);
+            newCard = Instantiate(cardInstances[cardTypeIndex]);
         }
 
         if (showAnimation)
@@ -753,17 +753,17 @@ public class CardManager : MonoBehaviour
 
     void arrangeCardImages()
     {
-        int card = 0;
+        int buttonIndex = 0;
 
         foreach (Card currentCard in GameManager.instance.currentPlayersTurn.cards)
         {
-            cardButtons[card].image.sprite = currentCard.image.sprite;
-            card++;
+            cardButtons[buttonIndex].image.sprite = currentCard.image.sprite;
+            buttonIndex++;
         }
 
-        for (; card < cardButtons.Count; card++)
+        for (; buttonIndex < cardButtons.Count; buttonIndex++)
         {
-            cardButtons[card].gameObject.SetActive(false);
+            cardButtons[buttonIndex].gameObject.SetActive(false);
         }
     }
 
@@ -1055,8 +1055,8 @@ public class CardManager : MonoBehaviour
 	/// <summary>
 	/// This constant is a minimum count minus one: trades need more than 2 cards.
 	/// </summary>
-	const int CONVERT_NUMBER_MILESTONE_FIVE = 2;
-	const int CONVERT_NUMBER_TRADE_CARDS_THE_SAME = 10;
+	const int CONVERT_NUMBER_TOO_FEW_CARDS = 2;
+	const int CONVERT_NUMBER_TRADE_CARDS_ONE_OF_EACH = 10;
 	const int CONVERT_NUMBER_TRADE_CARDS_IRON = 4;
 	const int CONVERT_NUMBER_TRADE_CARDS_CARBON = 6;
 	const int CONVERT_NUMBER_TRADE_CARDS_URANIUM = 8;

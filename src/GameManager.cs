@@ -569,7 +569,7 @@ public partial class GameManager : MonoBehaviour
 		actionId = (long)UnityEngine.Random.Range (0, 5656565646464f);
 
 		//if this is a campaign game and territories have no default owner assign them to a neutral player
-		int defaultTerritoryOwner = 0;
+		int territoriesWithoutDefaultOwner = 0;
 		// Territories with defaultOwner -1 need a neutral owner in campaigns. The neutral player
 		// is added only if one doesn't already exist.
 		if (campaignGame) {
@@ -577,13 +577,13 @@ public partial class GameManager : MonoBehaviour
 			foreach (TerritoryManager.ContinentData continent in TerritoryManager.instance.continents) {
 				foreach (TerritoryManager.TerritoryData territory in continent.territories) {
 					if (territory.defaultOwner == -1) {
-						defaultTerritoryOwner++;
+						territoriesWithoutDefaultOwner++;
 					}
 				}
 			}
 
 
-			if (defaultTerritoryOwner > 0 && neutralPlayer == null) {
+			if (territoriesWithoutDefaultOwner > 0 && neutralPlayer == null) {
 				neutralPlayer = PlayerActionManager.instance.instantiateAIPlayer (CampaignLevelManager.instance.neutralPlayerConfiguration.aiType);
 				neutralPlayer.applyPlayerConfiguration (CampaignLevelManager.instance.neutralPlayerConfiguration);
 				players.Add (neutralPlayer);

@@ -71,11 +71,11 @@ public class Player : MonoBehaviour {
 		set {
 			// A cached Facebook name for the objectId takes priority over the value passed in, and
 			// either one is title-cased.
-			string name = UserManager.instance.getFacebookNameFromObjectId(this.objectId);
+			string facebookName = UserManager.instance.getFacebookNameFromObjectId(this.objectId);
 
 			// attempt to grab name from cache, else use passed value
-			if (!String.IsNullOrEmpty (name)) {
-				privateFriendlyName = name;
+			if (!String.IsNullOrEmpty (facebookName)) {
+				privateFriendlyName = facebookName;
 			} else {
 				privateFriendlyName = value;
 			}

@@ -75,7 +75,7 @@ public class PlayerActionManager : MonoBehaviour {
 	public void resetActionQueue(bool restoreActionResults = false, bool fullTurn = false) {
 		// Animations are turned off while actions are replayed backwards, then restored to their
 		// earlier value at the end.
-		bool _animationEnabled = FighterManager.instance.animationEnabled;
+		bool animationWasEnabled = FighterManager.instance.animationEnabled;
 		FighterManager.instance.animationEnabled = false;
 		if(playerActions != null) {
 			if(restoreActionResults) {
@@ -151,7 +151,7 @@ public class PlayerActionManager : MonoBehaviour {
 				playerActions.Clear();
 			}
 		}
-		FighterManager.instance.animationEnabled = _animationEnabled;
+		FighterManager.instance.animationEnabled = animationWasEnabled;
 
 	}
 	
