@@ -87,7 +87,7 @@ public class Player : MonoBehaviour {
 		get {
 			// Uses Unity rich text, so the colour only shows in text components with rich text
 			// enabled.
-			return "<color=#" + RichTextUtils.ColorToRGBAHex ((Color32)this.playerColor.color) + ">" + privateFriendlyName + "</color>";
+			return "<color=#" + RichTextUtils.ColorToRGBAHex (this.playerColor.color) + ">" + privateFriendlyName + "</color>";
 		}
 	}
 
