@@ -503,7 +503,7 @@ public class BriefManager : MonoBehaviour
 
 				case ActionType.instantiateObjectAtPosition:
 
-					GameObject newObject = (GameObject)Instantiate (action.objectToInstantiate, action.positionToInstantiate.position, action.positionToInstantiate.rotation);
+					GameObject newObject = Instantiate (action.objectToInstantiate, action.positionToInstantiate.position, action.positionToInstantiate.rotation);
 					newObject.transform.SetParent (action.positionToInstantiate);
 
 					// Objects spawned with an identifier are grouped under it, so a later

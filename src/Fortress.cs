@@ -83,7 +83,7 @@ public class Fortress : MonoBehaviour
 							{
 								// The rotation points from the fighter back to the turret; flight
 								// direction comes from setTarget, not from this rotation.
-								Laser laser = Instantiate(FighterManager.instance.laserPrefab, turretPosition.position,  Quaternion.LookRotation(turretPosition.position - fighter.transform.position, territory.surfaceNormal) ) as Laser;
+								Laser laser = Instantiate(FighterManager.instance.laserPrefab, turretPosition.position,  Quaternion.LookRotation(turretPosition.position - fighter.transform.position, territory.surfaceNormal) );
 								laser.transform.localScale *= TerritoryManager.instance.animationScale;
 								laser.setTarget(fighter.transform.position, territory.currentOwner);
 								
@@ -91,7 +91,7 @@ public class Fortress : MonoBehaviour
 								{
 									// Accessing material gives each laser its own copy, so tinting
 									// one does not recolour other lasers.
-									meshRenderer.material.SetColor("_TintColor", (Color)parentTerritory.currentOwner.playerColor.color);
+									meshRenderer.material.SetColor("_TintColor", parentTerritory.currentOwner.playerColor.color);
 								}
 								
 								AudioClip laserSound = SoundManager.LoadFromGroup("lasers");

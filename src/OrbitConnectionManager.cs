@@ -29,7 +29,7 @@ public class OrbitConnectionManager : MonoBehaviour
 		foreach (var orbitConnection in orbitConnections) {
 			foreach (var orbiter in orbitConnection.orbiters) {
 				//create new lines to represent the a ribbon type line between tow planets
-				orbiter.lineRenderer = Instantiate(lineRenderer) as LineRenderer;
+				orbiter.lineRenderer = Instantiate(lineRenderer);
 				orbiter.lineRenderer.enabled = false;
 			}
 		}

@@ -150,7 +150,7 @@ public class Territory : MonoBehaviour
             // Each territory gets its own DissolveOnTransition holding TerritoryManager's
             // settings, disabled until a transition starts. Without TerritoryManager it stays null
             // and an animated capture would throw.
-            dissolveOnTransition = gameObject.AddComponent<DissolveOnTransition>() as DissolveOnTransition;
+            dissolveOnTransition = gameObject.AddComponent<DissolveOnTransition>();
             dissolveOnTransition.dissolvePattern = TerritoryManager.instance.dissolveOnTransition.dissolvePattern;
             dissolveOnTransition.dissolveShader = TerritoryManager.instance.dissolveOnTransition.dissolveShader;
             dissolveOnTransition.unlitDissolveShader = TerritoryManager.instance.dissolveOnTransition.unlitDissolveShader;
@@ -228,7 +228,7 @@ public class Territory : MonoBehaviour
         if (FighterManager.instance != null && FighterManager.instance.fortressBase != null)
         {
             //Here is a copy of the fortress without the rest of the information, just the fortress base.
-            fortressBase = Object.Instantiate(FighterManager.instance.fortressBase, fortressCenterPosition, fortressHeading) as MeshRenderer;
+            fortressBase = Object.Instantiate(FighterManager.instance.fortressBase, fortressCenterPosition, fortressHeading);
 
             fortressBase.transform.localScale *= TerritoryManager.instance.animationScale;
 
@@ -422,7 +422,7 @@ public class Territory : MonoBehaviour
                 {
                     // This uses fortressBase's position, so fortressBase must already exist. Awake
                     // only creates it when FighterManager has a fortress base prefab.
-                    fortress = Object.Instantiate(owner.playerColor.fortress, fortressBase.transform.position, fortressBase.transform.rotation) as Fortress;
+                    fortress = Object.Instantiate(owner.playerColor.fortress, fortressBase.transform.position, fortressBase.transform.rotation);
 
                     fortress.transform.localScale *= TerritoryManager.instance.animationScale;
 
