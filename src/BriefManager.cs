@@ -834,8 +834,8 @@ public class BriefManager : MonoBehaviour
 		smallMessageText.text = string.Empty;
 		objectiveText.text = string.Empty;
 
-		foreach (BriefSlot brief in briefSlots) {
-			brief.border.gameObject.SetActive (false);
+		foreach (BriefSlot briefSlot in briefSlots) {
+			briefSlot.border.gameObject.SetActive (false);
 		}
 
 		messageArea.SetActive (false);
@@ -861,14 +861,14 @@ public class BriefManager : MonoBehaviour
 
 		List<EventDrivenBrief> briefsToTrigger = new List<EventDrivenBrief>();
 
-		foreach(EventDrivenBrief currentBrief in eventDrivenActions){
-			if((int)currentBrief.trigger == briefEvent){
-				briefsToTrigger.Add(currentBrief);
+		foreach(EventDrivenBrief eventBrief in eventDrivenActions){
+			if((int)eventBrief.trigger == briefEvent){
+				briefsToTrigger.Add(eventBrief);
 			}
 		}
 
-		foreach(EventDrivenBrief currentBrief in briefsToTrigger){
-			StartCoroutine(executeBrief(currentBrief));
+		foreach(EventDrivenBrief briefToTrigger in briefsToTrigger){
+			StartCoroutine(executeBrief(briefToTrigger));
 		}
 	}
 
@@ -1242,12 +1242,12 @@ public class BriefManager : MonoBehaviour
 						}
 					}
 
-					Dictionary<string,object> parameters1 = new Dictionary<string, object>();
-					parameters1.Add("Game Length", Time.time - GameManager.instance.campaignGameStartTime);
-					parameters1.Add("Number Of Turns", GameManager.instance.numberOfTurns);
-					parameters1.Add("Player Victorious", "true");
+					Dictionary<string,object> victoryParameters = new Dictionary<string, object>();
+					victoryParameters.Add("Game Length", Time.time - GameManager.instance.campaignGameStartTime);
+					victoryParameters.Add("Number Of Turns", GameManager.instance.numberOfTurns);
+					victoryParameters.Add("Player Victorious", "true");
 					if (!sentEndOfRoundTracking) {
-						Analytics.CustomEvent("Campaign Game End - " + SceneManager.GetActiveScene().name, parameters1);
+						Analytics.CustomEvent("Campaign Game End - " + SceneManager.GetActiveScene().name, victoryParameters);
 						sentEndOfRoundTracking = true;
 					}
 					break;
@@ -1264,12 +1264,12 @@ public class BriefManager : MonoBehaviour
 							}
 						}
 					}
-					Dictionary<string,object> parameters2 = new Dictionary<string, object>();
-					parameters2.Add("Game Length", Time.time - GameManager.instance.campaignGameStartTime);
-					parameters2.Add("Number Of Turns", GameManager.instance.numberOfTurns);
-					parameters2.Add("Player Victorious", "false");
+					Dictionary<string,object> defeatParameters = new Dictionary<string, object>();
+					defeatParameters.Add("Game Length", Time.time - GameManager.instance.campaignGameStartTime);
+					defeatParameters.Add("Number Of Turns", GameManager.instance.numberOfTurns);
+					defeatParameters.Add("Player Victorious", "false");
 					if (!sentEndOfRoundTracking) {
-						Analytics.CustomEvent("Campaign Game End - " + SceneManager.GetActiveScene().name, parameters2);
+						Analytics.CustomEvent("Campaign Game End - " + SceneManager.GetActiveScene().name, defeatParameters);
 						sentEndOfRoundTracking = true;
 					}
 					break;
