@@ -14,13 +14,13 @@ public class CampaignLevelManager : MonoBehaviour {
 	
 	public PlayerConfiguration neutralPlayerConfiguration;
 
-	Player netPlayer;
+	Player _neutralPlayer;
 
 	/// <summary>
 	/// Gets the neutral player.
 	/// </summary>
 	/// <value>The neutral player.</value>
-	public Player neutralPlayer { get { return netPlayer; } set { netPlayer = value; } }
+	public Player neutralPlayer { get { return _neutralPlayer; } set { _neutralPlayer = value; } }
 
 	/// <summary>
 	/// Gets the singletone instance for accessing the campaign map.

@@ -180,7 +180,7 @@ public class TutorialManager : MonoBehaviour {
 				dontShowAgainButton.image.sprite = buttonUnselectedSprite;
 				dontShowAgainButton.setPointerEvent(PointerEventType.PointerDown, () => 
 				{
-					toggleDontHideAgain(tutorialId);
+					toggleDontShowAgain(tutorialId);
 				}, string.Empty);
 			}else{
 				dontShowAgainButton.gameObject.SetActive(false);
@@ -203,7 +203,7 @@ public class TutorialManager : MonoBehaviour {
 
 	}
 
-	void toggleDontHideAgain(string tutorialId)
+	void toggleDontShowAgain(string tutorialId)
 	{
 		dontShowAgain = !dontShowAgain;
 		if (dontShowAgain)
