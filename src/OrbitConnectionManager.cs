@@ -41,12 +41,12 @@ public class OrbitConnectionManager : MonoBehaviour
 		round += offset;
 		foreach (var orbitConnection in orbitConnections) {
 			foreach (var orbiter in orbitConnection.orbiters) {
-				int oldNeighbor = orbiter.currentOrbitStep;
-				int newNeighbor = round % orbiter.neighbors.Count;
-				orbiter.currentOrbitStep = newNeighbor;
+				int oldStep = orbiter.currentOrbitStep;
+				int newStep = round % orbiter.neighbors.Count;
+				orbiter.currentOrbitStep = newStep;
 				// The link to the neighbor at the previous step is dropped before the new one is
 				// added, so when both steps match, the same link is removed and restored.
-				updateTerritoryConnections(orbiter.territory,orbiter.neighbors[orbiter.currentOrbitStep], orbiter.neighbors[oldNeighbor]);
+				updateTerritoryConnections(orbiter.territory,orbiter.neighbors[orbiter.currentOrbitStep], orbiter.neighbors[oldStep]);
 			}
 		}
 		FastSwitch.instance.fastSwitchTerritory = FastSwitch.instance.getNextFastSwitchTerritory();
@@ -69,13 +69,13 @@ public class OrbitConnectionManager : MonoBehaviour
 	public void onFullTurnComplete(){
 		foreach (var orbitConnection in orbitConnections) {
 			foreach (var orbiter in orbitConnection.orbiters) {
-				int oldNeighbor = orbiter.currentOrbitStep;
+				int oldStep = orbiter.currentOrbitStep;
 				orbiter.currentOrbitStep++;
 				// Wraps to the first neighbor, e.g. step 2 of three neighbors advances to 0.
 				if(orbiter.currentOrbitStep >= orbiter.neighbors.Count){
 					orbiter.currentOrbitStep = 0;
 				}
-				updateTerritoryConnections(orbiter.territory,orbiter.neighbors[orbiter.currentOrbitStep], orbiter.neighbors[oldNeighbor]);
+				updateTerritoryConnections(orbiter.territory,orbiter.neighbors[orbiter.currentOrbitStep], orbiter.neighbors[oldStep]);
 			}
 		}
 	}

@@ -151,10 +151,10 @@ public class TerritoryManager : MonoBehaviour
     {
         VectorLine line = new VectorLine("Arc", new List<Vector3>(lineResolution), lineTexture, lineWidth, LineType.Continuous);
 
-        Vector3 v = startPoint - origin;
-        Vector3 v2 = endPoint - origin;
+        Vector3 startDirection = startPoint - origin;
+        Vector3 endDirection = endPoint - origin;
 
-        Vector3 normal = Vector3.Cross(v,v2); 
+        Vector3 normal = Vector3.Cross(startDirection,endDirection); 
 
         normal = normal.normalized;
 
@@ -166,14 +166,14 @@ public class TerritoryManager : MonoBehaviour
 
 		Vector3 distance =  circle - origin;
 
-		float angle = Vector3.Angle(v, v2);
+		float angle = Vector3.Angle(startDirection, endDirection);
   
 		float startAngle = 0;
      
         // The signed angle from the frame's reference direction to startPoint is what MakeArc
         // takes as its start. The sweep then runs for the unsigned angle between the two points,
         // so the arc always takes the shorter way around.
-        startAngle = GameObjectExtensions.AngleSigned(distance, v, normal);
+        startAngle = GameObjectExtensions.AngleSigned(distance, startDirection, normal);
 
         line.MakeArc(origin, normal, originRadius, originRadius, startAngle, startAngle + angle);
 
@@ -1306,21 +1306,21 @@ public class TerritoryManager : MonoBehaviour
 
                     if(meshRenderer != null)
                     {
-                        Vector3 center1 = new Vector3();
+                        Vector3 meshCenter = new Vector3();
                         Vector3[] vertices = meshFilter.sharedMesh.vertices;
                         var i = 0;
                         for(; i < vertices.Length; i++)
                         {
-                            center1 += vertices[i]; 
+                            meshCenter += vertices[i]; 
                         }
 
                         // The center is the plain average of the mesh vertices, not the center of
                         // its bounds, so a dense cluster of vertices pulls it toward that area.
                         // The check just above is on the renderer, but the vertices come from the
                         // MeshFilter.
-                        center1 /= i; 
+                        meshCenter /= i; 
                     
-                        center.transform.localPosition = center1;                     
+                        center.transform.localPosition = meshCenter;                     
                     }
                     else
                     {
