@@ -1348,16 +1348,16 @@ public class ApplicationManager : MonoBehaviour
                                        foreach (MapState curMapState in retrievedStates)
                                        {
                                            addNewGame(curMapState);
-                                           bool didnyouknowthatshesadopted = true;
-                                           foreach (MapState foundSharp in oldOnlineGames)
+                                           bool gameIsNew = true;
+                                           foreach (MapState oldMapState in oldOnlineGames)
                                             {
-                                                if (curMapState.ObjectId == foundSharp.ObjectId)
+                                                if (curMapState.ObjectId == oldMapState.ObjectId)
                                                 {
-                                                    didnyouknowthatshesadopted = false;
+                                                    gameIsNew = false;
                                                     // A changed UpdatedAt means the game was modified on
                                                     // the server since the last fetch. That game is then
                                                     // checked for whether it is now this player's turn.
-                                                    if (curMapState.UpdatedAt != foundSharp.UpdatedAt)
+                                                    if (curMapState.UpdatedAt != oldMapState.UpdatedAt)
                                                     {
                                                         localNotificationForPlayersTurn(curMapState);
                                                     }
@@ -1365,7 +1365,7 @@ public class ApplicationManager : MonoBehaviour
                                             }
                                             // A game absent from the previous list is treated as
                                             // new and checked in the same way.
-                                            if (didnyouknowthatshesadopted)
+                                            if (gameIsNew)
                                             {
                                                 localNotificationForPlayersTurn(curMapState);
                                             }
