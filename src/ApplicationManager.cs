@@ -1406,12 +1406,10 @@ public class ApplicationManager : MonoBehaviour
         {
             if (onlineGames != null)
             {
-                // This is the same list object, so sorting here reorders onlineGames itself.
-                List<MapState> orderedOnlineGames = onlineGames;
                 // Sorts by UpdatedAt, newest first. Every online game must have an UpdatedAt
                 // value, or .Value throws.
-                orderedOnlineGames.Sort((p1, p2) => p2.UpdatedAt.Value.CompareTo(p1.UpdatedAt.Value));
-                foreach (MapState mapState in orderedOnlineGames)
+                onlineGames.Sort((p1, p2) => p2.UpdatedAt.Value.CompareTo(p1.UpdatedAt.Value));
+                foreach (MapState mapState in onlineGames)
                 {
                     if (mapState.players != null && mapState.playersTurn >= 0 && mapState.playersTurn < mapState.players.Count && mapState.players[mapState.playersTurn].userId == ParseUser.CurrentUser.ObjectId)
                     {
@@ -1446,24 +1444,19 @@ public class ApplicationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Orders both lists by timeToExpire, soonest first. The lists are sorted in place, and the
-    /// assignments keep the same objects.
+    /// Orders both lists by timeToExpire, soonest first. The lists are sorted in place.
     /// </summary>
     void sortGames()
     {
         // sort games
         if (onlineGames != null)
         {
-            List<MapState> sortedGames = onlineGames;
-            sortedGames.Sort((p1, p2) => p1.timeToExpire.CompareTo(p2.timeToExpire));
-            onlineGames = sortedGames;
+            onlineGames.Sort((p1, p2) => p1.timeToExpire.CompareTo(p2.timeToExpire));
         }
 
         if (offlineGames != null)
         {
-            List<MapState> sortedGames = offlineGames;
-            sortedGames.Sort((p1, p2) => p1.timeToExpire.CompareTo(p2.timeToExpire));
-            offlineGames = sortedGames;
+            offlineGames.Sort((p1, p2) => p1.timeToExpire.CompareTo(p2.timeToExpire));
         }
     }
 
