@@ -86,8 +86,8 @@ public class UserManager : MonoBehaviour {
 			// Recent friends are restored only when the stored JSON is an array; any other stored
 			// shape leaves recentFriends null until addRecentFriend creates it.
 			if (Newtonsoft.Json.JsonConvert.DeserializeObject(PlayerPrefs.GetString("recentFriends")).GetType() == typeof(Newtonsoft.Json.Linq.JArray)) {
-				Newtonsoft.Json.Linq.JArray t = (Newtonsoft.Json.Linq.JArray)Newtonsoft.Json.JsonConvert.DeserializeObject(PlayerPrefs.GetString("recentFriends"));
-				recentFriends = t.ToObject<List<FriendData>>();
+				Newtonsoft.Json.Linq.JArray storedRecentFriends = (Newtonsoft.Json.Linq.JArray)Newtonsoft.Json.JsonConvert.DeserializeObject(PlayerPrefs.GetString("recentFriends"));
+				recentFriends = storedRecentFriends.ToObject<List<FriendData>>();
 			}
 		}
 		if (ParseUser.CurrentUser == null) {
@@ -153,17 +153,17 @@ public class UserManager : MonoBehaviour {
 				bool hasItem = false;
 				foreach (Dictionary<string, object> entry in inventory) {
 					string itemName = string.Empty;
-					int index = -1;
+					int quantity = -1;
 					foreach (KeyValuePair<string, object> item in entry) {
 						if (item.Key == "itemName") {
 							itemName = (string)item.Value;
 						} else {
-							index = Convert.ToInt32(item.Value);
-							index++;
+							quantity = Convert.ToInt32(item.Value);
+							quantity++;
 						}
 					}
 					if (itemName == newItemName) {
-						entry[itemName] = index;
+						entry[itemName] = quantity;
 						hasItem = true;
 					}
 				}
@@ -193,18 +193,18 @@ public class UserManager : MonoBehaviour {
 			if (inventory != null) {
 				foreach (Dictionary<string, object> entry in inventory) {
 					string itemName = string.Empty;
-					int index = -1;
+					int quantity = -1;
 					foreach (KeyValuePair<string, object> item in entry) {
 						if (item.Key == "itemName") {
 							itemName = (string)item.Value;
 						} else {
-							index = Convert.ToInt32(item.Value);
+							quantity = Convert.ToInt32(item.Value);
 						}
 					}
 					// The whole local balance is taken first and the server count given after it,
 					// so the result equals the server value instead of being added to it.
 					StoreInventory.TakeItem(itemName, StoreInventory.GetItemBalance(itemName));
-					StoreInventory.GiveItem(itemName, index);
+					StoreInventory.GiveItem(itemName, quantity);
 				}
 			}
 			ApplicationManager.instance.AddPushIdToUser(ApplicationManager.instance.pushId);
@@ -665,10 +665,10 @@ public class UserManager : MonoBehaviour {
 				delegate	{
 					// 1) check to see if anything in the queue is trying to add the player to ignored, and remove it
 					int count = 0;
-					bool actionFound = true;
+					bool noActionQueued = true;
 					foreach (PlayerAction pa in PlayerActionManager.instance.playerActions) {
 						if (pa.actionType == "ignorePlayer") {
-							actionFound = false;
+							noActionQueued = false;
 							// remove the local alteration
 							PlayerActionManager.instance.removeActionFromActionQueue(count);
 							List<string> ignoreList = null;
@@ -693,7 +693,7 @@ public class UserManager : MonoBehaviour {
 							break;
 						}
 						if (pa.actionType == "unIgnorePlayer") {
-							actionFound = false;
+							noActionQueued = false;
 							break;
 						}
 						count++;
@@ -701,7 +701,7 @@ public class UserManager : MonoBehaviour {
 
 					// No pending ignore or unignore action was found, so a new one is queued and
 					// the local state is updated to match.
-					if (actionFound) {
+					if (noActionQueued) {
 						// 3) add the action to remove the player from Ignored in case the player did not initiate another turn
 						PlayerActionManager.instance.addActionToActionQueue(new PlayerAction("unIgnorePlayer", 0, player.objectId, string.Empty, 0, 0));
 
@@ -730,10 +730,10 @@ public class UserManager : MonoBehaviour {
 			UserNotificationManager.instance.showConfirmationDialog("Block all messsages from " + player.coloredFriendlyName + " for the rest of the game?", "Yes", "Ignore Player",
 				delegate	{
 					int count = 0;
-					bool actionFound = true;
+					bool noActionQueued = true;
 					foreach (PlayerAction pa in PlayerActionManager.instance.playerActions) {
 						if (pa.actionType == "unIgnorePlayer") {
-							actionFound = false;
+							noActionQueued = false;
 							PlayerActionManager.instance.removeActionFromActionQueue(count);
 							List<string> ignoreList = null;
 							if (GameManager.instance.currentMapState.ignoredPlayers != null) {
@@ -757,13 +757,13 @@ public class UserManager : MonoBehaviour {
 							break;
 						}
 						if (pa.actionType == "ignorePlayer") {
-							actionFound = false;
+							noActionQueued = false;
 							break;
 						}
 						count++;
 					}
 
-					if (actionFound)
+					if (noActionQueued)
 					{
 						// 3) add the action to add the player to Ignored in case the player did not initiate another turn
 						PlayerActionManager.instance.addActionToActionQueue(new PlayerAction("ignorePlayer", 0, player.objectId, string.Empty, 0, 0));
@@ -836,14 +836,14 @@ public class UserManager : MonoBehaviour {
 					if (facebookFriends != null) {
 						// A stored friend counts as not on Facebook when no Facebook friend has
 						// the same object id.
-						foreach (FriendData faker in tempFriendData) {
-							foreach (FriendData fb in facebookFriends) {
-								if (faker.objectId == fb.objectId) {
+						foreach (FriendData storedFriend in tempFriendData) {
+							foreach (FriendData facebookFriend in facebookFriends) {
+								if (storedFriend.objectId == facebookFriend.objectId) {
 									found = true;
 								}
 							}
 							if (!found) {
-								nonFbUsers.Add(faker);
+								nonFbUsers.Add(storedFriend);
 							}
 							found = false;
 						}
@@ -852,23 +852,23 @@ public class UserManager : MonoBehaviour {
 					}
 				}
 
-				int i = nonFbUsers.Count;
+				int rowCount = nonFbUsers.Count;
 				if (facebookFriends != null) {
-					i = Mathf.Max(facebookFriends.Count, nonFbUsers.Count);
+					rowCount = Mathf.Max(facebookFriends.Count, nonFbUsers.Count);
 				}
 
-				for (int x = 0; x < i;x++) {
+				for (int x = 0; x < rowCount;x++) {
 					if (facebookFriends != null && x < facebookFriends.Count) {
-						bool finder = true;
+						bool nameFits = true;
 						// hack until a better way to fix acient friends with names longer than playerBotton name limit
 						if (tempFriendData != null) {
-							foreach (FriendData faker in tempFriendData) {
-								if (faker.objectId == facebookFriends[x].objectId && faker.name.Length > 15) {
-									finder = false;
+							foreach (FriendData storedFriend in tempFriendData) {
+								if (storedFriend.objectId == facebookFriends[x].objectId && storedFriend.name.Length > 15) {
+									nameFits = false;
 								}
 							}
 						}
-						if (!string.IsNullOrEmpty(facebookFriends[x].objectId) && finder) {
+						if (!string.IsNullOrEmpty(facebookFriends[x].objectId) && nameFits) {
 							combinedList.Add(facebookFriends[x]);
 						}
 					}
