@@ -279,10 +279,10 @@ public class MapState : ParseObject
   {
     get
     {
-      bool iscatgame = false;
+      bool campaignGame = false;
       if (ContainsKey("isCampaignGame"))
-        iscatgame = Convert.ToBoolean(this["isCampaignGame"]);
-      return iscatgame;
+        campaignGame = Convert.ToBoolean(this["isCampaignGame"]);
+      return campaignGame;
     }
     set { this["isCampaignGame"] = value; }
   }
@@ -375,10 +375,10 @@ public class MapState : ParseObject
   {
     get
     {
-      string tempMapName = String.Empty;
+      string tempMapRequest = String.Empty;
       if (ContainsKey("mapRequest"))
-        tempMapName = (string)this["mapRequest"];
-      return tempMapName;
+        tempMapRequest = (string)this["mapRequest"];
+      return tempMapRequest;
     }
     set { this["mapRequest"] = value; }
   }
@@ -433,9 +433,9 @@ public class MapState : ParseObject
         else
         {
           territoryArmies = new Dictionary<string, int>();
-          Dictionary<string, object> territoryOwnerConversion = (Dictionary<string, object>)this["territoryArmyMap"];
+          Dictionary<string, object> territoryArmyConversion = (Dictionary<string, object>)this["territoryArmyMap"];
           //fun and games here. we need to unbox how ever many territories we have and shove them into the map. 
-          foreach (KeyValuePair<string, object> keyValuePair in territoryOwnerConversion)
+          foreach (KeyValuePair<string, object> keyValuePair in territoryArmyConversion)
             territoryArmies.Add(keyValuePair.Key, Convert.ToInt32(keyValuePair.Value));
         }
 
