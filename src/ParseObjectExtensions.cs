@@ -86,11 +86,11 @@ public static partial class ParseObjectExtensions
 					
 					friends = (List<FriendData>)user["friendData"];
 				}else{
-					List<object> decodedString = user.Get<List<object>> ("friendData");
-					foreach (var friendData in decodedString) {
-						Dictionary<string,object> frienD = (Dictionary<string,object>)friendData;
+					List<object> storedFriends = user.Get<List<object>> ("friendData");
+					foreach (var friendData in storedFriends) {
+						Dictionary<string,object> friendFields = (Dictionary<string,object>)friendData;
 						FriendData friend = new FriendData(); 
-						foreach (var atribute in frienD) {
+						foreach (var atribute in friendFields) {
 							// Keys map username to name, objectId to objectId and facebookId to
 							// id; other keys are ignored.
 							switch(atribute.Key){
