@@ -20,20 +20,20 @@ public class Admin : MonoBehaviour
 	[CommandHandler(Name = "SetCreditBalance", Description = "Sets the current credit balance")]
 	void setCreditBalance([Autocomplete(typeof(Admin), "numberAutoComplete")] int desiredBalance)
 	{
-		int currentBalance = StoreInventory.GetItemBalance("currency_soft");
-		Dictionary<string, object> d = new Dictionary<string, object>();
-		d.Add("amount", desiredBalance - currentBalance);
+		int currentBalance = StoreInventory.GetItemBalance(StoreInventory.SOFT_CURRENCY_ID);
+		Dictionary<string, object> parameters = new Dictionary<string, object>();
+		parameters.Add("amount", desiredBalance - currentBalance);
 
-		TransactionManager.instance.addTransaction("addCredits", d, onAddCreditsCallback);
+		TransactionManager.instance.addTransaction("addCredits", parameters, onAddCreditsCallback);
 	}
 	
 	[CommandHandler(Name = "AddCredits", Description = "adds to the current credit balance")]
 	void addCredits([Autocomplete(typeof(Admin), "numberAutoComplete")] int amount)
 	{
-		Dictionary<string, object> d = new Dictionary<string, object>();
-		d.Add("amount", amount);
+		Dictionary<string, object> parameters = new Dictionary<string, object>();
+		parameters.Add("amount", amount);
 
-		TransactionManager.instance.addTransaction("addCredits", d, onAddCreditsCallback);
+		TransactionManager.instance.addTransaction("addCredits", parameters, onAddCreditsCallback);
 	}
 
 	void onAddCreditsCallback(int result, ParseException error)

@@ -162,10 +162,10 @@ public class AdvertisementManager : MonoBehaviour {
         {
             case ShowResult.Finished:
                 Debug.Log("Ad Finished. Rewarding player...");
-                Dictionary<string, object> d = new Dictionary<string, object>();
-                d.Add("amount", PersistantData.instance.rewardedVideoCreditAmount);
+                Dictionary<string, object> parameters = new Dictionary<string, object>();
+                parameters.Add("amount", PersistantData.instance.rewardedVideoCreditAmount);
                 ParseUser.CurrentUser["credits"] = ParseUser.CurrentUser.Get<int>("credits") + PersistantData.instance.rewardedVideoCreditAmount;
-                TransactionManager.instance.addTransaction("addCredits", d, onAddCreditsCallback);
+                TransactionManager.instance.addTransaction("addCredits", parameters, onAddCreditsCallback);
                 break;
             case ShowResult.Skipped:
                 Debug.Log("Ad Skipped");
