@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class AppControl : MonoBehaviour {
 
-    float wzoom = 60f;
+    float targetZoom = 60f;
 
 	void Start () {
         QualitySettings.vSyncCount = 0;
@@ -22,14 +22,14 @@ public class AppControl : MonoBehaviour {
         }
 
         if (Input.GetMouseButton(1)) {
-            wzoom = 30f;
+            targetZoom = 30f;
         } else {
-            wzoom = 60f;
+            targetZoom = 60f;
         }
 
         // Time.deltaTime is scaled by timeScale, so the zoom eases more slowly while time is
         // slowed.
-        Camera.main.fieldOfView = Mathf.Lerp(Camera.main.fieldOfView, wzoom, Time.deltaTime*8f);
+        Camera.main.fieldOfView = Mathf.Lerp(Camera.main.fieldOfView, targetZoom, Time.deltaTime*8f);
 
         if(Input.GetKeyDown(KeyCode.Escape)) {
             Application.Quit();
