@@ -21,7 +21,7 @@ public class Initializer : MonoBehaviour
 		this.initializedObjects = new List<GameObject>();
 		foreach (GameObject current in this.gameObjectsToIntialize)
 		{
-		    this.initializedObjects.Add((GameObject)Instantiate(current, new Vector3(9999f, 9999f, 9999f), Quaternion.identity));
+		    this.initializedObjects.Add(Instantiate(current, new Vector3(9999f, 9999f, 9999f), Quaternion.identity));
 		}
 	}
 

@@ -117,7 +117,7 @@ public class UIManager : MonoBehaviour
         gameHud = Instantiate(gameHud);
         hudAttributes = gameHud.GetComponent<HudAttributes>();
         //	Instantiate the new game details menu
-        newGameMenuPrefab = (NewGameMenuAttributes)Instantiate(newGameMenuPrefab);
+        newGameMenuPrefab = Instantiate(newGameMenuPrefab);
         //  assign its default values and button functions
         newGameMenuAttributes = newGameMenuPrefab.GetComponent<NewGameMenuAttributes>();
 
@@ -129,12 +129,8 @@ public class UIManager : MonoBehaviour
         buttons.AddRange(mainMenuPrefab.GetComponentsInChildren<Button>(true));
         buttons.AddRange(newGameMenuPrefab.GetComponentsInChildren<Button>(true));
 
-        foreach (var b in buttons) {
-            if (b is Button)
-            {
-                Button button = (Button)b;
-                assignButtonFunctions(button);
-            }
+        foreach (var button in buttons) {
+            assignButtonFunctions(button);
         }
 
 
@@ -1190,18 +1186,18 @@ public class UIManager : MonoBehaviour
         {
             if (configuration.isRemotePlayer)
             {
-                player = (RemotePlayer)Instantiate(remotePlayerPrefab);
+                player = Instantiate(remotePlayerPrefab);
             }
             else
             {
-                player = (Player)Instantiate(playerPrefab);
+                player = Instantiate(playerPrefab);
             }
         }
         else
         {
             if (configuration.isRemotePlayer)
             {
-                player = (RemotePlayer)Instantiate(remotePlayerPrefab);
+                player = Instantiate(remotePlayerPrefab);
             }
             else
             {
