@@ -470,30 +470,30 @@ public class MapStateCellView : EnhancedScrollerCellView
         infoBox.rows[row].cards.text = "Forfeits";
         infoBox.rows[row].selectedImage.color = Color.clear;
         row++;
-        int i2 = 0;
-        for (; i2 < numberOfJoinedPlayers; i2++)
+        int playerIndex = 0;
+        for (; playerIndex < numberOfJoinedPlayers; playerIndex++)
         {
             infoBox.rows[row].gameObject.SetActive(true);
             infoBox.rows[row].backgroundImage.color = Color.yellow.setAlpha(0.4f);
-            string name = UserManager.instance.getFacebookNameFromObjectId(usersId[i2]);
+            string name = UserManager.instance.getFacebookNameFromObjectId(usersId[playerIndex]);
             if (!string.IsNullOrEmpty(name))
             {
                 infoBox.rows[row].playerName.text = name;
             }
             else
             {
-                infoBox.rows[row].playerName.text = usersName[i2];
+                infoBox.rows[row].playerName.text = usersName[playerIndex];
             }
-            infoBox.rows[row].territories.text = usersWins[i2].ToString();
-            infoBox.rows[row].armies.text = usersLoses[i2].ToString();
-            infoBox.rows[row].cards.text = usersForfeits[i2].ToString();
+            infoBox.rows[row].territories.text = usersWins[playerIndex].ToString();
+            infoBox.rows[row].armies.text = usersLoses[playerIndex].ToString();
+            infoBox.rows[row].cards.text = usersForfeits[playerIndex].ToString();
             infoBox.rows[row].selectedImage.color = Color.clear;
             row++;
         }
 
         // Seats not yet filled, from users.Count up to numberOfPlayers, show as gray "Waiting"
         // rows.
-        for (; i2 < numberOfPlayers; i2++)
+        for (; playerIndex < numberOfPlayers; playerIndex++)
         {
             infoBox.rows[row].gameObject.SetActive(true);
             infoBox.rows[row].backgroundImage.color = Color.gray.setAlpha(0.4f);

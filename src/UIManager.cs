@@ -165,10 +165,10 @@ public class UIManager : MonoBehaviour
         newGameMenuPrefab.gameObject.SetActive(false);
 
         //Set card slot buttons initially inactive;
-        foreach (var playerSelection in hudAttributes.cardSlots)
+        foreach (var cardSlot in hudAttributes.cardSlots)
         {
-            playerSelection.interactable = false;
-            playerSelection.gameObject.SetActive(false);
+            cardSlot.interactable = false;
+            cardSlot.gameObject.SetActive(false);
         }
         hudAttributes.cardsButton.gameObject.SetActive(false);
         hudAttributes.helpButton.gameObject.SetActive(false);
@@ -1703,11 +1703,11 @@ public class UIManager : MonoBehaviour
     private FriendSlot getFriendSlotFromButton(Button button)
     {
         FriendSlot slot = null;
-        foreach (var butt in newGameMenuAttributes.playerButtons)
+        foreach (var friendSlot in newGameMenuAttributes.playerButtons)
         {
-            if (butt.button == button)
+            if (friendSlot.button == button)
             {
-                slot = butt;
+                slot = friendSlot;
             }
         }
         return slot;

@@ -25,7 +25,7 @@ public class UserMessageBox : MonoBehaviour {
     void Start() {
         // Filtering runs only when editing ends, so the bad word replacement writes over the text
         // as a whole.
-        inputArea.onEndEdit.AddListener((string d) => {
+        inputArea.onEndEdit.AddListener((string text) => {
                 this.onEdit ();
 			} );
 
