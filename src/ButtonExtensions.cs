@@ -425,8 +425,8 @@ public static class ButtonExtensions {
 /// <param name="button">This button.</param>
 /// <param name="eventType">What event the callback needs to be remembered and invoked upon for this button: PointerDown, PointerUp, PointerEnter, PointerExit, etc.</param>
 /// <param name="callback">Callback.</param>
-/// <param name="fetchSound">Default sound name.</param>
-	public static void setPointerEvent(this Button button, PointerEventType eventType, UnityAction callback, string fetchSound="")
+/// <param name="buttonSound">Default sound name.</param>
+	public static void setPointerEvent(this Button button, PointerEventType eventType, UnityAction callback, string buttonSound="")
 	{
 		// Clears every existing pointer callback first, so only this one event stays bound.
 		button.removeAllPointerEvents();
@@ -438,7 +438,7 @@ public static class ButtonExtensions {
 			eventHandler = button.gameObject.AddComponent<PointerEventHandler>();
 		}
 		
-		eventHandler.setCallbackFunction(eventType, callback, fetchSound);
+		eventHandler.setCallbackFunction(eventType, callback, buttonSound);
 		
 	}
 		

@@ -226,17 +226,17 @@ public class UIManager : MonoBehaviour
             
             case "NextStageButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => gameManagerNextStage(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => gameManagerNextStage(), buttonSound : "accept");
                     break;
                 }
             case "CardButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => cardManagerToggleCards(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => cardManagerToggleCards(), buttonSound : "accept");
                     break;
                 }
             case "TradeCardsButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => tradeCards(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => tradeCards(), buttonSound : "accept");
                     break;
                 }
             //Miscilanious Buttons
@@ -249,49 +249,49 @@ public class UIManager : MonoBehaviour
             //Main Menu
             case "NewGameMenuButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => showNewGameMenu(), fetchSound: "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => showNewGameMenu(), buttonSound: "accept");
                     break;
                 }
             case "AddNewPlayerButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => addNewPlayer(button), fetchSound: "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => addNewPlayer(button), buttonSound: "accept");
                     break;
                 }
 
             case "CancelNewGame":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => cancelNewGame(), fetchSound: "back");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => cancelNewGame(), buttonSound: "back");
                     break;
                 }
             case "ModifyPlayerButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => modifyPlayer(button), fetchSound: "back");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => modifyPlayer(button), buttonSound: "back");
                     break;
                 }
             case "PlayerSelectionHuman":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => playerSelectionHuman(), fetchSound: "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => playerSelectionHuman(), buttonSound: "accept");
                     break;
                 }
             case "PlayerSelectionAI":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => playerSelectionAI(), fetchSound: "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => playerSelectionAI(), buttonSound: "accept");
                     break;
                 }
             case "PlayerRemoval":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => playerRemoval(), fetchSound: "back");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => playerRemoval(), buttonSound: "back");
                     break;
                 }
             case "PlayerSelectionWindowClose":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => setPlayerSelectionWindowEnabled(false), fetchSound: "back");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => setPlayerSelectionWindowEnabled(false), buttonSound: "back");
                     break;
                 }
 
             case "NewGameLaunchButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => newGameLaunch(), fetchSound: "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => newGameLaunch(), buttonSound: "accept");
                     break;
                 }
             case "OnSelectCard":
@@ -322,27 +322,27 @@ public class UIManager : MonoBehaviour
                 }
             case "OnlineGameSelection":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => onlineGameSelection(false), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => onlineGameSelection(false), buttonSound : "accept");
                     break;
                 }
             case "OfflineGameSelection":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => offlineGameSelection(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => offlineGameSelection(), buttonSound : "accept");
                     break;
                 }
             case "GameSelectionWindowClose":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => {setGameSelectionWindowEnabled(false); cancelNewGame();}, fetchSound : "back");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => {setGameSelectionWindowEnabled(false); cancelNewGame();}, buttonSound : "back");
                     break;
                 }
             case "MFSWindowClose":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => { setMFSWindowEnabled(false); setPlayerSelectionWindowEnabled(true);}, fetchSound: "back");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => { setMFSWindowEnabled(false); setPlayerSelectionWindowEnabled(true);}, buttonSound: "back");
                     break;
                 }
             case "MFSFriendButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => mfsFriendButton(button), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => mfsFriendButton(button), buttonSound : "accept");
                     break;
                 }
             case "MFSPaginateLeft":
@@ -393,7 +393,7 @@ public class UIManager : MonoBehaviour
                 }
             case "BriefMenuButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => briefMenu(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => briefMenu(), buttonSound : "accept");
                     break;
                 }
             case "CampaignButton":
@@ -403,22 +403,22 @@ public class UIManager : MonoBehaviour
                 }
             case "ColorPaletteButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => colorPalatteCallback(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => colorPalatteCallback(), buttonSound : "accept");
                     break;
                 }
             case "FactionSelectionButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => factionSelectionCallback(), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => factionSelectionCallback(), buttonSound : "accept");
                     break;
                 }
             case "ColorButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => colorButtonCallback(button), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => colorButtonCallback(button), buttonSound : "accept");
                     break;
                 }
             case "FactionButton":
                 {
-                    button.setPointerEvent(PointerEventType.PointerDown, () => factionButtonCallback(button.getText()), fetchSound : "accept");
+                    button.setPointerEvent(PointerEventType.PointerDown, () => factionButtonCallback(button.getText()), buttonSound : "accept");
                     break;
                 }
             case "OpenMarketButton" :
@@ -427,7 +427,7 @@ public class UIManager : MonoBehaviour
                     {
                         toggleMenu();
                         ApplicationManager.instance.marketWindow.showMarketWindow(MarketTab.empty, string.Empty);
-                    }, fetchSound : "accept");
+                    }, buttonSound : "accept");
                     break;
                 }
             default:
@@ -1536,7 +1536,7 @@ public class UIManager : MonoBehaviour
                 {
                     newGameMenuAttributes.mfsWindow.topButton.gameObject.SetActive(true);
                     newGameMenuAttributes.mfsWindow.topButton.setText("Add as Friend");
-                    newGameMenuAttributes.mfsWindow.topButton.setPointerEvent(PointerEventType.PointerDown, ()=>addFriendsCallback(), fetchSound: "accept");
+                    newGameMenuAttributes.mfsWindow.topButton.setPointerEvent(PointerEventType.PointerDown, ()=>addFriendsCallback(), buttonSound: "accept");
 
                     newGameMenuAttributes.noFoundFriendsText.text = string.Empty;
 				} else
