@@ -43,8 +43,7 @@ public class MFSWindow : MonoBehaviour
 				if(index >= 0 && index < currentFriends.Count)
 				{
 					this.friendRows[i].gameObject.SetActive(true);
-					FriendData friend;
-					friend = currentFriends[index];
+					FriendData friend = currentFriends[index];
 					this.friendRows[i].left.setText(friend.name);
 					string nextId = string.Empty;
 					if(direction != 0){
@@ -80,7 +79,7 @@ public class MFSWindow : MonoBehaviour
 			if(this.currentPage >= this.numberOfPages - 1){
 				this.rightPaginateButton.interactable = false;
 			}
-			this.pageCount.text = (string.Format("Page {0}/{1}", this.currentPage + 1, this.numberOfPages));
+			this.pageCount.text = string.Format("Page {0}/{1}", this.currentPage + 1, this.numberOfPages);
 		}else if (this.friends == null || this.friends.Count < 1){
 			for(int i = 0 ; i < this.friendRows.Count ; i++){
 				this.friendRows[i].gameObject.SetActive(false);

@@ -1966,7 +1966,7 @@ public class UIManager : MonoBehaviour
         bool tradeActive = hudAttributes.tradeCardsButton.gameObject.activeSelf;
         hudAttributes.tradeCardsButton.gameObject.SetActive(true);
         hudAttributes.tradeCardsButton.setColor(color, true);
-        hudAttributes.tradeCardsButton.gameObject.SetActive(tradeActive); ;
+        hudAttributes.tradeCardsButton.gameObject.SetActive(tradeActive);
 
 
         hudAttributes.menuButton.setColor(color, true);
