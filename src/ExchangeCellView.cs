@@ -112,7 +112,7 @@ public class ExchangeCellView : EnhancedScrollerCellView
 						
 						if(marketEntry.previewObject != null)
 						{
-							previewObjects[i] = Instantiate(marketEntry.previewObject) as GameObject;
+							previewObjects[i] = Instantiate(marketEntry.previewObject);
 							previewObjects[i].transform.parent = previewSlots[i].transform;
 							previewObjects[i].transform.localPosition = new Vector3(0f, 0f, marketEntry.zDistance);
 							previewObjects[i].transform.localScale = Vector3.one * marketEntry.previewScale;

@@ -340,7 +340,7 @@ public class ProfileWindow : MonoBehaviour
 
 		if (lightShipEntry.previewObject != null)
 		{
-			lightShipPreviewObject = GameObject.Instantiate(lightShipEntry.previewObject) as GameObject;
+			lightShipPreviewObject = GameObject.Instantiate(lightShipEntry.previewObject);
 			lightShipPreviewObject.transform.parent = lightFighterSlot.transform;
 			float buttonScale = lightShipPreviewObject.transform.localScale.x;
 			lightShipPreviewObject.transform.localPosition = new Vector3(0,0,lightShipEntry.zDistance);
@@ -403,7 +403,7 @@ public class ProfileWindow : MonoBehaviour
 		
 		if (mediumShipEntry.previewObject != null)
 		{
-			mediumShipPreviewObject = GameObject.Instantiate(mediumShipEntry.previewObject) as GameObject;
+			mediumShipPreviewObject = GameObject.Instantiate(mediumShipEntry.previewObject);
 			mediumShipPreviewObject.transform.parent = mediumFighterSlot.transform;
 			float buttonScale = mediumFighterSlot.transform.localScale.x;
 			mediumShipPreviewObject.transform.localPosition = new Vector3(0,0,mediumShipEntry.zDistance);
@@ -461,7 +461,7 @@ public class ProfileWindow : MonoBehaviour
 		
 		if (heavyShipEntry.previewObject != null)
 		{
-			heavyShipPreviewObject = GameObject.Instantiate(heavyShipEntry.previewObject) as GameObject;
+			heavyShipPreviewObject = GameObject.Instantiate(heavyShipEntry.previewObject);
 			heavyShipPreviewObject.transform.parent = heavyFighterSlot.transform;
 			float buttonScale = heavyFighterSlot.transform.localScale.x;
 			heavyShipPreviewObject.transform.localPosition = new Vector3(0,0,heavyShipEntry.zDistance);

@@ -163,7 +163,7 @@ public class ResourceManager : MonoBehaviour
 					var spawnPoint = source.fortressBase.transform.position;
 					spawnPoint += source.surfaceNormal * 20;
 					spawnPoint += source.fortress.transform.right * -25;
-					var resource = (GameObject)Instantiate(resourcePrefabs[(int)randomDrop], spawnPoint, lookRotation);
+					var resource = Instantiate(resourcePrefabs[(int)randomDrop], spawnPoint, lookRotation);
 					SoundManager.PlaySFX(resource.gameObject, "lootDrop");
 					resource.transform.parent = source.transform.parent;
 					resource.transform.localScale *= TerritoryManager.instance.animationScale;

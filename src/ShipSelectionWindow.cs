@@ -166,7 +166,7 @@ public class ShipSelectionWindow : MonoBehaviour, IEnhancedScrollerDelegate
 			}
 			//before we instantiate an object, store our orignal scale factor
 			float previousScale = entry.previewObject.transform.localScale.x;
-			selectedShipPreviewObject = Instantiate (entry.previewObject) as GameObject;
+			selectedShipPreviewObject = Instantiate (entry.previewObject);
 			//after instantiation, store our parent scale factor then parent it
 			//get the difference in the parent scale factor and the child scale factor
 			float scaleFactor = selectedShipPreviewObject.transform.localScale.x / previousScale;

@@ -91,7 +91,7 @@ public class ShufflePreview : MonoBehaviour {
 				}
 				if (currentMarketEntry.previewObject != null)
 				{
-					currentPreviewObject = Instantiate(currentMarketEntry.previewObject) as GameObject;
+					currentPreviewObject = Instantiate(currentMarketEntry.previewObject);
 					currentPreviewObject.transform.parent = transform;
 					float previousScale = currentPreviewObject.transform.localScale.x;
 					currentPreviewObject.transform.localPosition = new Vector3(0f, 0f, 0f);
@@ -132,7 +132,7 @@ public class ShufflePreview : MonoBehaviour {
 					for (int i = 0; i < mats.Length;i++)
 					{
 						Material thisMaterial = mats[i];
-						Material trueMat = Instantiate(transitionMaterial) as Material;
+						Material trueMat = Instantiate(transitionMaterial);
 						
 						//attempt to track changes to the _MainTexture
 						if (mr.sharedMaterial.HasProperty ("_MainTexture")) {
