@@ -101,10 +101,9 @@ public class MarketEntryCellView : EnhancedScrollerCellView
 		{
 			previewFrame.button.setPointerEvent(PointerEventType.PointerDown, delegate
 			{
-				// The position computed here is replaced by the fixed value two lines later, so
+				// The position computed here is replaced by the fixed value on the next line, so
 				// only the fixed offset reaches expandPreview.
 				Vector3 localPosition = ApplicationManager.instance.cameraRig.marketBlockCamera.ViewportToWorldPoint(new Vector3(0.5f, 0.27f, 200f));
-				RectTransform component = ApplicationManager.instance.marketWindow.lowerMarketObject.GetComponent<RectTransform>();
 				localPosition = new Vector3(0, -172, -300);
 				previewFrame.expandPreview(localPosition, ApplicationManager.instance.marketWindow.lowerMarketObject.transform, ApplicationManager.instance.marketWindow.previewMasks);
 				// Stops scroll momentum so the list does not drift while the preview is expanded.
@@ -153,10 +152,10 @@ public class MarketEntryCellView : EnhancedScrollerCellView
 					launchButton.setIgnoreText(string.Empty);
 					launchButton.setPointerEvent(PointerEventType.PointerDown, delegate
 					{
-						int @int = PlayerPrefs.GetInt("AvailableCampaignIndex");
+						int availableCampaignIndex = PlayerPrefs.GetInt("AvailableCampaignIndex");
 						// For "Parallax" with a campaign index above 2, "Yes" loads "Parallax" and
 						// "No" loads "E1L1".
-						if (entry.itemId == "Parallax" && @int > 2)
+						if (entry.itemId == "Parallax" && availableCampaignIndex > 2)
 						{
 							UserNotificationManager.instance.showConfirmationDialog("Would you like to see introduction briefing?", "Yes", "Star Engine", delegate
 							{
@@ -216,31 +215,29 @@ public class MarketEntryCellView : EnhancedScrollerCellView
 					{
 						previewObject = Object.Instantiate(entry.previewObject);
 						// Trails would draw streaks while the model spins in the frame.
-						TrailRenderer[] componentsInChildren = previewObject.GetComponentsInChildren<TrailRenderer>();
-						TrailRenderer[] array = componentsInChildren;
-						foreach (TrailRenderer trailRenderer in array)
+						foreach (TrailRenderer trailRenderer in previewObject.GetComponentsInChildren<TrailRenderer>())
 						{
 							trailRenderer.enabled = false;
 						}
-						Fighter component2 = previewObject.GetComponent<Fighter>();
-						if (component2 != null)
+						Fighter fighter = previewObject.GetComponent<Fighter>();
+						if (fighter != null)
 						{
 							// Keeps Fighter from resetting its layer, so the UI layer set next
 							// stays and the UI camera renders it.
-							component2.dontAutoSetLayer = true;
+							fighter.dontAutoSetLayer = true;
 							previewObject.layer = LayerMask.NameToLayer("UI");
 							previewObject.SetLayerRecursively(LayerMask.NameToLayer("UI"));
-							int num = 0;
+							int colorIndex = 0;
 							if (PlayerPrefs.HasKey("preferredColor"))
 							{
-								num = PlayerPrefs.GetInt("preferredColor");
+								colorIndex = PlayerPrefs.GetInt("preferredColor");
 							}
 							// Out-of-range stored indices leave the default highlight colour; with
 							// no stored key index 0 is used.
-							if (num >= 0 && num < UIManager.instance.playerColors.Count)
+							if (colorIndex >= 0 && colorIndex < UIManager.instance.playerColors.Count)
 							{
-								PlayerColor playerColor = UIManager.instance.playerColors[num];
-								component2.setHighlightColor(playerColor.color);
+								PlayerColor playerColor = UIManager.instance.playerColors[colorIndex];
+								fighter.setHighlightColor(playerColor.color);
 							}
 						}
 						previewObject.transform.parent = previewFrame.transform;
