@@ -862,28 +862,28 @@ public class MarketWindow : MonoBehaviour, IEnhancedScrollerDelegate
 			reloadData();
 			return;
 		}
-		object itemNameObj = null;
-		var itemN = "INVALID";
-		requestParameters.TryGetValue("itemName", out itemNameObj);
-		if (itemNameObj != null)
+		object parameterValue = null;
+		var boughtItemName = "INVALID";
+		requestParameters.TryGetValue("itemName", out parameterValue);
+		if (parameterValue != null)
 		{
-			itemN = (string)itemNameObj;
+			boughtItemName = (string)parameterValue;
 		}
-		UserManager.instance.addItemToInventoryLocal(itemN);
+		UserManager.instance.addItemToInventoryLocal(boughtItemName);
 		
 		//Set the credits to what the server value is returned.  This adjusts for transaction conflicts in multiple places.
 		StoreInventory.SetCredits(result);
 			
 		//Sends notification to analytics
-		itemNameObj = null;
+		parameterValue = null;
 		var quantity = -1;
-		requestParameters.TryGetValue("quantity", out itemNameObj);
-		if (itemNameObj != null)
+		requestParameters.TryGetValue("quantity", out parameterValue);
+		if (parameterValue != null)
 		{
-			quantity = Convert.ToInt32(itemNameObj);
+			quantity = Convert.ToInt32(parameterValue);
 		}
 		
-		var args = new Dictionary<string, object>{{"itemName", itemN}, {"quantity", quantity}};
+		var args = new Dictionary<string, object>{{"itemName", boughtItemName}, {"quantity", quantity}};
 		Analytics.CustomEvent("Buy With Credits", args);
 	}
 	
@@ -940,14 +940,14 @@ public class MarketWindow : MonoBehaviour, IEnhancedScrollerDelegate
 			upperMarketObject.gameObject.SetActive(upperMarketVisible);
 		}
 		upperMarketObject.gameObject.SetActive(upperMarketVisible);
-		upperMarketVisible = ApplicationManager.instance.isCreditsWindowShowing;
+		bool creditsWindowVisible = ApplicationManager.instance.isCreditsWindowShowing;
 		ApplicationManager.instance.setCredtisWindowVisibility(true);
 		
 		if (ApplicationManager.instance.creditsWindowButton != null)
 		{
 			ApplicationManager.instance.creditsWindowButton.setText(StoreInventory.GetItemBalance("currency_soft").ToString());
 		}
-		ApplicationManager.instance.setCredtisWindowVisibility(upperMarketVisible);
+		ApplicationManager.instance.setCredtisWindowVisibility(creditsWindowVisible);
 	}
 	
 	public void setFighterPreferredColor(Color color)
