@@ -13,17 +13,17 @@ public class FighterSetUnSerialized {
 	/// matches.
 	/// </summary>
 	public Fighter getFighter(FighterType type){
-		string fighterSetName = string.Empty;
+		string fighterName = string.Empty;
 
 		switch (type) {
 		case FighterType.light:
-			fighterSetName = smallFighter;
+			fighterName = smallFighter;
 			break;
 		case FighterType.medium:
-			fighterSetName = mediumFighter;
+			fighterName = mediumFighter;
 			break;
 		case FighterType.heavy:
-			fighterSetName = largeFighter;
+			fighterName = largeFighter;
 			break;
 		}
 
@@ -31,7 +31,7 @@ public class FighterSetUnSerialized {
 
 		foreach (MarketEntry e in ApplicationManager.instance.marketWindow.fighters) {
 
-			if (e.previewObject != null && e.previewObject.name == fighterSetName) {
+			if (e.previewObject != null && e.previewObject.name == fighterName) {
 				Fighter loadedFighter = (e.previewObject.GetComponent<Fighter> ());
 
 				if (loadedFighter != null) {

@@ -27,7 +27,7 @@ public class ShipSelectionWindow : MonoBehaviour, IEnhancedScrollerDelegate
 	/// <summary>
 	/// Receives the whole chosen market entry when the player accepts.
 	/// </summary>
-	public delegate void SelectShipCallback(MarketEntry selectedShipId);
+	public delegate void SelectShipCallback(MarketEntry selectedShip);
 
 	private SelectShipCallback onSelectShip;
 	public FighterType fighterTypeToShow { get; set;}

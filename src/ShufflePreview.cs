@@ -77,8 +77,8 @@ public class ShufflePreview : MonoBehaviour {
 			// The entry is cleared at the end of every pass, so a new one is drawn each loop.
 			if (currentMarketEntry == null)
 			{
-				int no = getNextRandomIndex ();
-				currentMarketEntry = previewsToCycleThrough[no];
+				int index = getNextRandomIndex ();
+				currentMarketEntry = previewsToCycleThrough[index];
 			}
 			if (currentPreviewObject != currentMarketEntry.previewObject)
 			{
@@ -234,18 +234,18 @@ public class ShufflePreview : MonoBehaviour {
 		}
 		// Integer Random.Range excludes its maximum, so the position is valid whenever the pool is
 		// non-empty. An empty entry list gives 0.
-		int range = Random.Range (0, randomIndexes.Count);
-		if (range < randomIndexes.Count)
+		int position = Random.Range (0, randomIndexes.Count);
+		if (position < randomIndexes.Count)
 		{
-			result = randomIndexes[range];
-			randomIndexes.RemoveAt(range);
+			result = randomIndexes[position];
+			randomIndexes.RemoveAt(position);
 			if(result == lastIndex)
 			{
-				range = Random.Range (0, randomIndexes.Count);
-				if (range < randomIndexes.Count)
+				position = Random.Range (0, randomIndexes.Count);
+				if (position < randomIndexes.Count)
 				{
-					result = randomIndexes[range];
-					randomIndexes.RemoveAt(range);
+					result = randomIndexes[position];
+					randomIndexes.RemoveAt(position);
 				}
 			}
 		}
