@@ -77,8 +77,8 @@ public class ShufflePreview : MonoBehaviour {
 			// The entry is cleared at the end of every pass, so a new one is drawn each loop.
 			if (currentMarketEntry == null)
 			{
-				int no = getNextRandomIndex ();
-				currentMarketEntry = previewsToCycleThrough[no];
+				int index = getNextRandomIndex ();
+				currentMarketEntry = previewsToCycleThrough[index];
 			}
 			if (currentPreviewObject != currentMarketEntry.previewObject)
 			{
@@ -91,7 +91,7 @@ public class ShufflePreview : MonoBehaviour {
 				}
 				if (currentMarketEntry.previewObject != null)
 				{
-					currentPreviewObject = Instantiate(currentMarketEntry.previewObject) as GameObject;
+					currentPreviewObject = Instantiate(currentMarketEntry.previewObject);
 					currentPreviewObject.transform.parent = transform;
 					float previousScale = currentPreviewObject.transform.localScale.x;
 					currentPreviewObject.transform.localPosition = new Vector3(0f, 0f, 0f);
@@ -132,7 +132,7 @@ public class ShufflePreview : MonoBehaviour {
 					for (int i = 0; i < mats.Length;i++)
 					{
 						Material thisMaterial = mats[i];
-						Material trueMat = Instantiate(transitionMaterial) as Material;
+						Material trueMat = Instantiate(transitionMaterial);
 						
 						//attempt to track changes to the _MainTexture
 						if (mr.sharedMaterial.HasProperty ("_MainTexture")) {
@@ -234,18 +234,18 @@ public class ShufflePreview : MonoBehaviour {
 		}
 		// Integer Random.Range excludes its maximum, so the position is valid whenever the pool is
 		// non-empty. An empty entry list gives 0.
-		int range = Random.Range (0, randomIndexes.Count);
-		if (range < randomIndexes.Count)
+		int position = Random.Range (0, randomIndexes.Count);
+		if (position < randomIndexes.Count)
 		{
-			result = randomIndexes[range];
-			randomIndexes.RemoveAt(range);
+			result = randomIndexes[position];
+			randomIndexes.RemoveAt(position);
 			if(result == lastIndex)
 			{
-				range = Random.Range (0, randomIndexes.Count);
-				if (range < randomIndexes.Count)
+				position = Random.Range (0, randomIndexes.Count);
+				if (position < randomIndexes.Count)
 				{
-					result = randomIndexes[range];
-					randomIndexes.RemoveAt(range);
+					result = randomIndexes[position];
+					randomIndexes.RemoveAt(position);
 				}
 			}
 		}
