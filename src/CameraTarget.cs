@@ -43,7 +43,7 @@ public class CameraTarget : MonoBehaviour {
 		}
 
 		if (applyBacksideMaterial) {
-			GameObject doodad = (GameObject)GameObject.Instantiate (UIManager.instance.orientationDoodad);
+			GameObject doodad = GameObject.Instantiate (UIManager.instance.orientationDoodad);
 			// Scales the marker relative to a radius of 220; for example radius 440 gives 2 × 0.75
 			// = 1.5 times the prefab scale.
 			doodad.transform.localScale *= ((float)radius/220) * 0.75f;
@@ -53,7 +53,7 @@ public class CameraTarget : MonoBehaviour {
 			doodad.transform.parent = transform;
 
 
-			doodad = (GameObject)GameObject.Instantiate (UIManager.instance.orientationDoodad);
+			doodad = GameObject.Instantiate (UIManager.instance.orientationDoodad);
 			doodad.transform.localScale *= ((float)radius/220) * 0.75f;
 			// The second marker sits on the opposite pole and faces away along -up.
 			doodad.transform.position = transform.position + transform.up * (radius*-1.02f);

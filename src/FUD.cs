@@ -92,11 +92,11 @@ public class FUD : MonoBehaviour {
 		Button newButton;
 		if (territoryLabel)
 		{
-			newButton = Instantiate(territoryButtonLabelPrefab) as Button;
+			newButton = Instantiate(territoryButtonLabelPrefab);
 		}
 		else
 		{
-			newButton = Instantiate(buttonPrefab) as Button;
+			newButton = Instantiate(buttonPrefab);
 		}
 		newButton.transform.SetParent(buttonPrefab.transform.parent);
 		newButton.transform.position = buttonPrefab.transform.position;

@@ -243,7 +243,7 @@ public class Fighter : MonoBehaviour {
 							foreach( Fighter fighter in targetTerritory.fightersInFlight ) {
 								if( fighter != null && fighter.pathNumber != pathNumber ) {
 									fireTarget = fighter.transform;
-									Laser defenderLaser = (Laser)Instantiate( FighterManager.instance.laserPrefab, weaponMounts[weaponIndex].position, transform.rotation );
+									Laser defenderLaser = Instantiate( FighterManager.instance.laserPrefab, weaponMounts[weaponIndex].position, transform.rotation );
 									defenderLaser.transform.localScale *= TerritoryManager.instance.animationScale;
 									defenderLaser.setTarget( fireTarget.position, owner );
 
@@ -272,7 +272,7 @@ public class Fighter : MonoBehaviour {
 
 						// If the ray hit a fortress, fire as normal
 						if( didRayHit == true && raycastHit.collider.gameObject.tag == "Fortress" ) {
-							Laser attackingLaser = (Laser)Instantiate( FighterManager.instance.laserPrefab, weaponMounts[weaponIndex].position, transform.rotation );
+							Laser attackingLaser = Instantiate( FighterManager.instance.laserPrefab, weaponMounts[weaponIndex].position, transform.rotation );
 							attackingLaser.transform.localScale *= TerritoryManager.instance.animationScale;
 							attackingLaser.setTarget( fireTarget.position, owner );
 

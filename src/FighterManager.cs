@@ -87,7 +87,7 @@ public class FighterManager : MonoBehaviour {
 	void Start(){
 		// Replaces the prefab reference with a scene instance, so later code can show and hide the
 		// window without touching the asset.
-		shipSelectionWindow = Instantiate (shipSelectionWindow) as ShipSelectionWindow;
+		shipSelectionWindow = Instantiate (shipSelectionWindow);
 		shipSelectionWindow.gameObject.SetActive (false);
 
 		PPFXScale scaleComp = fortressExplosionPrefab.GetComponent<PPFXScale> ();
@@ -100,13 +100,13 @@ public class FighterManager : MonoBehaviour {
 
 		// Two separate copies of the path template let the launch and receive paths sit at
 		// different territories at the same time.
-		launchPaths = Instantiate (paths) as Paths;
+		launchPaths = Instantiate (paths);
 
 		launchPaths.name = "LaunchPaths";
 
 		launchPaths.transform.localScale = Vector3.one * TerritoryManager.instance.animationScale;
 
-		recievePaths = Instantiate (paths) as Paths;
+		recievePaths = Instantiate (paths);
 
 		recievePaths.name = "RecievePaths";
 
@@ -122,7 +122,7 @@ public class FighterManager : MonoBehaviour {
 			fortressExplosionPrefab,
 			new Vector3(9999,9999,9999),
 			Quaternion.identity
-		) as GameObject;
+		);
 
 		pooledFortressExplosion.transform.localScale *= TerritoryManager.instance.animationScale;
 
@@ -133,7 +133,7 @@ public class FighterManager : MonoBehaviour {
 		int doodadCount = TerritoryManager.instance.getContinetMostTerritoriesCount ();
 
 		for (int i = 0; i < doodadCount; ++i) {
-			continentDoodads.Add ((ParticleSystemModifier)Instantiate (
+			continentDoodads.Add (Instantiate (
 				continentDoodadPrefab,
 				new Vector3 (9999, 9999, 9999),
 				Quaternion.identity
@@ -484,20 +484,20 @@ public class FighterManager : MonoBehaviour {
 			
 			if (player.playerColor.customFighters != null) {
 				if (player.playerColor.customFighters.smallFighter != null) {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.customFighters.getFighter (fighterType), 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				} else {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.fighterSet.smallFighter, 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				}
 			} else {
-				fighter = (Fighter)Instantiate (
+				fighter = Instantiate (
 					player.playerColor.fighterSet.smallFighter, 
 					spawnPoint.transform.position, 
 					spawnPoint.transform.rotation
@@ -511,20 +511,20 @@ public class FighterManager : MonoBehaviour {
 				// Whether the custom set is used is decided by smallFighter for every size, not by
 				// the field for the size being spawned.
 				if (player.playerColor.customFighters.smallFighter != null) {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.customFighters.getFighter (fighterType), 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				} else {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.fighterSet.mediumFighter, 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				}
 			} else {
-				fighter = (Fighter)Instantiate (
+				fighter = Instantiate (
 					player.playerColor.fighterSet.mediumFighter, 
 					spawnPoint.transform.position, 
 					spawnPoint.transform.rotation
@@ -534,20 +534,20 @@ public class FighterManager : MonoBehaviour {
 
 			if (player.playerColor.customFighters != null) {
 				if (player.playerColor.customFighters.smallFighter != null) {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.customFighters.getFighter (fighterType), 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				} else {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.fighterSet.largeFighter, 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				}
 			} else {
-				fighter = (Fighter)Instantiate (
+				fighter = Instantiate (
 					player.playerColor.fighterSet.largeFighter, 
 					spawnPoint.transform.position, 
 					spawnPoint.transform.rotation
