@@ -166,7 +166,7 @@ public class FUD : MonoBehaviour {
 				// armies offers at most 4.
 				buttonstoPlace					=		originTerritory.getNumberOfArmies() - 1;
 			}
-			float localScaleY					=		1.0f;
+			float slotScale						=		1.0f;
 			int numberOfArmiesForTerritory		=		1;
 			if (neighbors != null)
 			{
@@ -182,9 +182,9 @@ public class FUD : MonoBehaviour {
 					// The expression reduces to i * 2π / 5 radians, so the five slots sit 72
 					// degrees apart; integer arithmetic in 360 * i / 5 stays exact because 360 * i
 					// divides by 5 for every i used here.
-					float angleDegrees		=	360 * i/5*2*Mathf.PI/360;
-					int xPosition			=	(int)Mathf.Round(buttonSpacingRadius * Mathf.Cos(angleDegrees));
-					int yPosition			=	(int)Mathf.Round(buttonSpacingRadius * Mathf.Sin(angleDegrees));
+					float angleRadians		=	360 * i/5*2*Mathf.PI/360;
+					int xPosition			=	(int)Mathf.Round(buttonSpacingRadius * Mathf.Cos(angleRadians));
+					int yPosition			=	(int)Mathf.Round(buttonSpacingRadius * Mathf.Sin(angleRadians));
 					int numberOfArmies		=	0;
 					if (GameManager.instance.currentMode == GameMode.placement)
 					{
@@ -202,7 +202,7 @@ public class FUD : MonoBehaviour {
 					rectTrans.localPosition	=	new Vector3(xPosition, yPosition, 0);
 					movementButton.transform.localScale = Vector3.one;
 					movementButton.transform.localScale = movementButton.transform.localScale * buttonScale;
-					movementButton.transform.localScale = movementButton.transform.localScale * localScaleY;
+					movementButton.transform.localScale = movementButton.transform.localScale * slotScale;
 					movementButton.setText(numberOfArmiesForTerritory.ToString());
 					foreach(Transform child in movementButton.transform)
 					{
@@ -227,7 +227,7 @@ public class FUD : MonoBehaviour {
 					}
 					// Each later slot is drawn a little smaller than the one before, scaling down
 					// by buttonShrinkAmount per slot.
-					localScaleY				-=		buttonShrinkAmount;
+					slotScale				-=		buttonShrinkAmount;
 					EventTrigger trigger	=		movementButton.gameObject.GetEventTrigger();
 					if (trigger != null)
 					{
@@ -416,7 +416,7 @@ public class FUD : MonoBehaviour {
 		// retractButton waits until allRingButtonsPrepared is set again below.
 		buttonRingMovementMutex	=		false;
 		allRingButtonsPrepared			=		false;
-		int numberButtonsDestroyed		=		0;
+		int numberButtonsRetracting		=		0;
 		foreach(Button ringButton in outerRingButtons)
 		{
 			if (ringButton.gameObject.activeSelf)
@@ -427,7 +427,7 @@ public class FUD : MonoBehaviour {
 					trigger.RemoveAllEventListeners();
 				}
 				StartCoroutine(retractButton(ringButton));
-				numberButtonsDestroyed++;
+				numberButtonsRetracting++;
 			}
 		}
 		foreach(Button ringButton in outerTerritoryLabelButtons)
@@ -440,10 +440,10 @@ public class FUD : MonoBehaviour {
 					trigger.RemoveAllEventListeners();
 				}
 				StartCoroutine(retractButton(ringButton));
-				numberButtonsDestroyed++;
+				numberButtonsRetracting++;
 			}
 		}
-		StartCoroutine(retractFudImages((numberButtonsDestroyed > 0)));
+		StartCoroutine(retractFudImages((numberButtonsRetracting > 0)));
 		allRingButtonsPrepared = true;
 		yield return null;
 	}
@@ -509,14 +509,14 @@ public class FUD : MonoBehaviour {
 			{
 				trigger.AddEventListener(EventTriggerType.PointerClick, (a) => 
 				{
-					onPointerEnterCallBack(true, button, button.getText());
+					onPointerClickCallBack(true, button, button.getText());
 				});
 			}
 			else
 			{
 				trigger.AddEventListener(EventTriggerType.PointerClick, (a) => 
 				{
-					onPointerEnterCallBack(false, button);
+					onPointerClickCallBack(false, button);
 				});
 			}
 		}
@@ -677,7 +677,7 @@ public class FUD : MonoBehaviour {
 	}
 
 	//Called by the territory and movement buttons to initate actions
-	private void onPointerEnterCallBack(bool fromSelectionButton, Button button, string territoryName = "")
+	private void onPointerClickCallBack(bool fromSelectionButton, Button button, string territoryName = "")
 	{
 		SoundManager.PlaySFX(button.gameObject, "buttonConfirmDry");
 		if (fromSelectionButton)
