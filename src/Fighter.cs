@@ -415,9 +415,9 @@ public class Fighter : MonoBehaviour {
 				pathController.events[i] = new UnityEvent();
 			}
 
-			UnityEvent myEvent = pathController.events[pathController.waypoints.Length-1];
-			myEvent.RemoveAllListeners();
-			myEvent.AddListener(() => { 
+			UnityEvent endOfPath = pathController.events[pathController.waypoints.Length-1];
+			endOfPath.RemoveAllListeners();
+			endOfPath.AddListener(() => { 
 				callbackAtEnd();
 			}); 
 		}
@@ -608,9 +608,9 @@ public class Fighter : MonoBehaviour {
 			setHighlightColor( owner.playerColor.color, false );
 
 			// Get all tail renderers and set the material color
-			TrailRenderer[] trails = GetComponentsInChildren<TrailRenderer>();
-			if( trails != null ) {
-				foreach( TrailRenderer trail in trails ) {
+			TrailRenderer[] trailRenderers = GetComponentsInChildren<TrailRenderer>();
+			if( trailRenderers != null ) {
+				foreach( TrailRenderer trail in trailRenderers ) {
 					trail.material.SetColor("_TintColor", owner.playerColor.color );
 				}
 			}
