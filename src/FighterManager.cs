@@ -268,9 +268,9 @@ public class FighterManager : MonoBehaviour {
 			//the forward part is really the up part right now 
 			//so we have to redo the rotation slightly to get everything
 			//to work as expected
-			Vector3 angles = Vector3.Cross(launchPaths.transform.right, source.surfaceNormal);
+			Vector3 forward = Vector3.Cross(launchPaths.transform.right, source.surfaceNormal);
 
-			launchPaths.transform.rotation = Quaternion.LookRotation(angles, source.surfaceNormal);
+			launchPaths.transform.rotation = Quaternion.LookRotation(forward, source.surfaceNormal);
 
 
 			if (destination.fortress != null) {
@@ -280,9 +280,9 @@ public class FighterManager : MonoBehaviour {
 				// launch paths.
 				recievePaths.transform.rotation = Quaternion.LookRotation (sourcePos - destinationPos, destinationFortPos - source.cameraTarget.transform.position);
 
-				angles = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
+				forward = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
 
-				recievePaths.transform.rotation = Quaternion.LookRotation(angles, destination.surfaceNormal);
+				recievePaths.transform.rotation = Quaternion.LookRotation(forward, destination.surfaceNormal);
 			
 			} else {
 				recievePaths.transform.rotation = Quaternion.LookRotation (destination.transform.forward,  destination.transform.up);
@@ -432,9 +432,9 @@ public class FighterManager : MonoBehaviour {
 
 		// Random.Range with ints leaves out the top value, so only cases 0 to 3 occur and default
 		// is never reached.
-		int rand = UnityEngine.Random.Range(0,4);
+		int spawnSide = UnityEngine.Random.Range(0,4);
 
-		switch(rand){
+		switch(spawnSide){
 			case 0:
 				spawnPoint.transform.position += ApplicationManager.instance.cameraRig.targetCamera.transform.right * spawnFromCameraDistance;
 				break;
@@ -468,8 +468,8 @@ public class FighterManager : MonoBehaviour {
 			}
 
 			float maxOffset = 0;
-			Vector3 rand2 = new Vector3 (UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset));
-			Vector3 direction = (source.centerPoint.position + rand2 - source.cameraTarget.transform.position).normalized;
+			Vector3 randomOffset = new Vector3 (UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset));
+			Vector3 direction = (source.centerPoint.position + randomOffset - source.cameraTarget.transform.position).normalized;
 
 			spawnPoint.transform.position = source.cameraTarget.transform.position + (direction*(source.cameraTarget.radius+minimumFighterAltitude));
 		
@@ -588,9 +588,9 @@ public class FighterManager : MonoBehaviour {
 				// setFighterPaths.
 				recievePaths.transform.rotation = destination.fortressBase.transform.rotation;
 
-				Vector3 angles = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
+				Vector3 forward = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
 
-				recievePaths.transform.rotation = Quaternion.LookRotation(angles, destination.surfaceNormal);
+				recievePaths.transform.rotation = Quaternion.LookRotation(forward, destination.surfaceNormal);
 
 				fighter.pathController.SetPath (recievePaths.enterFromAbovePaths [fighter.pathNumber], false);
 
@@ -678,14 +678,14 @@ public class FighterManager : MonoBehaviour {
 
 			Vector3 direction = (spawnPoint.transform.position - source.cameraTarget.transform.position).normalized;
 
-			Vector3 angles = Vector3.Cross(fighter.transform.right, direction);
+			Vector3 forward = Vector3.Cross(fighter.transform.right, direction);
 
 			// Rotation is reset first; if the cross product is zero, which happens when right is
 			// parallel to direction, LookRotation would get a zero forward, so identity is kept.
 			fighter.transform.rotation = Quaternion.identity;
 
-			if (angles != Vector3.zero) {	
-				fighter.transform.rotation = Quaternion.LookRotation(angles, direction);
+			if (forward != Vector3.zero) {	
+				fighter.transform.rotation = Quaternion.LookRotation(forward, direction);
 
 				fighter.owner = player;
 			}
