@@ -14,10 +14,10 @@ public class Turret : MonoBehaviour
 	public void lookAtFighter(Fighter fighter)
 	{
 		fighterTarget = fighter;
-		Vector3 rotationCalculation = fighter.transform.position - transform.position;
-		rotationCalculation = rotationCalculation.normalized;
+		Vector3 directionToFighter = fighter.transform.position - transform.position;
+		directionToFighter = directionToFighter.normalized;
 		// The up vector points away from the parent, so the turret stands upright on the surface.
-		Quaternion lookRotation = Quaternion.LookRotation(rotationCalculation, (transform.position - transform.parent.transform.position).normalized);
+		Quaternion lookRotation = Quaternion.LookRotation(directionToFighter, (transform.position - transform.parent.transform.position).normalized);
 		rotator.rotation = lookRotation;
 	}
 	
