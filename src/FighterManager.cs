@@ -87,7 +87,7 @@ public class FighterManager : MonoBehaviour {
 	void Start(){
 		// Replaces the prefab reference with a scene instance, so later code can show and hide the
 		// window without touching the asset.
-		shipSelectionWindow = Instantiate (shipSelectionWindow) as ShipSelectionWindow;
+		shipSelectionWindow = Instantiate (shipSelectionWindow);
 		shipSelectionWindow.gameObject.SetActive (false);
 
 		PPFXScale scaleComp = fortressExplosionPrefab.GetComponent<PPFXScale> ();
@@ -100,13 +100,13 @@ public class FighterManager : MonoBehaviour {
 
 		// Two separate copies of the path template let the launch and receive paths sit at
 		// different territories at the same time.
-		launchPaths = Instantiate (paths) as Paths;
+		launchPaths = Instantiate (paths);
 
 		launchPaths.name = "LaunchPaths";
 
 		launchPaths.transform.localScale = Vector3.one * TerritoryManager.instance.animationScale;
 
-		recievePaths = Instantiate (paths) as Paths;
+		recievePaths = Instantiate (paths);
 
 		recievePaths.name = "RecievePaths";
 
@@ -122,7 +122,7 @@ public class FighterManager : MonoBehaviour {
 			fortressExplosionPrefab,
 			new Vector3(9999,9999,9999),
 			Quaternion.identity
-		) as GameObject;
+		);
 
 		pooledFortressExplosion.transform.localScale *= TerritoryManager.instance.animationScale;
 
@@ -133,7 +133,7 @@ public class FighterManager : MonoBehaviour {
 		int doodadCount = TerritoryManager.instance.getContinetMostTerritoriesCount ();
 
 		for (int i = 0; i < doodadCount; ++i) {
-			continentDoodads.Add ((ParticleSystemModifier)Instantiate (
+			continentDoodads.Add (Instantiate (
 				continentDoodadPrefab,
 				new Vector3 (9999, 9999, 9999),
 				Quaternion.identity
@@ -268,9 +268,9 @@ public class FighterManager : MonoBehaviour {
 			//the forward part is really the up part right now 
 			//so we have to redo the rotation slightly to get everything
 			//to work as expected
-			Vector3 angles = Vector3.Cross(launchPaths.transform.right, source.surfaceNormal);
+			Vector3 forward = Vector3.Cross(launchPaths.transform.right, source.surfaceNormal);
 
-			launchPaths.transform.rotation = Quaternion.LookRotation(angles, source.surfaceNormal);
+			launchPaths.transform.rotation = Quaternion.LookRotation(forward, source.surfaceNormal);
 
 
 			if (destination.fortress != null) {
@@ -280,9 +280,9 @@ public class FighterManager : MonoBehaviour {
 				// launch paths.
 				recievePaths.transform.rotation = Quaternion.LookRotation (sourcePos - destinationPos, destinationFortPos - source.cameraTarget.transform.position);
 
-				angles = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
+				forward = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
 
-				recievePaths.transform.rotation = Quaternion.LookRotation(angles, destination.surfaceNormal);
+				recievePaths.transform.rotation = Quaternion.LookRotation(forward, destination.surfaceNormal);
 			
 			} else {
 				recievePaths.transform.rotation = Quaternion.LookRotation (destination.transform.forward,  destination.transform.up);
@@ -432,9 +432,9 @@ public class FighterManager : MonoBehaviour {
 
 		// Random.Range with ints leaves out the top value, so only cases 0 to 3 occur and default
 		// is never reached.
-		int rand = UnityEngine.Random.Range(0,4);
+		int spawnSide = UnityEngine.Random.Range(0,4);
 
-		switch(rand){
+		switch(spawnSide){
 			case 0:
 				spawnPoint.transform.position += ApplicationManager.instance.cameraRig.targetCamera.transform.right * spawnFromCameraDistance;
 				break;
@@ -468,8 +468,8 @@ public class FighterManager : MonoBehaviour {
 			}
 
 			float maxOffset = 0;
-			Vector3 rand2 = new Vector3 (UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset));
-			Vector3 direction = (source.centerPoint.position + rand2 - source.cameraTarget.transform.position).normalized;
+			Vector3 randomOffset = new Vector3 (UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset), UnityEngine.Random.Range (-maxOffset, maxOffset));
+			Vector3 direction = (source.centerPoint.position + randomOffset - source.cameraTarget.transform.position).normalized;
 
 			spawnPoint.transform.position = source.cameraTarget.transform.position + (direction*(source.cameraTarget.radius+minimumFighterAltitude));
 		
@@ -484,20 +484,20 @@ public class FighterManager : MonoBehaviour {
 			
 			if (player.playerColor.customFighters != null) {
 				if (player.playerColor.customFighters.smallFighter != null) {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.customFighters.getFighter (fighterType), 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				} else {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.fighterSet.smallFighter, 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				}
 			} else {
-				fighter = (Fighter)Instantiate (
+				fighter = Instantiate (
 					player.playerColor.fighterSet.smallFighter, 
 					spawnPoint.transform.position, 
 					spawnPoint.transform.rotation
@@ -511,20 +511,20 @@ public class FighterManager : MonoBehaviour {
 				// Whether the custom set is used is decided by smallFighter for every size, not by
 				// the field for the size being spawned.
 				if (player.playerColor.customFighters.smallFighter != null) {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.customFighters.getFighter (fighterType), 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				} else {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.fighterSet.mediumFighter, 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				}
 			} else {
-				fighter = (Fighter)Instantiate (
+				fighter = Instantiate (
 					player.playerColor.fighterSet.mediumFighter, 
 					spawnPoint.transform.position, 
 					spawnPoint.transform.rotation
@@ -534,20 +534,20 @@ public class FighterManager : MonoBehaviour {
 
 			if (player.playerColor.customFighters != null) {
 				if (player.playerColor.customFighters.smallFighter != null) {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.customFighters.getFighter (fighterType), 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				} else {
-					fighter = (Fighter)Instantiate (
+					fighter = Instantiate (
 						player.playerColor.fighterSet.largeFighter, 
 						spawnPoint.transform.position, 
 						spawnPoint.transform.rotation
 					);
 				}
 			} else {
-				fighter = (Fighter)Instantiate (
+				fighter = Instantiate (
 					player.playerColor.fighterSet.largeFighter, 
 					spawnPoint.transform.position, 
 					spawnPoint.transform.rotation
@@ -588,9 +588,9 @@ public class FighterManager : MonoBehaviour {
 				// setFighterPaths.
 				recievePaths.transform.rotation = destination.fortressBase.transform.rotation;
 
-				Vector3 angles = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
+				Vector3 forward = Vector3.Cross(recievePaths.transform.right, destination.surfaceNormal);
 
-				recievePaths.transform.rotation = Quaternion.LookRotation(angles, destination.surfaceNormal);
+				recievePaths.transform.rotation = Quaternion.LookRotation(forward, destination.surfaceNormal);
 
 				fighter.pathController.SetPath (recievePaths.enterFromAbovePaths [fighter.pathNumber], false);
 
@@ -678,14 +678,14 @@ public class FighterManager : MonoBehaviour {
 
 			Vector3 direction = (spawnPoint.transform.position - source.cameraTarget.transform.position).normalized;
 
-			Vector3 angles = Vector3.Cross(fighter.transform.right, direction);
+			Vector3 forward = Vector3.Cross(fighter.transform.right, direction);
 
 			// Rotation is reset first; if the cross product is zero, which happens when right is
 			// parallel to direction, LookRotation would get a zero forward, so identity is kept.
 			fighter.transform.rotation = Quaternion.identity;
 
-			if (angles != Vector3.zero) {	
-				fighter.transform.rotation = Quaternion.LookRotation(angles, direction);
+			if (forward != Vector3.zero) {	
+				fighter.transform.rotation = Quaternion.LookRotation(forward, direction);
 
 				fighter.owner = player;
 			}
