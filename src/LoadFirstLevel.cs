@@ -11,7 +11,7 @@ public class LoadFirstLevel : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
 
-        while(!Crosstales.BadWord.BadWordManager.initalized){
+        while(!Crosstales.BWF.Manager.BadWordManager.initalized){
             yield return null;
         }
 

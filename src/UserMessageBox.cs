@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Crosstales.BadWord;
+using Crosstales.BWF.Manager;
 using Parse;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using Crosstales.BadWord;
+using Crosstales.BWF.Manager;
 using Parse;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for Crosstales Bad Word Filter (Crosstales.BadWord.BadWordManager): a real filter over the small word
+// Stand-in for Crosstales Bad Word Filter (Crosstales.BWF.Manager.BadWordManager): a real filter over the small word
 // list badwords.txt shipped beside the program; whole words, case-insensitive.
 using System;
 using System.IO;
@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using UnityEngine;
 
-namespace Crosstales.BadWord
+namespace Crosstales.BWF.Manager
 {
 	public static class BadWordManager
 	{
