@@ -117,7 +117,7 @@ public class ApplicationManager : MonoBehaviour
             instance = this;
             if (initializer != null)
             {
-                initializer = Instantiate(initializer) as Initializer;
+                initializer = Instantiate(initializer);
                 initializer.transform.parent = transform;
             }
             else
@@ -126,7 +126,7 @@ public class ApplicationManager : MonoBehaviour
             }
             if (loadingScreen != null)
             {
-                loadingScreen = Instantiate(loadingScreen) as LoadingScreen;
+                loadingScreen = Instantiate(loadingScreen);
             }
             else
             {
@@ -151,7 +151,7 @@ public class ApplicationManager : MonoBehaviour
             }
             else if (cameraRig != null)
             {
-                cameraRig = Instantiate(cameraRig) as RotateAroundObject;
+                cameraRig = Instantiate(cameraRig);
                 PersistantData.instance.cameraRig = cameraRig;
             }
             else
@@ -161,7 +161,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (cardManager != null)
             {
-                cardManager = Instantiate(cardManager) as CardManager;
+                cardManager = Instantiate(cardManager);
                 cardManager.transform.parent = transform;
             }
             else
@@ -171,7 +171,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (gameManager != null)
             {
-                gameManager = Instantiate(gameManager) as GameManager;
+                gameManager = Instantiate(gameManager);
                 gameManager.cameraRig = cameraRig;
                 gameManager.transform.parent = transform;
             }
@@ -184,7 +184,7 @@ public class ApplicationManager : MonoBehaviour
             {
                 if (soundManager != null)
                 {
-                    soundManager = Instantiate(soundManager) as SoundManager;
+                    soundManager = Instantiate(soundManager);
                     soundManager.transform.parent = PersistantData.instance.transform;
                     PersistantData.instance.soundManager = soundManager;
 
@@ -205,7 +205,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (uiManager != null)
             {
-                uiManager = Instantiate(uiManager) as UIManager;
+                uiManager = Instantiate(uiManager);
                 uiManager.transform.parent = transform;
             }
             else
@@ -215,7 +215,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (fud != null)
             {
-                fud = Instantiate(fud) as FUD;
+                fud = Instantiate(fud);
                 cameraRig.fud = fud;
                 fud.transform.parent = transform;
             }
@@ -226,7 +226,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (creditsWindow != null)
             {
-                creditsWindow = Instantiate(creditsWindow) as CreditsWindow;
+                creditsWindow = Instantiate(creditsWindow);
                 if (PersistantData.instance.marketItems != null)
                 {
                     creditsWindow.marketItems = PersistantData.instance.marketItems;
@@ -240,7 +240,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (userManager != null)
             {
-                userManager = Instantiate(userManager) as UserManager;
+                userManager = Instantiate(userManager);
                 userManager.transform.parent = PersistantData.instance.transform;
             }
             else
@@ -250,7 +250,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (sceneLoom != null)
             {
-                sceneLoom = Instantiate(sceneLoom) as SceneLoom.Loom;
+                sceneLoom = Instantiate(sceneLoom);
                 sceneLoom.transform.parent = transform;
             }
             else
@@ -260,7 +260,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (transactionManager != null)
             {
-                transactionManager = Instantiate(transactionManager) as TransactionManager;
+                transactionManager = Instantiate(transactionManager);
                 transactionManager.transform.parent = transform;
             }
             else
@@ -270,7 +270,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (playerActionManager != null)
             {
-                playerActionManager = Instantiate(playerActionManager) as PlayerActionManager;
+                playerActionManager = Instantiate(playerActionManager);
                 playerActionManager.transform.parent = transform;
             }
             else
@@ -305,7 +305,7 @@ public class ApplicationManager : MonoBehaviour
                         parseManager.serverUrl = "https://game.example/parse/1";
                     }
                     parseManager.useLocalServer = false;
-                    parseManager = Instantiate(parseManager) as ParseInitializeBehaviour;
+                    parseManager = Instantiate(parseManager);
                     PersistantData.instance.parseManager = parseManager;
                     parseManager.transform.parent = PersistantData.instance.transform;
                 }
@@ -317,14 +317,14 @@ public class ApplicationManager : MonoBehaviour
 
             if (PersistantData.instance.iapService == null)
             {
-                iapService = Instantiate(iapService) as IAPService;
+                iapService = Instantiate(iapService);
                 PersistantData.instance.iapService = iapService;
                 iapService.transform.parent = PersistantData.instance.transform;
             }
 
             if (resourceManager != null)
             {
-                resourceManager = Instantiate(resourceManager) as ResourceManager;
+                resourceManager = Instantiate(resourceManager);
                 resourceManager.transform.parent = transform;
                 resourceManager.name = "ResourceManager";
             }
@@ -335,7 +335,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (fastSwitch != null)
             {
-                fastSwitch = Instantiate(fastSwitch) as FastSwitch;
+                fastSwitch = Instantiate(fastSwitch);
             }
             else
             {
@@ -344,7 +344,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (fighterManager != null)
             {
-                fighterManager = Instantiate(fighterManager) as FighterManager;
+                fighterManager = Instantiate(fighterManager);
                 fighterManager.transform.parent = transform;
             }
             else
@@ -354,7 +354,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (userNotificationManager != null)
             {
-                userNotificationManager = Instantiate(userNotificationManager) as UserNotificationManager;
+                userNotificationManager = Instantiate(userNotificationManager);
             }
             else
             {
@@ -363,7 +363,7 @@ public class ApplicationManager : MonoBehaviour
 
             if (tutorialManager != null)
             {
-                tutorialManager = Instantiate(tutorialManager) as TutorialManager;
+                tutorialManager = Instantiate(tutorialManager);
             }
             else
             {
@@ -495,7 +495,7 @@ public class ApplicationManager : MonoBehaviour
         {
             try
             {
-                marketWindow = Instantiate(marketWindow) as MarketWindow;
+                marketWindow = Instantiate(marketWindow);
                 PersistantData.instance.marketWindow = marketWindow;
             }
             catch (Exception e)
@@ -902,7 +902,7 @@ public class ApplicationManager : MonoBehaviour
         {
             if (advertisementManager != null)
             {
-                advertisementManager = Instantiate(advertisementManager) as AdvertisementManager;
+                advertisementManager = Instantiate(advertisementManager);
                 advertisementManager.transform.parent = persistantData.transform;
 
                 int creditAmount;
