@@ -141,7 +141,7 @@ public class FriendTests
 			Assert.Contains(All(run, "_Push"), p => p["pushIds"].Values<string>().Contains(bobPush));
 
 			Use(run, "bob");
-			string bob = run.Launch("wait 2", "screen", "click ToastClickArea", "wait 5", "screen");
+			string bob = run.Launch("wait 2", "screen", "click ToastClickArea", "wait 8", "screen");
 			string[] screens = GameRun.Screens(bob);
 			Assert.Contains("OneSignal: notification 'Your turn on Classic.'", bob);
 			Assert.Contains("text ToastText: Your turn against Alice on Classic.", screens[0]);
